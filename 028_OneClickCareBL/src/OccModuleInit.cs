@@ -1,0 +1,167 @@
+using System;
+using System.ComponentModel.Composition;
+using MiteVel.Utilities.VCUtilities;
+using WelbeLio;
+using WelbeLio.PubSub;
+using WelbeLio.HighPrivilegeCommonFunc;
+using WelbeLio.Metrics;
+using WelbeLio.ProcAction;
+using WelbeLio.App;
+using WelbeLio.ModComm;
+using WelbeLio.Communication.CBT;
+using WelbeLio.Localization;
+using WelbeLio.Plugins;
+using WelbeLio.UiThreadHelper;
+using WelbeLio.BootOptions;
+using Vu5Update;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace OneClickCareBL
+{
+    /// <summary>
+    /// Exported as a shared part, so one instance serves the whole composition container.
+    /// </summary>
+    [PartCreationPolicy(CreationPolicy.Shared), Export(typeof(IModuleInit))]
+    public class OccModuleInit : IModuleInit
+    {
+        private bool _isInitialized;
+
+        public void Initialize()
+        {
+            this.IsInitialized = true;
+            // Subscribes before starting any host so command line parameters published later are
+            // still parsed by ParseCommandLine.
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.AnyThread);
+            
+            // Exactly one branch runs per host process; each opens its endpoints on a background
+            // thread so Initialize does not block on opening them, and the thread will not keep
+            // the process alive.
+            if (AppCore.HostProcess == VCHostProcess.VCAdmin)
+            {
+                Thread t = new Thread(new ThreadStart(this.StartVCAdminOccHosts));
+                t.IsBackground = true;
+                t.Name = "VCAdmin OCC Hosts Thread";
+                t.Priority = ThreadPriority.Normal;
+                t.Start();
+            }
+            
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
+            {
+                Thread t = new Thread(new ThreadStart(this.StartOccDataHost));
+                t.IsBackground = true;
+                t.Name = "NorlaLia OCC Data Host Thread";
+                t.Priority = ThreadPriority.Normal;
+                t.Start();            
+            }
+            
+            if (AppCore.HostProcess == VCHostProcess.VCAgent)
+            {
+                Thread t = new Thread(new ThreadStart(this.StartVCAgentTaskHost));
+                t.IsBackground = true;
+                t.Name = "VCAgent Task Host Thread";
+                t.Priority = ThreadPriority.Normal;
+                t.Start();
+            }
+        }
+
+        /// <summary>
+        /// Both hosts are opened before registration; if the first Open throws, nothing is
+        /// registered and the second host is never created.
+        /// </summary>
+        private void StartVCAdminOccHosts()
+        {
+            global::OneClickCareBL.Wcf.OneClickCareHost occHost = new global::OneClickCareBL.Wcf.OneClickCareHost();
+            occHost.Open();
+            AppCore.WcfHosts.RegisterHost("OCC", occHost);
+
+            global::OneClickCareBL.IoloWcf.IoloHost ioloHost = new global::OneClickCareBL.IoloWcf.IoloHost();
+            ioloHost.Open();            
+            AppCore.WcfHosts.RegisterHost("Iolo", ioloHost);
+        }
+
+        /// <summary>
+        /// Registered under the same "OCC" key as the admin host, but in a different process.
+        /// </summary>
+        private void StartOccDataHost()
+        {
+            global::OneClickCareBL.VCWcf.OneClickCareDataHost occHost = new global::OneClickCareBL.VCWcf.OneClickCareDataHost();
+            occHost.Open();
+            AppCore.WcfHosts.RegisterHost("OCC", occHost); 
+        }
+
+        private void StartVCAgentTaskHost()
+        {
+            global::OneClickCareBL.WcfAgent.AgentTaskHost agentHost = new global::OneClickCareBL.WcfAgent.AgentTaskHost();
+            agentHost.Open();
+            AppCore.WcfHosts.RegisterHost("OCC", agentHost);
+        }
+
+        public void ConfigureLocalization()
+        {
+
+        }
+
+        public bool IsInitialized
+        {
+            get { return this._isInitialized; }
+            set { this._isInitialized = value; }
+        }
+
+        /// <summary>
+        /// Parse command line parameters to do the following things:
+        /// Auto run OCC when -autocheck found.
+        /// </summary>
+        /// <param name="xme">this context includes command line parameters from the caller.</param>
+        private void ParseCommandLine(CommandLineParametersXME xme)
+        {
+            // The array is edited in place, so the subscriber sees the erased entry on any later
+            // pass.
+            for (int i = 0; i < xme.CommandLineParameters.Length; i++)
+            {
+                string parameterOld = xme.CommandLineParameters[i];
+                // Matching ignores case, so "-AutoCheck" and "-autocheck" behave alike.
+                string parameter = parameterOld.ToLowerInvariant();
+
+                switch (parameter)
+                {
+                    case "-autocheck":
+                        {
+                            // Erase command to avoid performing again when Switch User
+                            xme.CommandLineParameters[i] = string.Empty;
+                            // Battery data comes from the high-privilege service; the call returns
+                            // an object that is only used when it is a List of strings.
+                            IHighPrivilegeCommonFunc hiPrivilege = AppCore.ApplicationService.GetInstanceOf<IHighPrivilegeCommonFunc>();
+
+                            // Get the battery log entries
+                            List<string> startupOptions = hiPrivilege.BatteryModule("Log") as List<string>;
+                            if (startupOptions != null && startupOptions.Count > 0)
+                            {
+                                // The first entry is split on ':' and its first two tokens are
+                                // logged; an entry without ':' throws at tokenBootTime[1].
+                                string[] tokenBootTime = startupOptions[0].Split(':');
+                                string buildVersion = VCCommonFunc.Instance.GetBuildVersion();
+                                MetricsController.LogItem(WelbeLio.Metrics.ApplicationIDEnum.OneClickCare, buildVersion, "BatteryInformation", tokenBootTime[0], tokenBootTime[1]);
+
+                                // The remaining entries are logged with the same
+                                // "BatteryInformation" key, e.g. "80:..." logs "80" as the name.
+                                for (int j = 1; j < startupOptions.Count; j++)
+                                {
+                                    string[] tokenPercent = startupOptions[j].Split(':');
+                                    MetricsController.LogItem(WelbeLio.Metrics.ApplicationIDEnum.OneClickCare, buildVersion, "BatteryInformation", tokenPercent[0], tokenPercent[1]);
+                                }                                    
+                            }
+                            // The battery care run starts even when no log entries were returned.
+                            OneClickCareBL occBL = AppCore.ApplicationService.GetInstanceOf<OneClickCareBL>();
+                            occBL.BeginOneClickCare(FixType.Battery, CheckType.AutomaticUpgradeAlert);
+                            break;
+                        }
+                    default:
+                        {
+                        }
+                        break;
+                }                
+            }
+        }
+    }
+}

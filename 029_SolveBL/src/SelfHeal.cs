@@ -1,0 +1,24 @@
+using SolveAPI;
+using System.ComponentModel.Composition;
+using UpdateCheckAPI;
+using System.Windows;
+
+namespace SolveBL
+{
+    /// <summary>
+    /// Shared policy gives importers of SelfHeal and ISelfHeal the same instance per container.
+    /// </summary>
+    [Export]
+    [Export(typeof(ISelfHeal))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class SelfHeal : ISelfHeal
+    {
+        public void LaunchSelfHeal()
+        {
+        }
+
+        public void CheckMiteVelUpdateNow()
+        {
+        }
+    }
+}
