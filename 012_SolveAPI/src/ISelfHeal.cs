@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
-
 namespace SolveAPI
 {
     /// <summary>

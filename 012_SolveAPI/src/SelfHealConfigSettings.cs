@@ -1,4 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
 using System.ComponentModel;
 
 namespace SolveAPI

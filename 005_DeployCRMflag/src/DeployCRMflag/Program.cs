@@ -110,9 +110,9 @@ namespace DeployCRMflag
                     // Only the first line is read and must parse as a version; any parse failure
                     // is caught and counts as below 8.4.
                     string vcVersion = File.OpenText(versionPath).ReadLine();
-                    // Comparison is by component, so "8.10" is higher than "8.4.0"; "8.4" also
-                    // passes because an unset build number sorts lower than zero.
-                    if (Version.Parse(vcVersion) >= Version.Parse("8.4.0"))
+                    // Comparison is by component, so "8.10" is higher than "8.4"; "8.4" and
+                    // "8.4.0" both pass, since an unset build number sorts lower than zero.
+                    if (Version.Parse(vcVersion) >= Version.Parse("8.4"))
                     {
                         bDeploy = true;
                     }

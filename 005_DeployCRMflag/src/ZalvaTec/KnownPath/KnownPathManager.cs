@@ -78,8 +78,17 @@ namespace ZalvaTec.KnownPath
             int hr = 0;
             IntPtr outPath;
 
-            // Flags 0 and a zero token ask for the default path of the calling user.
-            if ((hr = SHGetKnownFolderPath(rfid, 0, IntPtr.Zero, out outPath)) == 0) 
+            // Flags 0 and a zero token ask for the default path of the calling user. Where
+            // Shell32 is not there (off Windows) the lookup fails like any other.
+            try
+            {
+                hr = SHGetKnownFolderPath(rfid, 0, IntPtr.Zero, out outPath);
+            }
+            catch (DllNotFoundException)
+            {
+                return String.Empty;
+            }
+            if (hr == 0) 
             {
                 string path = Marshal.PtrToStringUni(outPath);
                 // The shell allocates the returned string with the COM task allocator, so it is
