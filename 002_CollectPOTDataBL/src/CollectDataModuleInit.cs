@@ -16,7 +16,7 @@ namespace CollectPOTDataBL
 
 		public void Initialize()
 		{
-			CrossModuleCommunication<CommandLineParametersXME>.Subscribe(GetCollectData, DispatchThread.WPF);
+			CrossModuleCommunication<CommandLineParametersXME>.Subscribe(GetCollectData, DispatchThread.UIThread);
 		}
 
 		public void ConfigureLocalization()

@@ -42,12 +42,12 @@ namespace ContactAndSupportPL
 
             // Navigation handlers run on the UI thread; manual and contact loading below run on a
             // background thread.
-            CrossModuleCommunication<DiagnosticsFailureXME>.Subscribe(DiagnosticsFailure, DispatchThread.UI);
-            CrossModuleCommunication<ContactSonyXME>.Subscribe(NavigateToContactSony, DispatchThread.UI);
-			CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.UI);
+            CrossModuleCommunication<DiagnosticsFailureXME>.Subscribe(DiagnosticsFailure, DispatchThread.UIThread);
+            CrossModuleCommunication<ContactSonyXME>.Subscribe(NavigateToContactSony, DispatchThread.UIThread);
+			CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.UIThread);
 			
-			CrossModuleCommunication<OpenManualXME>.Subscribe(OpenManualHtml, DispatchThread.Backgrund);
-			CrossModuleCommunication<LoadContactsInfoParametersXME>.Subscribe(LoadContactsInfo, DispatchThread.Backgrund);
+			CrossModuleCommunication<OpenManualXME>.Subscribe(OpenManualHtml, DispatchThread.BackgroundExecute);
+			CrossModuleCommunication<LoadContactsInfoParametersXME>.Subscribe(LoadContactsInfo, DispatchThread.BackgroundExecute);
 		}
 
         public void ConfigureLocalization()

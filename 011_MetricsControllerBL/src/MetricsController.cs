@@ -180,7 +180,7 @@ namespace MetricsControllerBL
             {
                 if(String.IsNullOrWhiteSpace(metricEntry.ApplicationID))
                 {
-                    metricEntry.ApplicationID = curAttrib.Action;
+                    metricEntry.ApplicationID = curAttrib.ApplicationID;
                 }
                 if(String.IsNullOrWhiteSpace(metricEntry.Action))
                 {

@@ -35,7 +35,7 @@ namespace NetworkDiagnosticsPL
                     // Runs on the publishing thread; ShowPage marshals to the UI thread itself, so
                     // no dispatch is needed here.
                     ParseCommandLine( xme );
-                }, DispatchThread.Current );
+                }, DispatchThread.Publisher );
 
             // Messages from another instance are only handled in the main care host; other hosts
             // get only the command-line subscription.

@@ -2,10 +2,10 @@ namespace HttpUpdate.ManualUpdate
 {
     using System;
     using System.Linq;
-    using MiteVel.Utilities.VCUtilities.KnownPath;
+    using ZalvaTec.KnownPath;
     using WelbeLio.APIs;
     using System.Threading;
-    using WelbeLio.App.AppCore;
+    using static WelbeLio.App.AppCore;
     using WelbeLio.Metrics;
     using System.Diagnostics;
     using System.IO;

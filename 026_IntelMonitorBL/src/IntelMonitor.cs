@@ -19,7 +19,7 @@ namespace IntelMonitorBL
 
     using WelbeLio.APIs;
     using WelbeLio.App;
-    using WelbeLio.KnownPath;
+    using ZalvaTec.KnownPath;
     using WelbeLio.Localization;
     using WelbeLio.Metrics;
     using WelbeLio.PubSub;

@@ -32,7 +32,7 @@ namespace OneClickCareBL
             this.IsInitialized = true;
             // Subscribes before starting any host so command line parameters published later are
             // still parsed by ParseCommandLine.
-            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.AnyThread);
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.Publisher);
             
             // Exactly one branch runs per host process; each opens its endpoints on a background
             // thread so Initialize does not block on opening them, and the thread will not keep

@@ -33,7 +33,7 @@ using WelbeLio.ProductInformation;
 using MiteVel.Utilities.VCUtilities.FileSecurity;
 using System.ServiceModel;
 using WelbeLio.App;
-using MiteVel.Utilities.VCUtilities.KnownPath;
+using ZalvaTec.KnownPath;
 using System.Linq.Expressions;
 using WelbeLio.StateManager;
 using WelbeLio.Observer;

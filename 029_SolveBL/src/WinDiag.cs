@@ -5,7 +5,7 @@ using System.Resources;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Text;
-using WelbeLio.KnownPath;
+using ZalvaTec.KnownPath;
 using MiteVel.Utilities.KeyUtilities;
 using MiteVel.Utilities.VCUtilities;
 
@@ -285,7 +285,7 @@ namespace SolveBL
             //Windows直下に存在しているフォルダの取得
             if (string.IsNullOrEmpty(directory))
             {
-                MiteVel.Utilities.VCUtilities.KnownPath.KnownPathManager pathmanager = new MiteVel.Utilities.VCUtilities.KnownPath.KnownPathManager();
+                ZalvaTec.KnownPath.KnownPathManager pathmanager = new ZalvaTec.KnownPath.KnownPathManager();
                 target = Path.Combine(pathmanager.GetWindir(), "diagnostics");
             }
             else

@@ -27,7 +27,7 @@ namespace VCSystemTray
     using WelbeLio.App;
     using WelbeLio.CrossProcessCommunication;
     using WelbeLio.Eula;
-    using WelbeLio.KnownPath;
+    using ZalvaTec.KnownPath;
     using WelbeLio.Logger;
     using WelbeLio.Localization;
     using WelbeLio.Metrics;

@@ -6,7 +6,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 using WelbeLio;
 using SolveAPI;
 using WelbeLio.BaseClasses;
-using WelbeLio.App.AppCore;
+using static WelbeLio.App.AppCore;
 using WelbeLio.Configuration;
 using WelbeLio.StateManager;
 using WelbeLio.UserAccountCheck;

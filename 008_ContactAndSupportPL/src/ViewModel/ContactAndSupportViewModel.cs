@@ -51,7 +51,7 @@ namespace ContactAndSupportPL.ViewModel
 		[ImportingConstructor]
 		public ContactAndSupportViewModel(IContactAndSupport contactAndSupport)
 		{
-            CrossModuleCommunication<LoadContactsInfoParametersXME>.Subscribe(LoadContactInfo,DispatchThread.Backgrund);
+            CrossModuleCommunication<LoadContactsInfoParametersXME>.Subscribe(LoadContactInfo,DispatchThread.BackgroundExecute);
 			
             _contactAndSupport = contactAndSupport;
             CrossModuleCommunication<QueryLoadContactsInfoXME>.SubscribeForQuery("ContactAndSupport", ReplayForContactsLoadCompleted);

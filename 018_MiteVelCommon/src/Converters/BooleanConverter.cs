@@ -4,7 +4,7 @@ namespace MiteVel.Common.Converters
     using System.Windows;
     using System.Windows.Data;
     using WelbeLio.Localization;
-    using WelbeLio.App.AppCore;
+    using static WelbeLio.App.AppCore;
 
     /// <summary>
     /// False gives Hidden, which still reserves the element's layout space, unlike Collapsed. The

@@ -53,8 +53,8 @@ namespace MiteVel.Common.Converters
 
             try
             {
-                WelbeLio.KnownPath.KnownPathManager vkm = new WelbeLio.KnownPath.KnownPathManager();
-                root = vkm.GetKnownPath(WelbeLio.KnownPath.KnownPathManager.PathEnum.LocalAppData);
+                ZalvaTec.KnownPath.KnownPathManager vkm = new ZalvaTec.KnownPath.KnownPathManager();
+                root = vkm.GetKnownPath(ZalvaTec.KnownPath.KnownPathManager.PathEnum.LocalAppData);
                 path = root + "\\Sony Corporation\\VAIO Care\\ContactAssets\\";
 
                 if (!System.IO.Directory.Exists(path))

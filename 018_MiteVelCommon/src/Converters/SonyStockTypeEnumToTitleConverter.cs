@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Windows.Data;
 using WelbeLio.Localization;
-using WelbeLio.App.AppCore;
+using static WelbeLio.App.AppCore;
 using MiteVel.Common.Controls;
 
 namespace MiteVel.Common.Converters

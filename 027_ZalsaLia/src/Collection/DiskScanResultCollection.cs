@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Xml;
-using MiteVel.Utilities.VCUtilities.KnownPath;
+using ZalvaTec.KnownPath;
 
 namespace ZalsaLia.Collection
 {

@@ -9,7 +9,7 @@ using Microsoft.Win32;
 using OneClickCareAPI;
 using OneClickCareAPI.CrossProcessCommunication;
 using MiteVel.Utilities.VCUtilities;
-using MiteVel.Utilities.VCUtilities.KnownPath;
+using ZalvaTec.KnownPath;
 using WelbeLio;
 using WelbeLio.APIs;
 using WelbeLio.App;

@@ -18,7 +18,9 @@ namespace ZalvaTec.KnownPath
             ProgramData,
             windir,
             Temp,
-            system32
+            system32,
+            LocalAppData,
+            CommonAppDataFolder
         }
 
         /// <summary>
@@ -58,12 +60,58 @@ namespace ZalvaTec.KnownPath
                 case PathEnum.system32:
                     pathString = GetPathById(new Guid("1AC14E77-02E7-4E5D-B744-2EB1AE5198B7"));
                     break;
+                case PathEnum.LocalAppData:
+                    pathString = GetPathById(new Guid("F1B32785-6FBA-4FCF-9D55-7B8E7F157091"));
+                    break;
+                case PathEnum.CommonAppDataFolder:
+                    pathString = GetPathById(new Guid("62AB5D82-FDC1-4DC3-A9DD-070D1D495D97"));
+                    break;
                 default:
                     break;
             }
 
             return pathString;
 
+        }
+
+        /// <summary>
+        /// The ProgramData folder, without a trailing separator. Where the shell has no answer
+        /// (off Windows), the ProgramData variable or the common application data folder stands for it.
+        /// </summary>
+        public string GetProgramDataPath()
+        {
+            return FirstOf(GetKnownPath(PathEnum.ProgramData), Environment.GetEnvironmentVariable("ProgramData"),
+                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+        }
+
+        /// <summary>
+        /// The Windows folder; where the shell has no answer, the windir or SystemRoot variable.
+        /// </summary>
+        public string GetWindir()
+        {
+            return FirstOf(GetKnownPath(PathEnum.windir), Environment.GetEnvironmentVariable("windir"),
+                Environment.GetEnvironmentVariable("SystemRoot"));
+        }
+
+        /// <summary>
+        /// The System32 folder; where the shell has no answer, System32 under GetWindir().
+        /// </summary>
+        public string GetSystem32Path()
+        {
+            string windir = GetWindir();
+            return FirstOf(GetKnownPath(PathEnum.system32), string.IsNullOrEmpty(windir) ? windir : windir + "\\System32");
+        }
+
+        private static string FirstOf(params string[] paths)
+        {
+            foreach (string path in paths)
+            {
+                if (!string.IsNullOrEmpty(path))
+                {
+                    return path;
+                }
+            }
+            return String.Empty;
         }
 
         [DllImport("Shell32.dll", CharSet = CharSet.Unicode)]

@@ -1,0 +1,27 @@
+namespace WelbeLio.App
+{
+    /// <summary>
+    /// The processes the framework hosts plug-ins in; plug-ins branch on AppCore.HostProcess.
+    /// </summary>
+    public enum VCHostProcess
+    {
+        Unknown = 0,
+        VC,
+        MiteVel,
+        NorlaLia,
+        VCSystemTray,
+        VCAgentServer,
+        VCAgent,
+        Agent,
+        VCAdmin,
+        VCService64Bit,
+        VCBackground,
+        VCManagementConsole,
+        VCMC,
+        VCViewer,
+        MetroOCC,
+        BE,
+        Update,
+        ShellInstaller
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Text;
+using System.Threading;
+using System.Windows.Threading;
+using MiteVel.Utilities.KeyUtilities;
+using WelbeLio.APIs;
+using WelbeLio.App;
+using WelbeLio.Localization;
+using WelbeLio.Metrics;
+using WelbeLio.Plugins;
+using WelbeLio.PubSub;
+using Xunit;
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// A host without a window, as the plug-in host processes start.
+    /// </summary>
+    internal class WindowlessHost : Bootstrapper
+    {
+        public WindowlessHost(params string[] args)
+            : base(args)
+        {
+        }
+
+        public T[] Exports<T>()
+        {
+            return this.Container.GetExportedValues<T>().ToArray();
+        }
+
+        /// <summary>
+        /// Writes the encrypted features.xml of the current language folder, enabling the named plug-ins.
+        /// </summary>
+        public static void WriteFeatures(params string[] enabledPlugins)
+        {
+            string folder = new LocalizationSupport().GetLangPath();
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "features.xml");
+            File.WriteAllText(path, "<Features>" + string.Concat(enabledPlugins.Select(p => "<Plugin Name=\"" + p + "\" Enabled=\"true\" />"))
+                + "<Plugin Name=\"MetricsPhilatelist\" Enabled=\"false\" /></Features>", Encoding.UTF8);
+            Aes.EncryptFile(path, path);
+        }
+    }
+
+    [Collection("Framework")]
+    public class FrameworkTests
+    {
+        public FrameworkTests()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        [Fact]
+        public void HostLoadsEnabledPluginsAndInitializesTheirModules()
+        {
+            WindowlessHost.WriteFeatures("MetricsController");
+            string loaded = null;
+            Action<PluginLoadXME> onLoad = m => { if (m.InitializedEvent) loaded = "done"; };
+            CrossModuleCommunication<PluginLoadXME>.Subscribe(onLoad, DispatchThread.Publisher);
+            try
+            {
+                WindowlessHost host = new WindowlessHost();
+                host.Run();
+
+                IModuleInit module = host.Exports<IModuleInit>().Single();
+                Assert.Equal("MetricsControllerPL", module.GetType().Assembly.GetName().Name);
+                Assert.True(module.IsInitialized);
+                Assert.NotNull(host.Exports<IMetrics>().SingleOrDefault());
+                Assert.Equal("done", loaded);
+            }
+            finally
+            {
+                CrossModuleCommunication<PluginLoadXME>.Unsubscribe(onLoad);
+            }
+        }
+
+        [Fact]
+        public void MetricsReachTheControllerAndTheMetricsFile()
+        {
+            WindowlessHost.WriteFeatures("MetricsController");
+            new WindowlessHost().Run();
+
+            MetricsController.LogItem("Area1", "Function1", "Action1", null, "key1");
+            MarkedCaller.Log();
+
+            string[] lines = File.ReadAllLines(MetricsLog.MetricsFilePath);
+            Assert.Contains(lines, l => l.Contains("Area=\"Area1\"") && l.Contains("Function=\"Function1\"") && l.Contains("<Key>key1</Key>"));
+            // Blank fields come from the caller's Metrics markers, each from its own member.
+            Assert.Contains(lines, l => l.Contains("ApplicationID=\"App2\"") && l.Contains("Action=\"Action2\"") && l.Contains("Area=\"Area2\""));
+        }
+
+        [Metrics(ApplicationID = "App2", Area = "Area2", Function = "Function2", Action = "Action2", Result = "Result2")]
+        private static class MarkedCaller
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            public static void Log()
+            {
+                MetricsController.LogItem(new BaseMetricEntry(), true);
+            }
+        }
+
+        [Fact]
+        public void MessagesReachSubscribersOnTheThreadAsked()
+        {
+            int publisher = Thread.CurrentThread.ManagedThreadId;
+            var ui = new ManualResetEvent(false);
+            Dispatcher dispatcher = null;
+            Thread uiThread = new Thread(() => { dispatcher = Dispatcher.CurrentDispatcher; ui.Set(); Dispatcher.Run(); }) { IsBackground = true };
+            uiThread.Start();
+            ui.WaitOne();
+            AppCore.UIDispatcher = dispatcher;
+
+            int onPublisher = 0, onUI = 0, onBackground = 0;
+            var done = new CountdownEvent(2);
+            Action<CrossPluginCommandXME> publisherHandler = m => onPublisher = Thread.CurrentThread.ManagedThreadId;
+            Action<CrossPluginCommandXME> uiHandler = m => { onUI = Thread.CurrentThread.ManagedThreadId; done.Signal(); };
+            Action<CrossPluginCommandXME> backgroundHandler = m => { onBackground = Thread.CurrentThread.ManagedThreadId; done.Signal(); };
+            CrossModuleCommunication<CrossPluginCommandXME>.Subscribe(publisherHandler, DispatchThread.Publisher);
+            CrossModuleCommunication<CrossPluginCommandXME>.Subscribe(uiHandler, DispatchThread.UIThread);
+            CrossModuleCommunication<CrossPluginCommandXME>.Subscribe(backgroundHandler, DispatchThread.BackgroundExecute);
+            try
+            {
+                CrossModuleCommunication<CrossPluginCommandXME>.Publish(new CrossPluginCommandXME { Command = "ND&T" });
+                Assert.Equal(publisher, onPublisher);
+                Assert.True(done.Wait(5000));
+                Assert.Equal(uiThread.ManagedThreadId, onUI);
+                Assert.NotEqual(publisher, onBackground);
+                Assert.NotEqual(uiThread.ManagedThreadId, onBackground);
+            }
+            finally
+            {
+                CrossModuleCommunication<CrossPluginCommandXME>.Unsubscribe(publisherHandler);
+                CrossModuleCommunication<CrossPluginCommandXME>.Unsubscribe(uiHandler);
+                CrossModuleCommunication<CrossPluginCommandXME>.Unsubscribe(backgroundHandler);
+                AppCore.UIDispatcher = null;
+                dispatcher.InvokeShutdown();
+            }
+        }
+
+        [Fact]
+        public void AskCollectsOneAnswerFromEachPlugin()
+        {
+            CrossModuleCommunication<QueryConfigSettingXME>.Ask(new QueryConfigSettingXME(), replies => Assert.Empty(replies));
+            CrossModuleCommunication<QueryConfigSettingXME>.SubscribeForQuery("LaunchBrowserBL", q => q.EventTarget == "UsePayAsYouGo");
+            CrossModuleCallbackData[] answers = null;
+            CrossModuleCommunication<QueryConfigSettingXME>.Ask(new QueryConfigSettingXME { EventTarget = "UsePayAsYouGo" }, replies => answers = replies);
+            Assert.Equal("LaunchBrowserBL", answers.Single().PluginName);
+            Assert.Equal(true, answers.Single().PluginReply);
+        }
+
+        [Fact]
+        public void LocalizedStringsComeFromThePluginThenTheHost()
+        {
+            ILocalizationService service = new LocalizationService();
+            ResourceManager strings = new ResourceManager("Client.Tests.Resources.PluginStrings", typeof(FrameworkTests).Assembly);
+            service.AssignResourcesForPlugin("NetworkDiagnostics", strings);
+
+            Assert.Equal("Network check", service.GetLocalizedResource<string>("NetworkDiagnostics", "Title"));
+            Assert.Null(service.GetLocalizedResource("NetworkDiagnostics", "Missing"));
+            Assert.Null(service.GetLocalizedResource("OneClickCare", "Title"));
+
+            service.AssignResourcesForPlugin(null, strings);
+            service.LocalizationScope = LocalizationScope.Host;
+            Assert.Equal("Network check", service.GetLocalizedResource("OneClickCare", "Title"));
+        }
+    }
+}
