@@ -17,25 +17,12 @@ using Xunit;
 
 namespace Client.Tests
 {
-    /// <summary>
-    /// A host without a window, as the plug-in host processes start.
-    /// </summary>
-    internal class WindowlessHost : Bootstrapper
+    internal static class Features
     {
-        public WindowlessHost(params string[] args)
-            : base(args)
-        {
-        }
-
-        public T[] Exports<T>()
-        {
-            return this.Container.GetExportedValues<T>().ToArray();
-        }
-
         /// <summary>
         /// Writes the encrypted features.xml of the current language folder, enabling the named plug-ins.
         /// </summary>
-        public static void WriteFeatures(params string[] enabledPlugins)
+        public static void Write(params string[] enabledPlugins)
         {
             string folder = new LocalizationSupport().GetLangPath();
             Directory.CreateDirectory(folder);
@@ -55,25 +42,34 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void HostLoadsEnabledPluginsAndInitializesTheirModules()
+        public void AgentHostLoadsEnabledPluginsAndDeliversItsCommandLine()
         {
-            WindowlessHost.WriteFeatures("MetricsController");
-            string loaded = null;
-            Action<PluginLoadXME> onLoad = m => { if (m.InitializedEvent) loaded = "done"; };
+            Features.Write("MetricsController");
+            string[] delivered = null;
+            bool initialized = false;
+            Action<CommandLineParametersXME> onCommandLine = m => delivered = m.CommandLineParameters;
+            Action<PluginLoadXME> onLoad = m => initialized |= m.InitializedEvent;
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(onCommandLine, DispatchThread.Publisher);
             CrossModuleCommunication<PluginLoadXME>.Subscribe(onLoad, DispatchThread.Publisher);
+            HostBootstrapper host = new HostBootstrapper(VCHostProcess.VCAgentServer, new[] { "-s" });
+            Thread running = new Thread(host.RunUntilStopped);
             try
             {
-                WindowlessHost host = new WindowlessHost();
-                host.Run();
-
-                IModuleInit module = host.Exports<IModuleInit>().Single();
+                running.Start();
+                Assert.False(running.Join(1000));
+                Assert.Equal(VCHostProcess.VCAgentServer, AppCore.HostProcess);
+                IModuleInit module = AppCore.ApplicationService.GetInstanceOf<IModuleInit>();
                 Assert.Equal("MetricsControllerPL", module.GetType().Assembly.GetName().Name);
                 Assert.True(module.IsInitialized);
-                Assert.NotNull(host.Exports<IMetrics>().SingleOrDefault());
-                Assert.Equal("done", loaded);
+                Assert.NotNull(AppCore.ApplicationService.GetInstanceOf<IMetrics>());
+                Assert.True(initialized);
+                Assert.Equal(new[] { "-s" }, delivered);
             }
             finally
             {
+                host.Stop();
+                Assert.True(running.Join(5000));
+                CrossModuleCommunication<CommandLineParametersXME>.Unsubscribe(onCommandLine);
                 CrossModuleCommunication<PluginLoadXME>.Unsubscribe(onLoad);
             }
         }
@@ -81,8 +77,8 @@ namespace Client.Tests
         [Fact]
         public void MetricsReachTheControllerAndTheMetricsFile()
         {
-            WindowlessHost.WriteFeatures("MetricsController");
-            new WindowlessHost().Run();
+            Features.Write("MetricsController");
+            new HostBootstrapper(VCHostProcess.VCAdmin, new string[0]).Run();
 
             MetricsController.LogItem("Area1", "Function1", "Action1", null, "key1");
             MarkedCaller.Log();

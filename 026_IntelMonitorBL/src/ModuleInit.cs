@@ -22,7 +22,7 @@ namespace IntelMonitorBL
             IsPublished = false;
             // The service is hosted only inside the background agent; other processes reach it
             // through the proxy instead of opening their own host.
-            if (AppCore.HostProcess == VCHostProcess.Agent)
+            if (AppCore.HostProcess == VCHostProcess.VCAgentServer)
             {
                 WCF.IntelHost host = new WCF.IntelHost();
                 // Open runs before registration, so if it throws, the host is never registered

@@ -55,7 +55,7 @@ namespace OneClickCareBL
                 t.Start();            
             }
             
-            if (AppCore.HostProcess == VCHostProcess.VCAgent)
+            if (AppCore.HostProcess == VCHostProcess.VCAgentServer)
             {
                 Thread t = new Thread(new ThreadStart(this.StartVCAgentTaskHost));
                 t.IsBackground = true;

@@ -23,6 +23,8 @@ namespace VCSystemTray
     using Microsoft.Win32;
 
     using MiteVel.Utilities;
+    using MiteVel.Utilities.KeyUtilities;
+    using MiteVel.Utilities.VCUtilities;
 
     using WelbeLio.App;
     using WelbeLio.CrossProcessCommunication;
@@ -290,11 +292,14 @@ namespace VCSystemTray
         private static void SignalHostReady(PluginLoadXME obj)
         {
             // A named manual-reset event lets other processes learn by name that plugin loading
-            // has finished, and it stays signalled once set. It is created on every PluginLoadXME
-            // received. The static field keeps a handle referenced, so the named event stays open
-            // while this process runs.
-            eventHandleNet = new EventWaitHandle(false, EventResetMode.ManualReset, "vcsystemtraystateevent");
-            eventHandleNet.Set();
+            // has finished, and it stays signalled once set. Only the last PluginLoadXME, with
+            // both flags, sets it. The static field keeps a handle referenced, so the named event
+            // stays open while this process runs.
+            if (obj.InitializedEvent && obj.LoadEvent)
+            {
+                eventHandleNet = new EventWaitHandle(false, EventResetMode.ManualReset, "vcsystemtraystateevent");
+                eventHandleNet.Set();
+            }
         }
 
         /// <summary>
@@ -595,7 +600,7 @@ namespace VCSystemTray
             catch (Exception ex)
             {
                 ILogger logger = AppCore.ApplicationService.GetInstanceOf<ILogger>();
-                logger.Log("Failed to start VCSystemTray with Self Update check: " + ex.Message, Category.Exception, Priority.High);
+                logger.Log("Failed to start norlalia.exe to display the EULA: " + ex.Message, Category.Exception, Priority.High);
             }
         }
 

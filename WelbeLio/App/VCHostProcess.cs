@@ -11,8 +11,6 @@ namespace WelbeLio.App
         NorlaLia,
         VCSystemTray,
         VCAgentServer,
-        VCAgent,
-        Agent,
         VCAdmin,
         VCService64Bit,
         VCBackground,
