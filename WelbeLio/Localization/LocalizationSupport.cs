@@ -6,7 +6,8 @@ using System.IO;
 namespace WelbeLio.Localization
 {
     /// <summary>
-    /// The installed language folders: &lt;program folder&gt;langregion\&lt;region&gt;\&lt;culture&gt;.
+    /// The installed language folders: &lt;program folder&gt;langregion\&lt;region&gt;\&lt;culture&gt;, in
+    /// the form the callers' lists of allowed paths have.
     /// The region is the folder named after the machine's country, else Default; the culture is
     /// the UI culture where the region has a folder for it, else en-US.
     /// </summary>
@@ -18,7 +19,7 @@ namespace WelbeLio.Localization
 
         private static string LangRegionFolder
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "langregion"); }
+            get { return AppDomain.CurrentDomain.BaseDirectory + "langregion"; }
         }
 
         public string GetCurrentRegion()
@@ -26,7 +27,7 @@ namespace WelbeLio.Localization
             try
             {
                 string country = RegionInfo.CurrentRegion.TwoLetterISORegionName;
-                if (!string.IsNullOrEmpty(country) && Directory.Exists(Path.Combine(LangRegionFolder, country)))
+                if (!string.IsNullOrEmpty(country) && Directory.Exists(LangRegionFolder + "\\" + country))
                 {
                     return country;
                 }
@@ -40,7 +41,7 @@ namespace WelbeLio.Localization
         public string GetCurrentCultureName()
         {
             string culture = CultureInfo.CurrentUICulture.Name;
-            if (!string.IsNullOrEmpty(culture) && Directory.Exists(Path.Combine(this.GetRegionFolder(), culture)))
+            if (!string.IsNullOrEmpty(culture) && Directory.Exists(this.GetRegionFolder() + "\\" + culture))
             {
                 return culture;
             }
@@ -49,12 +50,12 @@ namespace WelbeLio.Localization
 
         public string GetLangPath()
         {
-            return Path.Combine(this.GetRegionFolder(), this.GetCurrentCultureName());
+            return this.GetRegionFolder() + "\\" + this.GetCurrentCultureName();
         }
 
         public string GetRegionFolder()
         {
-            return Path.Combine(LangRegionFolder, this.GetCurrentRegion());
+            return LangRegionFolder + "\\" + this.GetCurrentRegion();
         }
     }
 }
