@@ -10,6 +10,8 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 
 using MiteVel.Utilities;
+using KeyUtilities = MiteVel.Utilities.KeyUtilities;
+using ZalvaTec.KnownPath;
 
 using WelbeLio.Localization;
 
@@ -109,7 +111,7 @@ namespace ChangeConfigSetting
 
                 //Copy Features.xml to folder "C:\ProgramData\Sony Corporation\PELVOVAN Care"
                 ILocalizationSupport langSupport = new LocalizationSupport();
-                String filePathRegion = Path.Combine(langSupport.GetLangPath(), "features.xml");
+                String filePathRegion = langSupport.GetLangPath() + @"\features.xml";
                 string fileDefault = @"C:\Program Files\Sony\PELVOVAN Care\langregion\Default\en-US\features.xml";
 
                 // On a match fileDefault is replaced by the list entry, which equals

@@ -1,0 +1,75 @@
+// Stand-in for the platform's schtasks.exe (Windows Task Scheduler command line), with only the
+// commands the product runs: /end, /change /disable and /delete, each on one task named by /TN.
+// The tasks are kept in the task store shared with the TaskScheduler.dll stand-in
+// (stubs/TaskScheduler): a text file named by the TASK_STORE environment variable, one task a
+// line, "<task path>|<state>", states Ready, Running and Disabled.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace schtasks
+{
+    class Program
+    {
+        static int Main(string[] args)
+        {
+            string command = args.Length > 0 ? args[0].ToLowerInvariant() : string.Empty;
+            int nameIndex = Array.FindIndex(args, a => a.Equals("/TN", StringComparison.OrdinalIgnoreCase)) + 1;
+            if (nameIndex == 0 || nameIndex >= args.Length || (command != "/end" && command != "/change" && command != "/delete"))
+            {
+                Console.Error.WriteLine("ERROR: Invalid syntax.");
+                return 1;
+            }
+
+            string taskName = args[nameIndex];
+            string storePath = Environment.GetEnvironmentVariable("TASK_STORE");
+            List<string> tasks = !string.IsNullOrEmpty(storePath) && File.Exists(storePath)
+                ? File.ReadAllLines(storePath).ToList() : new List<string>();
+            int index = tasks.FindIndex(t => t.Split('|')[0].TrimStart('\\').Equals(taskName.TrimStart('\\'), StringComparison.OrdinalIgnoreCase));
+            if (index < 0)
+            {
+                Console.Error.WriteLine("ERROR: The system cannot find the file specified.");
+                return 1;
+            }
+
+            string path = tasks[index].Split('|')[0];
+            string state = tasks[index].Split('|').ElementAtOrDefault(1);
+            if (command == "/end")
+            {
+                if (state == "Running")
+                {
+                    tasks[index] = path + "|Ready";
+                }
+                Console.WriteLine("SUCCESS: The scheduled task \"{0}\" has been terminated successfully.", taskName);
+            }
+            else if (command == "/change")
+            {
+                if (!args.Any(a => a.Equals("/DISABLE", StringComparison.OrdinalIgnoreCase)))
+                {
+                    Console.Error.WriteLine("ERROR: Invalid syntax.");
+                    return 1;
+                }
+                tasks[index] = path + "|Disabled";
+                Console.WriteLine("SUCCESS: The parameters of scheduled task \"{0}\" have been changed.", taskName);
+            }
+            else
+            {
+                if (!args.Any(a => a.Equals("/F", StringComparison.OrdinalIgnoreCase)))
+                {
+                    Console.Write("WARNING: Are you sure you want to remove the task \"{0}\" (Y/N)? ", taskName);
+                    string answer = Console.ReadLine();
+                    if (answer == null || !answer.Trim().Equals("Y", StringComparison.OrdinalIgnoreCase))
+                    {
+                        return 0;
+                    }
+                }
+                tasks.RemoveAt(index);
+                Console.WriteLine("SUCCESS: The scheduled task \"{0}\" was successfully deleted.", taskName);
+            }
+
+            File.WriteAllLines(storePath, tasks);
+            return 0;
+        }
+    }
+}
