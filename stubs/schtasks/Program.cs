@@ -18,7 +18,7 @@ namespace schtasks
             int nameIndex = Array.FindIndex(args, a => a.Equals("/TN", StringComparison.OrdinalIgnoreCase)) + 1;
             if (nameIndex == 0 || nameIndex >= args.Length || (command != "/end" && command != "/change" && command != "/delete"))
             {
-                Console.Error.WriteLine("ERROR: Invalid syntax.");
+                Console.Error.WriteLine("schtasks stand-in: unknown arguments");
                 return 1;
             }
 
@@ -29,7 +29,7 @@ namespace schtasks
             int index = tasks.FindIndex(t => t.Split('|')[0].TrimStart('\\').Equals(taskName.TrimStart('\\'), StringComparison.OrdinalIgnoreCase));
             if (index < 0)
             {
-                Console.Error.WriteLine("ERROR: The system cannot find the file specified.");
+                Console.Error.WriteLine("schtasks stand-in: no such task");
                 return 1;
             }
 
@@ -41,23 +41,23 @@ namespace schtasks
                 {
                     tasks[index] = path + "|Ready";
                 }
-                Console.WriteLine("SUCCESS: The scheduled task \"{0}\" has been terminated successfully.", taskName);
+                Console.WriteLine("{0}: ended", taskName);
             }
             else if (command == "/change")
             {
                 if (!args.Any(a => a.Equals("/DISABLE", StringComparison.OrdinalIgnoreCase)))
                 {
-                    Console.Error.WriteLine("ERROR: Invalid syntax.");
+                    Console.Error.WriteLine("schtasks stand-in: unknown arguments");
                     return 1;
                 }
                 tasks[index] = path + "|Disabled";
-                Console.WriteLine("SUCCESS: The parameters of scheduled task \"{0}\" have been changed.", taskName);
+                Console.WriteLine("{0}: disabled", taskName);
             }
             else
             {
                 if (!args.Any(a => a.Equals("/F", StringComparison.OrdinalIgnoreCase)))
                 {
-                    Console.Write("WARNING: Are you sure you want to remove the task \"{0}\" (Y/N)? ", taskName);
+                    Console.Write("Delete {0} (Y/N)? ", taskName);
                     string answer = Console.ReadLine();
                     if (answer == null || !answer.Trim().Equals("Y", StringComparison.OrdinalIgnoreCase))
                     {
@@ -65,7 +65,7 @@ namespace schtasks
                     }
                 }
                 tasks.RemoveAt(index);
-                Console.WriteLine("SUCCESS: The scheduled task \"{0}\" was successfully deleted.", taskName);
+                Console.WriteLine("{0}: deleted", taskName);
             }
 
             File.WriteAllLines(storePath, tasks);
