@@ -1,6 +1,7 @@
 using System;
 using System.Management;
 using VAIOKTToolkit.Utilities;
+using Utilities;
 
 namespace GalsaTec
 {

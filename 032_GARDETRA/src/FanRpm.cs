@@ -9,6 +9,7 @@ using System.Threading;
 
 using VAIOKTToolkit;
 using VAIOKTToolkit.Utilities;
+using SelbeNor;
 
 namespace GARDETRA
 {
@@ -83,7 +84,7 @@ namespace GARDETRA
 
                     //Get Folder path
                     _rawDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                "Sony Corporation\\VAIO Care\\VTData");
+                                "Sony Corporation\\PELVOVAN Care\\VTData");
                     _aggrDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                                         "Sony Corporation\\VAIO Care\\KTData");
                     List<WeeklyFileInfo> weeklyFileList = new List<WeeklyFileInfo>();

@@ -8,8 +8,8 @@ namespace VAIOKMonDisk
     /// every importer.
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [Export(typeof(VAIOTmToolkit.Plugins.IModuleInit))]
-    public class ModuleInit : VAIOTmToolkit.Plugins.IModuleInit
+    [Export(typeof(PELVOVANTmToolkit.Plugins.IModuleInit))]
+    public class ModuleInit : PELVOVANTmToolkit.Plugins.IModuleInit
     {
         public void Initialize(IntPtr mainWindowHandle)
         {
@@ -21,7 +21,7 @@ namespace VAIOKMonDisk
         /// </summary>
         public String ValidateModule(String validStr)
         {
-            VAIOTmToolkit.Utility.AntiTamper tampering = new VAIOTmToolkit.Utility.AntiTamper();
+            PELVOVANTmToolkit.Utility.AntiTamper tampering = new PELVOVANTmToolkit.Utility.AntiTamper();
             string encriptedString = tampering.Encrypt(validStr);
             return encriptedString;
         }

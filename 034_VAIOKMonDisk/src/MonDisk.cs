@@ -63,7 +63,7 @@ namespace VAIOKMonDisk
                         // The time of day is truncated so that week boundaries and the six-month
                         // expiry are measured from midnight UTC.
                         _utcToday = new DateTime(nowUTC.Year, nowUTC.Month, nowUTC.Day, 0, 0, 0);
-                        _rawDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sony Corporation\\VAIO Care\\VTData");
+                        _rawDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sony Corporation\\PELVOVAN Care\\VTData");
                         _aggrDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sony Corporation\\VAIO Care\\KTData");
 
                         List<WeeklyFileInfo> weeklyFileList = new List<WeeklyFileInfo>();

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
-using VAIOTmToolkit.Plugins;
-using VAIOTmToolkit.Utility;
+using PELVOVANTmToolkit.Plugins;
+using PELVOVANTmToolkit.Utility;
 using VAIOKTToolkit;
 
 namespace VAIOKMonNetwork

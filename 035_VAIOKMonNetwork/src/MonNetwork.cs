@@ -81,7 +81,7 @@ namespace VAIOKMonNetwork
                     // Set file storage
                     _rawDataFolder = Path.Combine(
                         System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),
-                        "Sony Corporation\\VAIO Care\\VTData");
+                        "Sony Corporation\\PELVOVAN Care\\VTData");
 
                     _aggrDataFolder = Path.Combine(Environment.GetFolderPath(
                         Environment.SpecialFolder.CommonApplicationData),

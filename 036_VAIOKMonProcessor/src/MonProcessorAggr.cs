@@ -115,7 +115,7 @@ namespace VAIOKMonProcessor
                             this._utcToday = new DateTime(offsetUtc.Year, offsetUtc.Month, offsetUtc.Day, 0, 0, 0);
                             this._rawDataFolder = Path.Combine(
                                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                @"Sony Corporation\VAIO Care\VTData");
+                                @"Sony Corporation\PELVOVAN Care\VTData");
                             this._aggrDataFolder = Path.Combine(
                                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                 @"Sony Corporation\VAIO Care\KTData");

@@ -144,8 +144,8 @@ namespace VelteDor
                         // next run picks them up.
                         while (curIndex < bootInfo.Count && startTime.CompareTo(upDateTime) <= 0)
                         {
-                            // curIndex only moves when a later record stops the scan. recordNum
-                            // keeps the highest number seen across all days.
+                            // curIndex moves past every record taken, so no day takes a record
+                            // twice. recordNum keeps the highest number seen across all days.
                             GetEachDayRecord(bootInfo, startTime, ref curDayList, ref curIndex, ref recordNum);
                             LoadAndSubmittOutputData(curDayList);
                             startTime = startTime.AddDays(1);
@@ -212,6 +212,7 @@ namespace VelteDor
 
                     if (rcrdList[i].upTime.CompareTo(startTime) < 0)
                     {
+                        curIndex = i + 1;
                         totalCount += 1;
                         if (totalCount < (sStateReportMaxSize + 1))
                         {
@@ -636,7 +637,7 @@ namespace VelteDor
                         {
                             // An unexpected restart must come after the shutdown time. Otherwise
                             // the 6008 is dropped and the restart index does not move.
-                            if (dt6008.CompareTo(dt41) < 0)
+                            if (dt6008.CompareTo(dt41.ToUniversalTime()) < 0)
                             {
                                 sstate.LocalUpTime = dt41.ToLocalTime();
                                 sstate.upTime = dt41.ToUniversalTime();

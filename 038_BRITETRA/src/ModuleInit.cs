@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel.Composition;
 
-using VAIOTmToolkit.Plugins;
-using VAIOTmToolkit.Utility;
+using PELVOVANTmToolkit.Plugins;
+using PELVOVANTmToolkit.Utility;
 
 namespace BRITETRA
 {
@@ -36,7 +36,7 @@ namespace BRITETRA
         public string ValidateModule(string validStr)
         {
 
-            VAIOTmToolkit.Utility.AntiTamper antiT = new VAIOTmToolkit.Utility.AntiTamper();
+            PELVOVANTmToolkit.Utility.AntiTamper antiT = new PELVOVANTmToolkit.Utility.AntiTamper();
 
             string retVal = antiT.Encrypt(validStr);
 

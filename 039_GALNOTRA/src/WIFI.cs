@@ -34,11 +34,11 @@ namespace GALNOTRA
         private const string ACCESSPOINT_AGGRDATA_FILENAME = "WAPointAggr*.dat";
         private const string COMPLEX_ACCESSPOINT_AGGRDATA_FILENAME = "WAPointAggr*.dat1";
         private const string RSS_AGGRDATA_FILENAME = "WRssAggr.dat";
-        private const string COMPLEX_RSS_AGGRDATA_FILENAME = "WRssAggr.dat1";
+        private const string COMPLEX_RSS_AGGRDATA_FILENAME = "WRssAggr*.dat1";
         private const string CHANNEL2GHZ_AGGRDATA_FILENAME = "W2GHzAggr.dat";
-        private const string COMPLEX_CHANNEL2GHZ_AGGRDATA_FILENAME = "W2GHzAggr.dat1";
+        private const string COMPLEX_CHANNEL2GHZ_AGGRDATA_FILENAME = "W2GHzAggr*.dat1";
         private const string ERROR_AGGRDATA_FILE_NAME = "WErrorAggr.dat";
-        private const string COMPLEX_ERROR_AGGRDATA_FILE_NAME = "WErrorAggr.dat1";
+        private const string COMPLEX_ERROR_AGGRDATA_FILE_NAME = "WErrorAggr*.dat1";
         private const string APPLICATIONID = "VAIO Care K";
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace GALNOTRA
                         // six-month cutoff use a whole-day boundary.
                         this._utcToday = new DateTime( now.Year, now.Month, now.Day, 0, 0, 0 );
                                                     
-                        this._rawDataFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), @"Sony Corporation\VAIO Care\VTData" );
+                        this._rawDataFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), @"Sony Corporation\PELVOVAN Care\VTData" );
                         this._aggrDataFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), @"Sony Corporation\VAIO Care\KTData" );
 
                         List<WeeklyFileInfo> wstateWeeklyFileList = new List<WeeklyFileInfo>();

@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.ComponentModel.Composition;
-using VAIOTmToolkit.Plugins;
-using VAIOTmToolkit.Utility;
+using PELVOVANTmToolkit.Plugins;
+using PELVOVANTmToolkit.Utility;
 using System.Management;
-using VAIOTmToolkit.App;
+using PELVOVANTmToolkit.App;
 using System.Threading;
 namespace RenlaBex
 {
@@ -166,7 +166,6 @@ namespace RenlaBex
                             }
                             catch (IOException)
                             {
-                                i++;
                                 // Pause before retrying, giving whatever holds the file a chance
                                 // to release it.
                                 Thread.Sleep(150);

@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel.Composition;
-using VAIOTmToolkit.Plugins;
-using VAIOTmToolkit.App;
-using VAIOTmToolkit.PubSub;
-using VAIOTmToolkit.Utility;
+using PELVOVANTmToolkit.Plugins;
+using PELVOVANTmToolkit.App;
+using PELVOVANTmToolkit.PubSub;
+using PELVOVANTmToolkit.Utility;
 
 namespace RenlaBex
 {

@@ -201,6 +201,44 @@ namespace SelbeNor
         }
 
         /// <summary>
+        /// The fan's rated maximum speed, read as GetCPUFanRPM reads the speed (command 329,
+        /// support subcommand 0) with subcommand 1; -1 when it cannot be read.
+        /// </summary>
+        public int GetCPUFanRPMMax()
+        {
+            int iMax = -1;
+            if (true == m_bIntialed)
+            {
+                SuCDType SuCDTypeGetFanSupport = new SuCDType(0, 20, 329, 0);
+                SuCDType SuCDTypeGetFanMax = new SuCDType(0, 20, 329, 1);
+                byte[] byteOutput = new byte[20];
+                IntPtr pPointer = Marshal.AllocHGlobal(byteOutput.Length);
+                Marshal.Copy(byteOutput, 0, pPointer, byteOutput.Length);
+                if (m_SuIsSupportedFunction(ref SuCDTypeGetFanSupport)
+                    && m_SuCallDriver(ref SuCDTypeGetFanSupport, pPointer) && Marshal.ReadByte(pPointer) > 0)
+                {
+                    Marshal.Copy(byteOutput, 0, pPointer, byteOutput.Length);
+                    if (m_SuCallDriver(ref SuCDTypeGetFanMax, pPointer))
+                    {
+                        iMax = 100 * Marshal.ReadByte(pPointer);
+                    }
+                }
+                Marshal.FreeHGlobal(pPointer);
+            }
+            return iMax;
+        }
+
+        /// <summary>
+        /// Binds another export of the loaded library, for wrappers that call more of it; null when
+        /// the library is not loaded or lacks the export.
+        /// </summary>
+        protected T GetExport<T>(string procName) where T : class
+        {
+            IntPtr ptrProc = IntPtr.Zero == m_DllModule ? IntPtr.Zero : GetProcAddress(m_DllModule, procName);
+            return IntPtr.Zero == ptrProc ? null : Marshal.GetDelegateForFunctionPointer(ptrProc, typeof(T)) as T;
+        }
+
+        /// <summary>
         /// Detach runs before FreeLibrary because the delegates point into the module. Clearing the
         /// delegates makes later calls fail their null checks.
         /// </summary>

@@ -154,7 +154,6 @@ namespace SelbeNor
 	                        }
 	                        catch (IOException)
 	                        {
-	                            loop++;
 	                            Thread.Sleep(150);
 	                        }
 	                        catch (Exception)

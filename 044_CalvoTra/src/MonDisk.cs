@@ -235,8 +235,7 @@ namespace CalvoTra
                             existLog = true;
                         }
 
-                        // Up to four write attempts are intended, but the IOException branch also
-                        // increments i, so at most two attempts happen, 150 ms apart.
+                        // Up to four write attempts, 150 ms apart.
                         for (var i = 1; i < 5; i++)
                         {
                             try
@@ -285,7 +284,6 @@ namespace CalvoTra
                             }
                             catch (IOException)
                             {
-                                i++;
                                 Thread.Sleep(150);
                             }
                             catch (Exception)
@@ -549,19 +547,18 @@ namespace CalvoTra
                             if (matchStr.Equals(pnpDID))
                             {
                                 // The vendor and product IDs are read from the entry just before
-                                // the matching one; a match at index 0 or 1 gives an index of 0 or
-                                // less and is never used.
+                                // the matching one; a match at index 0 has none before it.
                                 affectdNumber = i - 1;
                                 break;
                             }
                         }
 
-                        if (affectdNumber > 0)
+                        if (affectdNumber >= 0)
                         {
                             string vid = string.Empty;
                             string pid = string.Empty;
 
-                            this.GetMatchString(this._usbList[affectdNumber].GetPropertyValue("Dependent").ToString(), ".*VID_(.*)&.*", ref vid);
+                            this.GetMatchString(this._usbList[affectdNumber].GetPropertyValue("Dependent").ToString(), ".*VID_(.*?)&.*", ref vid);
                             this.GetMatchString(this._usbList[affectdNumber].GetPropertyValue("Dependent").ToString(), ".*PID_(.*)\\\\\\\\.*", ref pid);
 
                             diskEntity.VID = vid;

@@ -185,7 +185,6 @@ namespace CyvaVel
 							}
 							catch (IOException)
 							{
-								count++;
 								Thread.Sleep(150);
 							}
 							catch (Exception)

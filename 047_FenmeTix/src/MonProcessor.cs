@@ -138,8 +138,7 @@ using System.Threading;
                             fileExist = true;
                         }
 
-                        // An IOException adds 1 to i on top of the loop step, so only i = 1 and 3
-                        // run: at most two attempts, 150 ms apart.
+                        // On an IOException, up to four attempts, 150 ms apart.
                         for (int i = 1; i < 5; i++)
                         {
                             try
@@ -175,7 +174,6 @@ using System.Threading;
                             }
                             catch (System.IO.IOException)
                             {
-                                i += 1;
                                 Thread.Sleep(150);
                             }
                             catch (System.Exception)
