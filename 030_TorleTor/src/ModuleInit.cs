@@ -47,9 +47,9 @@ namespace TorleTor
 
             // Subscribe to WM_Message.
             CrossModuleCommunication<PluginLoadXME>.Subscribe(SignalPluginsLoaded,
-                               DispatchThread.MainUIThread);
+                               DispatchThread.UIThread);
             CrossModuleCommunication<EventPublishXME>.Subscribe(ReveiveSystemevent,
-                               DispatchThread.MainUIThread);
+                               DispatchThread.UIThread);
             
             // Passes the registered message id to the host so it is forwarded as a system event
             // that the handler below can match.

@@ -30,8 +30,8 @@ namespace CalvoTra
             // Mark as initialized to ensure we are only initialized once
             this.IsInitialized = true;
 
-            CrossModuleCommunication<PluginLoadXME>.Subscribe(SignalPluginsLoaded, DispatchThread.MainThread);
-            CrossModuleCommunication<EventPublishXME>.Subscribe(ReveiveSystemevent, DispatchThread.MainThread);
+            CrossModuleCommunication<PluginLoadXME>.Subscribe(SignalPluginsLoaded, DispatchThread.UIThread);
+            CrossModuleCommunication<EventPublishXME>.Subscribe(ReveiveSystemevent, DispatchThread.UIThread);
 
             // Registers the time-change message so it is forwarded as a system event to
             // ReveiveSystemevent.

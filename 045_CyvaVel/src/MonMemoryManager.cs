@@ -342,8 +342,8 @@ namespace CyvaVel
 		{
 			IsInitialized = true;
 
-			CrossModuleCommunication<PluginLoadXME>.Subscribe(SignalPluginsLoaded, DispatchThread.BACKGROUND);
-			CrossModuleCommunication<EventPublishXME>.Subscribe(ReveiveSystemevent, DispatchThread.BACKGROUND);
+			CrossModuleCommunication<PluginLoadXME>.Subscribe(SignalPluginsLoaded, DispatchThread.BackgroundExecute);
+			CrossModuleCommunication<EventPublishXME>.Subscribe(ReveiveSystemevent, DispatchThread.BackgroundExecute);
 
 			// Registers WM_TIMECHANGE so that clock changes reach ReveiveSystemevent as system
 			// events.

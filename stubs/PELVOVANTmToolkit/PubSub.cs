@@ -13,9 +13,8 @@ namespace PELVOVANTmToolkit.PubSub
     /// </summary>
     public enum DispatchThread
     {
-        MainThread,
-        MainUIThread = MainThread,
-        BACKGROUND
+        UIThread,
+        BackgroundExecute
     }
 
     /// <summary>Sent by the host once the plug-ins are loaded and initialized.</summary>
@@ -42,7 +41,7 @@ namespace PELVOVANTmToolkit.PubSub
 
         public static void Subscribe(Action<T> handler)
         {
-            Subscribe(handler, DispatchThread.MainThread);
+            Subscribe(handler, DispatchThread.UIThread);
         }
 
         public static void Subscribe(Action<T> handler, DispatchThread thread)
@@ -76,7 +75,7 @@ namespace PELVOVANTmToolkit.PubSub
                         TmLog.Write(typeof(T).Name + " handler failed: " + e.Message);
                     }
                 };
-                if (handler.Value == DispatchThread.BACKGROUND)
+                if (handler.Value == DispatchThread.BackgroundExecute)
                 {
                     ThreadPool.QueueUserWorkItem(deliver);
                 }
