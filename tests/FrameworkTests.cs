@@ -140,11 +140,11 @@ namespace Client.Tests
         [Fact]
         public void AskCollectsOneAnswerFromEachPlugin()
         {
-            CrossModuleCommunication<QueryConfigSettingXME>.Ask(new QueryConfigSettingXME(), replies => Assert.Empty(replies));
-            CrossModuleCommunication<QueryConfigSettingXME>.SubscribeForQuery("LaunchBrowserBL", q => q.EventTarget == "UsePayAsYouGo");
+            CrossModuleCommunication<QueryLoadContactsInfoXME>.Ask(new QueryLoadContactsInfoXME(), replies => Assert.Empty(replies));
+            CrossModuleCommunication<QueryLoadContactsInfoXME>.SubscribeForQuery("ContactAndSupport", q => q.EventTarget == "ContactAndSupport");
             CrossModuleCallbackData[] answers = null;
-            CrossModuleCommunication<QueryConfigSettingXME>.Ask(new QueryConfigSettingXME { EventTarget = "UsePayAsYouGo" }, replies => answers = replies);
-            Assert.Equal("LaunchBrowserBL", answers.Single().PluginName);
+            CrossModuleCommunication<QueryLoadContactsInfoXME>.Ask(new QueryLoadContactsInfoXME { EventTarget = "ContactAndSupport" }, replies => answers = replies);
+            Assert.Equal("ContactAndSupport", answers.Single().PluginName);
             Assert.Equal(true, answers.Single().PluginReply);
         }
 

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Xml;
 using MiteVel.Utilities;
 using MiteVel.Utilities.VCUtilities;
+using VCUtilities = MiteVel.Utilities.VCUtilities;
 using WelbeLio.APIs;
 using WelbeLio.App;
 using WelbeLio.Localization;

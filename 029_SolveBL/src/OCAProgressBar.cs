@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Shell;
-using WelbeLio.Customizability;
 using WelbeLio.ProgressBar;
 using WelbeLio.App;
-using VAIO.SecurityFramework;
 using System.Windows;
 
 namespace SolveBL

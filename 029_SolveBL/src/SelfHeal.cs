@@ -1,6 +1,5 @@
 using SolveAPI;
 using System.ComponentModel.Composition;
-using UpdateCheckAPI;
 using System.Windows;
 
 namespace SolveBL

@@ -1,0 +1,46 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UpdateCheckAPI;
+using WelbeLio.APIs;
+using WelbeLio.App;
+using Xunit;
+
+namespace Client.Tests
+{
+    [Collection("Framework")]
+    public class LaunchBrowserTests
+    {
+        public LaunchBrowserTests()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        [Fact]
+        public void PageOpensThroughTheShellOnlyWhenTheConnectionAllows()
+        {
+            Features.Write("LaunchBrowser");
+            new HostBootstrapper(VCHostProcess.Update, new string[0]).Run();
+            ILaunchBrowser browser = AppCore.ApplicationService.GetInstanceOf<ILaunchBrowser>();
+
+            // Without dialogs: online on a connection that is not dial-up, or refused.
+            bool allowed = CUpdateEnvironmentCheck.IsInternetAvailable() && !CUpdateEnvironmentCheck.IsInternetTypeDUN();
+            Assert.Equal(allowed, browser.IsConnectionAllowed(false, false));
+            if (!allowed)
+            {
+                return;
+            }
+            // The shell opens what it is handed; this page is a program that records its opening.
+            string opened = Path.Combine(TestEnvironment.ProgramData, "opened.txt");
+            string page = Path.Combine(TestEnvironment.ProgramData, "page.sh");
+            File.WriteAllText(page, "#!/bin/sh\necho opened > '" + opened + "'\n");
+            Process.Start("chmod", "+x " + page).WaitForExit();
+            browser.LaunchBrowser(page);
+            for (int i = 0; i < 50 && !File.Exists(opened); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(File.Exists(opened));
+        }
+    }
+}
