@@ -386,9 +386,8 @@ namespace IntelMonitorBL
                                          currentdate.Day, currentdate.Hour,
                                          currentdate.Minute, currentdate.Second);
                 VCCommonFunc.SetRegistryValue("FirstBoot", bootTime);
-                // The value just written to the registry is not reused; the in-memory time string
-                // is parsed below instead.
-                localBootTime = _currentDateTime.ToString();
+                // The value just written is parsed below, as on later runs.
+                localBootTime = bootTime;
             }
 
             // If parsing fails, currentBootTime stays at DateTime.MinValue, which the shutdown
@@ -698,6 +697,16 @@ namespace IntelMonitorBL
                     VCCommonFunc.SetRegistryValue("summarizeDate", date);
                 }
             }
+        }
+
+        /// <summary>
+        /// Starts or stops the performance data collector.
+        /// </summary>
+        /// <param name="on">True to start it, false to stop it</param>
+        /// <returns>True when the collector is on or off as asked</returns>
+        public bool ToggleCollector(bool on)
+        {
+            return global::IntelMonitor.IntelMonitor.ToggleCollector(on);
         }
         #endregion
 
@@ -1723,8 +1732,8 @@ namespace IntelMonitorBL
         }
 
         /// <summary>
-        /// Expects "yyyy/MM/dd"; the full date-time string from FormattedDateTime may not match it,
-        /// in which case null is returned and the caller resets the value.
+        /// Expects "yyyy/MM/dd", the shape FormattedDateTime stores; any other value gives null and
+        /// the caller resets it.
         /// </summary>
         private DateTime? GetRegistryDate(string key)
         {
@@ -1754,9 +1763,9 @@ namespace IntelMonitorBL
         {
             try
             {
-                // The work runs in process only in the MetroOCC host; other hosts forward the call
-                // to the agent service over WCF.
-                if (AppCore.HostProcess == VCHostProcess.MetroOCC)
+                // The work runs in process only in the agent host, where the Intel service is
+                // hosted; other hosts forward the call to the agent service over WCF.
+                if (AppCore.HostProcess == VCHostProcess.VCAgentServer)
                 {
                     // The given time replaces the one captured at construction, so all windows and
                     // stored dates below use it; the cached formatted date keeps its first value.

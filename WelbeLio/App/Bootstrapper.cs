@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using WelbeLio.ConfigurationManager;
 using WelbeLio.Localization;
 using WelbeLio.Logger;
 using WelbeLio.Metrics;
@@ -30,7 +31,7 @@ namespace WelbeLio.App
         protected Bootstrapper(string[] commandLineArguments)
         {
             this.CommandLineArguments = commandLineArguments ?? new string[0];
-            this.aggregateCatalog = new AggregateCatalog(new TypeCatalog(typeof(FileLogger), typeof(LocalizationService), typeof(LocalizationSupport), typeof(MetricsLog)));
+            this.aggregateCatalog = new AggregateCatalog(new TypeCatalog(typeof(FileLogger), typeof(LocalizationService), typeof(LocalizationSupport), typeof(MetricsLog), typeof(ConfigurationMgr)));
             this.Container = new CompositionContainer(this.aggregateCatalog);
             this.Container.ComposeExportedValue(new KnownPathManager());
             AppCore.ApplicationService = new ApplicationService(this.Container);
