@@ -4,18 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using MiteVel.Utilities.KeyUtilities;
 using MiteVel.Utilities.VCUtilities;
-using WelbeLio.Utility;
 using WelbeLio.APIs;
-using WelbeLio.Check;
-using WelbeLio.Check.CheckObjects;
-using WelbeLio.InternalUtilityServices;
-using WelbeLio.APIs.CheckHardware;
 using WelbeLio.App;
 using WelbeLio.HighPrivilegeCommonFunc;
 using Microsoft.Win32;
 using System.Management;
 using System.Threading;
-using WelbeLio.Schedule;
 
 namespace CollectPOTDataBL
 {
@@ -118,7 +112,7 @@ namespace CollectPOTDataBL
            RegistryKey key = null;
            try
            {
-               key = Registry.LocalMachine.OpenSubKey("Software\\Sony Corporation\\VAIO Care");
+               key = Registry.LocalMachine.OpenSubKey("Software\\Sony Corporation\\PELVOVAN Care");
                if (key != null)
                {
                    // A value that is missing, empty or not a string counts as absent.

@@ -1,4 +1,5 @@
 using WelbeLio;
+using StateManager = WelbeLio.StateManager;
 using System.ServiceModel;
 using MiteVel.Utilities.VCUtilities;
 using System.Diagnostics;

@@ -2,12 +2,14 @@ using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using WelbeLio.AuditMode;
 using WelbeLio.ConfigurationManager;
 using WelbeLio.Localization;
 using WelbeLio.Logger;
 using WelbeLio.Metrics;
 using WelbeLio.Plugins;
 using WelbeLio.PubSub;
+using WelbeLio.UserAccountCheck;
 using ZalvaTec.KnownPath;
 
 namespace WelbeLio.App
@@ -31,7 +33,8 @@ namespace WelbeLio.App
         protected Bootstrapper(string[] commandLineArguments)
         {
             this.CommandLineArguments = commandLineArguments ?? new string[0];
-            this.aggregateCatalog = new AggregateCatalog(new TypeCatalog(typeof(FileLogger), typeof(LocalizationService), typeof(LocalizationSupport), typeof(MetricsLog), typeof(ConfigurationMgr)));
+            this.aggregateCatalog = new AggregateCatalog(new TypeCatalog(typeof(FileLogger), typeof(LocalizationService), typeof(LocalizationSupport), typeof(MetricsLog), typeof(ConfigurationMgr),
+                typeof(ConfigManager), typeof(AuditModeService), typeof(UserAccountService)));
             this.Container = new CompositionContainer(this.aggregateCatalog);
             this.Container.ComposeExportedValue(new KnownPathManager());
             AppCore.ApplicationService = new ApplicationService(this.Container);

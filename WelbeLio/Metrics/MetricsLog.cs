@@ -38,6 +38,18 @@ namespace WelbeLio.Metrics
                 {
                     item.Add(new XElement("Key", key));
                 }
+                if (!string.IsNullOrEmpty(baseEntry.NewApplicationID))
+                {
+                    item.Add(new XAttribute("NewApplicationID", baseEntry.NewApplicationID));
+                }
+                if (baseEntry.StartTicks != 0 || baseEntry.EndTicks != 0 || baseEntry.Value != 0)
+                {
+                    item.Add(new XAttribute("AggregationType", baseEntry.AggregationType),
+                        new XAttribute("StartTicks", baseEntry.StartTicks),
+                        new XAttribute("EndTicks", baseEntry.EndTicks),
+                        new XAttribute("ResolutionInSeconds", baseEntry.ResolutionInSeconds),
+                        new XAttribute("Value", baseEntry.Value));
+                }
                 if (baseEntry.Exception != null)
                 {
                     item.Add(new XElement("Exception", baseEntry.Exception.Message));

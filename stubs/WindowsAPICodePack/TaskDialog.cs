@@ -19,6 +19,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     [Flags]
     public enum TaskDialogStandardButtons
     {
+        Ok = 0x0001,
         Yes = 0x0002,
         No = 0x0004
     }
@@ -62,6 +63,38 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public event EventHandler Click;
     }
 
+    /// <summary>
+    /// A command link: a button shown as a link with its text.
+    /// </summary>
+    public class TaskDialogCommandLink : TaskDialogButton
+    {
+        public TaskDialogCommandLink(string name, string text)
+            : base(name, text)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Raised as the dialog closes, with the result it closes with.
+    /// </summary>
+    public class TaskDialogClosingEventArgs : System.ComponentModel.CancelEventArgs
+    {
+        public TaskDialogResult TaskDialogResult { get; set; }
+    }
+
+    /// <summary>
+    /// Raised when the user clicks a link of the dialog's text; LinkText is its href.
+    /// </summary>
+    public class TaskDialogHyperlinkClickedEventArgs : EventArgs
+    {
+        public TaskDialogHyperlinkClickedEventArgs(string linkText)
+        {
+            LinkText = linkText;
+        }
+
+        public string LinkText { get; private set; }
+    }
+
     public class TaskDialog
     {
         private readonly Collection<TaskDialogControl> _controls = new Collection<TaskDialogControl>();
@@ -92,12 +125,34 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         /// </summary>
         public bool? FooterCheckBoxChecked { get; set; }
 
+        public bool Cancelable { get; set; }
+
+        public bool HyperlinksEnabled { get; set; }
+
+        public event EventHandler<TaskDialogClosingEventArgs> Closing;
+
+        public event EventHandler<TaskDialogHyperlinkClickedEventArgs> HyperlinkClick;
+
         /// <summary>
-        /// Shows the dialog and returns how the user ended it: here always closed, so Cancel.
+        /// Shows the dialog and returns how the user ended it: here always closed, so Closing is
+        /// raised with Cancel and Cancel returned.
         /// </summary>
         public TaskDialogResult Show()
         {
+            EventHandler<TaskDialogClosingEventArgs> closing = Closing;
+            if (closing != null)
+            {
+                closing(this, new TaskDialogClosingEventArgs { TaskDialogResult = TaskDialogResult.Cancel });
+            }
             return TaskDialogResult.Cancel;
+        }
+
+        /// <summary>
+        /// Ends the dialog being shown. No dialog stays open here, so there is none to end.
+        /// </summary>
+        public void Close()
+        {
+            Close(TaskDialogResult.Cancel);
         }
 
         /// <summary>

@@ -1,0 +1,41 @@
+using System.ComponentModel.Composition;
+using System.IO;
+using System.Xml;
+using MiteVel.Utilities.KeyUtilities;
+using WelbeLio.Localization;
+
+namespace WelbeLio
+{
+    /// <summary>
+    /// The plug-ins' settings in features.xml: Plugin/ConfigOptions/Option elements.
+    /// </summary>
+    public interface IConfigManager
+    {
+        /// <summary>
+        /// The Value of the option key of the plug-in section, or defaultValue when it has none.
+        /// </summary>
+        string GetConfig(string section, string key, string defaultValue);
+    }
+
+    /// <summary>
+    /// Reads the options from the encrypted features.xml of the current language folder, as
+    /// FeaturesLoader reads the plug-in list.
+    /// </summary>
+    [Export(typeof(IConfigManager))]
+    public class ConfigManager : IConfigManager
+    {
+        public string GetConfig(string section, string key, string defaultValue)
+        {
+            string featuresPath = Path.Combine(new LocalizationSupport().GetLangPath(), "features.xml");
+            string features = null;
+            if (!File.Exists(featuresPath) || !Aes.DecryptFileToString(featuresPath, ref features))
+            {
+                return defaultValue;
+            }
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(features);
+            XmlElement option = document.DocumentElement.SelectSingleNode(string.Format("Plugin[@Name='{0}']/ConfigOptions/Option[@Name='{1}']", section, key)) as XmlElement;
+            return option != null && option.HasAttribute("Value") ? option.GetAttribute("Value") : defaultValue;
+        }
+    }
+}
