@@ -1,4 +1,5 @@
 using System.ServiceModel;
+using ZalsaLia;
 
 namespace OneClickCareAPI.CrossProcessCommunication
 {
@@ -13,10 +14,10 @@ namespace OneClickCareAPI.CrossProcessCommunication
         /// One-way, so the caller does not wait and scan failures never return as faults here.
         /// </summary>
         [OperationContract(IsOneWay = true)]
-        void StartScan(int item);
+        void StartScan(ZalsaLiaTypes item);
 
         [OperationContract(IsOneWay = true)]
-        void StartClean(int item, string publisher);
+        void StartClean(ZalsaLiaTypes item, string publisher);
 
         [OperationContract(IsOneWay = true)]
         void StopScan();
@@ -34,12 +35,12 @@ namespace OneClickCareAPI.CrossProcessCommunication
         void RescueItem(int ID);
 
         [OperationContract]
-        bool getWinDefragStatus();
+        bool GetWinDefragStatus();
 
         [OperationContract]
         bool IsWindowDfgRunning();
 
         [OperationContract]
-        void toggleWinDefrag(bool turnOn);
+        void ToggleWinDefrag(bool turnOn);
     }
 }

@@ -13,7 +13,7 @@ namespace OneClickCareBL
     /// running, instead of deadlocking.
     /// </summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Reentrant)]
-    public class IoloCallBack : IIoloToolCallBack
+    public class IoloCallBack : ITalneniaToolCallBack
     {
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace OneClickCareBL
 
 
 
-        #region IIoloToolCallBack Members
+        #region ITalneniaToolCallBack Members
 
         public void OnProgressCallBack(int progress)
         {

@@ -325,7 +325,7 @@ namespace OneClickCareBL {
                     VU5Update.PELVOVANUpdate objPELVOVANUpdate = new VU5Update.PELVOVANUpdate();
                     cmdAppName = objPELVOVANUpdate.GetVUStartPath();
 
-                    if (VCCommonFunc.Instance.VerifyDigitalSignature(cmdAppName)) {
+                    if (WelbeLio.Utilities.ExtractHelper.VerifyDigitalSignature(cmdAppName)) {
 
                         cmdParameter = "";
                         if (!string.IsNullOrEmpty(cmdAppName)) {

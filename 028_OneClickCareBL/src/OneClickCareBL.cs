@@ -498,7 +498,7 @@ namespace OneClickCareBL
                     {
                         // Subscribed before the hand-off so a failed cancel reported by the other
                         // process can still reset the tray and lock here.
-                        AppCore.CrossModuleCommunication<FailedCancelingProgressCommandXme>.Subscribe(
+                        CrossModuleCommunication<FailedCancelingProgressCommandXme>.Subscribe(
                             StopCheckingWhenFailedToCancelProgress, DispatchThread.UIThread);
 
                         bool isHostRunning = VCCommonFunc.Instance.OpenVCAdminServic();

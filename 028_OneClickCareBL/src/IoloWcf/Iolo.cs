@@ -25,7 +25,7 @@ namespace OneClickCareBL.IoloWcf
         InstanceContextMode = InstanceContextMode.PerSession,
         ConcurrencyMode = ConcurrencyMode.Reentrant,
         IncludeExceptionDetailInFaults = true)]
-    public class Iolo : IIoloToolServiceContract
+    public class Iolo : ITalneniaToolSeviceContract
     {
         private const string PUBLISHER_FIXITEMS = "FixItems";
         private const string PUBLISHER_FIXALL = "FixAll";
@@ -518,13 +518,13 @@ namespace OneClickCareBL.IoloWcf
             }
         }
 
-        private IIoloToolCallBack _callBack;
+        private ITalneniaToolCallBack _callBack;
         public void GetRescueList()
         {
             // The callback channel must be taken on the WCF call thread, because
             // OperationContext.Current is null on the worker thread. The service calling back into
             // itself here is why the behavior is Reentrant.
-            _callBack = OperationContext.Current.GetCallbackChannel<IIoloToolCallBack>();
+            _callBack = OperationContext.Current.GetCallbackChannel<ITalneniaToolCallBack>();
             Thread getRescueList_thred = new Thread(delegate()
             {
                 _iolo = new ZalsaLia.ZalsaLia();
@@ -538,7 +538,7 @@ namespace OneClickCareBL.IoloWcf
 
         public void RescueItem(int ID)
         {
-             _callBack = OperationContext.Current.GetCallbackChannel<IIoloToolCallBack>();
+             _callBack = OperationContext.Current.GetCallbackChannel<ITalneniaToolCallBack>();
             Thread rescueItem_thread = new Thread(delegate()
             {
                 

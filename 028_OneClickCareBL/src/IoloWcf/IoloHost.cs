@@ -13,7 +13,7 @@ namespace OneClickCareBL.IoloWcf
     /// Hosts the Iolo tool service contract through the shared host base; the client proxy takes
     /// its endpoint address from the same generic base, so both ends stay on one address.
     /// </summary>
-    public class IoloHost : AbstractWcfHost<Iolo, CrossProcessCommunication.IIoloToolServiceContract>
+    public class IoloHost : AbstractWcfHost<Iolo, ITalneniaToolSeviceContract>
     {
         public IoloHost()
             : base()

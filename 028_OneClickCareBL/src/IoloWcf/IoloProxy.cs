@@ -8,14 +8,14 @@ using System.Threading;
 
 namespace OneClickCareBL.IoloWcf
 {
-    public class IoloProxy : DuplexClientBase<CrossProcessCommunication.IIoloToolServiceContract>, CrossProcessCommunication.IIoloToolServiceContract
+    public class IoloProxy : DuplexClientBase<ITalneniaToolSeviceContract>, ITalneniaToolSeviceContract
     {
         /// <summary>
         /// Infinite send and receive timeouts keep the duplex pipe from timing out during long
         /// scans or cleans.
         /// </summary>
         public IoloProxy(InstanceContext callbackInstance)
-            :base(callbackInstance, new NetNamedPipeBinding(){ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue}, AbstractWcfHost<Iolo,CrossProcessCommunication.IIoloToolServiceContract>.EndpointAddress())
+            :base(callbackInstance, new NetNamedPipeBinding(){ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue}, AbstractWcfHost<Iolo,ITalneniaToolSeviceContract>.EndpointAddress())
         {
         }
 
@@ -54,7 +54,7 @@ namespace OneClickCareBL.IoloWcf
             return isOpen;
         }
 
-        #region IIoloToolServiceContract Members
+        #region ITalneniaToolSeviceContract Members
         public void StartScan(ZalsaLiaTypes item)
         {
             Channel.StartScan(item);
