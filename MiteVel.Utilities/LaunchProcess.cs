@@ -1,6 +1,4 @@
-using System;
-using System.Diagnostics;
-using System.IO;
+using MiteVel.Utilities.VCUtilities;
 
 namespace MiteVel.Utilities
 {
@@ -23,16 +21,7 @@ namespace MiteVel.Utilities
                 arguments = (arguments + " " + parameter).Trim();
             }
 
-            try
-            {
-                string agentPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VCAgentServer.exe");
-                Process.Start(new ProcessStartInfo(agentPath, arguments) { UseShellExecute = false });
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return VCCommonFunc.Instance.LaunchProgram(VCPathManager.VCProgramFilesPath + "VCAgentServer.exe", arguments, string.Empty);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.ComponentModel.Composition;
-using System.IO;
 using System.Xml;
-using MiteVel.Utilities.KeyUtilities;
-using WelbeLio.Localization;
+using WelbeLio.App;
 
 namespace WelbeLio
 {
@@ -18,22 +16,19 @@ namespace WelbeLio
     }
 
     /// <summary>
-    /// Reads the options from the encrypted features.xml of the current language folder, as
-    /// FeaturesLoader reads the plug-in list.
+    /// Reads the options from the encrypted features.xml of the current language folder, which
+    /// FeaturesLoader loads.
     /// </summary>
     [Export(typeof(IConfigManager))]
     public class ConfigManager : IConfigManager
     {
         public string GetConfig(string section, string key, string defaultValue)
         {
-            string featuresPath = Path.Combine(new LocalizationSupport().GetLangPath(), "features.xml");
-            string features = null;
-            if (!File.Exists(featuresPath) || !Aes.DecryptFileToString(featuresPath, ref features))
+            XmlDocument document = FeaturesLoader.LoadFeatures();
+            if (document == null)
             {
                 return defaultValue;
             }
-            XmlDocument document = new XmlDocument();
-            document.LoadXml(features);
             XmlElement option = document.DocumentElement.SelectSingleNode(string.Format("Plugin[@Name='{0}']/ConfigOptions/Option[@Name='{1}']", section, key)) as XmlElement;
             return option != null && option.HasAttribute("Value") ? option.GetAttribute("Value") : defaultValue;
         }

@@ -23,17 +23,18 @@ namespace Client.Tests
         private readonly string _root = Path.Combine(Path.GetTempPath(), "pot-" + Guid.NewGuid().ToString("N"));
         private readonly string _program;
         private readonly string _wmi;
-        private readonly string _timeRemain = VCPathManager.VCProgramDataPath + "TimeRemain.xml";
+        private readonly string _timeRemain;
 
         public CollectPOTDataTests()
         {
             TestEnvironment.Ensure();
+            _timeRemain = VCPathManager.VCProgramDataPath + "TimeRemain.xml";
             _program = Path.Combine(_root, "program");
             _wmi = Path.Combine(_root, "wmi");
             string language = Path.Combine(_program, "langregion", "Default", "en-US");
             Directory.CreateDirectory(language);
             Directory.CreateDirectory(_wmi);
-            foreach (string file in new[] { "VCService64Bit.exe", "WelbeLio.dll", "MiteVel.Utilities.dll", "ZalvaTec.KnownPath.dll", "System.Management.StandIn.dll",
+            foreach (string file in new[] { "VCService64Bit.exe", "WelbeLio.dll", "MiteVel.Utilities.dll", "ZalvaTec.KnownPath.dll", "ZalvaTec.KnownPath.dll.config", "libShell32.so", "System.Management.StandIn.dll",
                 "CollectPOTDataBL.dll", "MetricsControllerBL.dll", "MetricsControllerPL.dll" })
             {
                 File.Copy(Path.Combine(MonitoringHostFixture.ProductBin, file), Path.Combine(_program, file));

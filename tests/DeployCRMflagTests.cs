@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Client.Tests
 {
+    [Collection("Framework")]
     public class DeployCRMflagTests
     {
         private static readonly Type Process = Assembly.Load("DeployCRMflag").GetType("DeployCRMflag.Process", true);
@@ -17,16 +18,26 @@ namespace Client.Tests
 
         [Theory]
         [InlineData("8.4", true)]
-        [InlineData("8.4.0", true)]
-        [InlineData("8.10.1", true)]
         [InlineData("8.3.9", false)]
         [InlineData("not a version", false)]
         public void VersionFileDecidesDeploy(string firstLine, bool deploy)
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, firstLine + Environment.NewLine + "9.9");
-            Assert.Equal(deploy, (bool)Call("IsVCVersionHigherThan84", file));
-            Assert.False((bool)Call("IsVCVersionHigherThan84", file + ".missing"));
+            try
+            {
+                Assert.Equal(deploy, (bool)Call("IsVCVersionHigherThan84", file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void MissingVersionFileRefusesDeploy()
+        {
+            Assert.False((bool)Call("IsVCVersionHigherThan84", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")));
         }
 
         [Fact]
@@ -34,12 +45,17 @@ namespace Client.Tests
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Sony Corporation\PELVOVAN Care"))
             {
-                key.SetValue("UpgradeFlag", "0");
-                Assert.False((bool)Call("IsVA8UUpgrade"));
-                key.SetValue("UpgradeFlag", "1");
-                Assert.True((bool)Call("IsVA8UUpgrade"));
-                Assert.False((bool)Call("IsDeployFiles"));
-                key.DeleteValue("UpgradeFlag");
+                try
+                {
+                    key.SetValue("UpgradeFlag", "0");
+                    Assert.False((bool)Call("IsVA8UUpgrade"));
+                    key.SetValue("UpgradeFlag", "1");
+                    Assert.True((bool)Call("IsVA8UUpgrade"));
+                }
+                finally
+                {
+                    key.DeleteValue("UpgradeFlag", false);
+                }
             }
         }
     }

@@ -47,7 +47,8 @@ namespace Client.Tests
             Features.Write("MetricsController");
             string[] delivered = null;
             bool initialized = false;
-            Action<CommandLineParametersXME> onCommandLine = m => delivered = m.CommandLineParameters;
+            ManualResetEvent ran = new ManualResetEvent(false);
+            Action<CommandLineParametersXME> onCommandLine = m => { delivered = m.CommandLineParameters; ran.Set(); };
             Action<PluginLoadXME> onLoad = m => initialized |= m.InitializedEvent;
             CrossModuleCommunication<CommandLineParametersXME>.Subscribe(onCommandLine, DispatchThread.Publisher);
             CrossModuleCommunication<PluginLoadXME>.Subscribe(onLoad, DispatchThread.Publisher);
@@ -56,7 +57,9 @@ namespace Client.Tests
             try
             {
                 running.Start();
-                Assert.False(running.Join(1000));
+                // The command line is the last thing the host hands on; it then keeps running.
+                Assert.True(ran.WaitOne(30000));
+                Assert.False(running.Join(200));
                 Assert.Equal(VCHostProcess.VCAgentServer, AppCore.HostProcess);
                 IModuleInit module = AppCore.ApplicationService.GetInstanceOf<IModuleInit>();
                 Assert.Equal("MetricsControllerPL", module.GetType().Assembly.GetName().Name);

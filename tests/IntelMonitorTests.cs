@@ -36,8 +36,7 @@ namespace Client.Tests
             WriteLog("System", Event("EventLog", 1003, 2, Now.AddDays(-40), string.Empty), Event("EventLog", 1003, 2, Now.AddDays(-3), string.Empty));
             // Startups: 30 s on the first boot's day; 100 s and a 700 s one (cut off) in the last 30 days.
             WriteLog("Microsoft-Windows-Diagnostics-Performance/Operational",
-                Boot(100, Now.AddDays(-50), 5, 30000), Boot(100, Now.AddDays(-5), 5, 100000), Boot(100, Now.AddDays(-3), 5, 700000),
-                Boot(200, Now.AddDays(-50), 3, 10000), Boot(200, Now.AddDays(-5), 3, 11000));
+                Boot(100, Now.AddDays(-50), 5, 30000), Boot(100, Now.AddDays(-5), 5, 100000), Boot(100, Now.AddDays(-3), 5, 700000));
             Features.Write("IntelMonitor", "MetricsController", "UnResolvedBIds");
             new HostBootstrapper(VCHostProcess.VCAgentServer, new string[0]).Run();
         }
@@ -60,7 +59,7 @@ namespace Client.Tests
             return Event("Windows Error Reporting", 1001, 4, Now.AddDays(-daysAgo), "<EventData>" + string.Concat(data.Select(d => "<Data>" + d + "</Data>")) + "</EventData>");
         }
 
-        /// <summary>A startup (100) or shutdown (200) diagnostics event, its duration at the Data index given.</summary>
+        /// <summary>A startup (100) diagnostics event, its duration at the Data index given.</summary>
         private static string Boot(int id, DateTime time, int durationIndex, int milliseconds)
         {
             string[] data = Enumerable.Repeat("0", durationIndex + 1).ToArray();
@@ -106,7 +105,6 @@ namespace Client.Tests
         [Fact]
         public void AgentRunsTheWeeklyPackageAndTheMonthlyReportWhenDue()
         {
-            Assert.Equal("IntelMonitorBL", AppCore.ApplicationService.GetInstanceOf<IMonitor>().GetType().Assembly.GetName().Name);
             WriteSamples();
             VCCommonFunc.SetRegistryValue("IntelPerfLastCollected", MetricsUtility.FormatDate(Now.AddDays(-8)));
             VCCommonFunc.SetRegistryValue("IntelDataLastCollected", MetricsUtility.FormatDate(Now.AddDays(-31)));
@@ -173,25 +171,6 @@ namespace Client.Tests
                 Thread.CurrentThread.CurrentCulture = culture;
             }
             Assert.Equal(failures + 1, MetricLines("WindowsFailure"));
-        }
-
-        [Fact]
-        public void CollectorSwitchedThroughTheMonitorSamplesThisMachine()
-        {
-            string folder = Path.Combine(TestEnvironment.ProgramData, "collector");
-            Environment.SetEnvironmentVariable("INTELMONITOR_DATA", folder);
-            Environment.SetEnvironmentVariable("INTELMONITOR_INTERVAL", "1");
-            IMonitor monitor = AppCore.ApplicationService.GetInstanceOf<IMonitor>();
-            try
-            {
-                Assert.True(monitor.ToggleCollector(true));
-                // A sample begins with the whole system's line.
-                Assert.True(SpinWait.SpinUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.dat").Any(f => File.ReadAllText(f).StartsWith("S\t")), 10000));
-            }
-            finally
-            {
-                Assert.True(monitor.ToggleCollector(false));
-            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using UpdateCheckAPI;
 using WelbeLio.APIs;
 using WelbeLio.App;
 using Xunit;
@@ -23,8 +22,8 @@ namespace Client.Tests
             new HostBootstrapper(VCHostProcess.Update, new string[0]).Run();
             ILaunchBrowser browser = AppCore.ApplicationService.GetInstanceOf<ILaunchBrowser>();
 
-            // Without dialogs: online on a connection that is not dial-up, or refused.
-            bool allowed = CUpdateEnvironmentCheck.IsInternetAvailable() && !CUpdateEnvironmentCheck.IsInternetTypeDUN();
+            // Without dialogs: allowed when this machine is online (not on dial-up), else refused.
+            bool allowed = ConnectionProTests.HasDefaultRoute();
             Assert.Equal(allowed, browser.IsConnectionAllowed(false, false));
             if (!allowed)
             {

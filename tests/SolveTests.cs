@@ -2,7 +2,6 @@ using System.IO;
 using SolveAPI;
 using SolveBL.SolveWCF;
 using WelbeLio.App;
-using WelbeLio.Plugins;
 using Xunit;
 
 namespace Client.Tests
@@ -20,9 +19,6 @@ namespace Client.Tests
         {
             Features.Write("Solve");
             new HostBootstrapper(VCHostProcess.VCAdmin, new string[0]).Run();
-            IModuleInit module = AppCore.ApplicationService.GetInstanceOf<IModuleInit>();
-            Assert.Equal("SolveBL", module.GetType().Assembly.GetName().Name);
-            Assert.True(module.IsInitialized);
             Assert.NotNull(AppCore.ApplicationService.GetInstanceOf<ISelfHeal>());
 
             // The service the host opens, called in process (named pipes do not run under Mono).

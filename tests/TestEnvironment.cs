@@ -4,7 +4,8 @@ using System.IO;
 namespace Client.Tests
 {
     /// <summary>
-    /// Points the product's ProgramData folder at a folder of this test run, once for all tests.
+    /// Points the product's ProgramData folder at a folder of this test run, once for all tests,
+    /// and removes it when the run ends.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -14,6 +15,16 @@ namespace Client.Tests
         {
             Directory.CreateDirectory(ProgramData);
             Environment.SetEnvironmentVariable("ProgramData", ProgramData);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                try
+                {
+                    Directory.Delete(ProgramData, true);
+                }
+                catch (IOException)
+                {
+                }
+            };
         }
 
         public static void Ensure()

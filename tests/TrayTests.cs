@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using MiteVel.Utilities.VCUtilities;
@@ -24,6 +25,7 @@ namespace Client.Tests
             string[] published = null;
             Action<CommandLineParametersXME> onCommandLine = m => published = m.CommandLineParameters;
             CrossModuleCommunication<CommandLineParametersXME>.Subscribe(onCommandLine, DispatchThread.Publisher);
+            VCHostProcess host = AppCore.HostProcess;
             try
             {
                 AppCore.HostProcess = VCHostProcess.VCSystemTray;
@@ -35,6 +37,7 @@ namespace Client.Tests
             }
             finally
             {
+                AppCore.HostProcess = host;
                 CrossModuleCommunication<CommandLineParametersXME>.Unsubscribe(onCommandLine);
             }
         }
@@ -47,7 +50,7 @@ namespace Client.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(config));
             Directory.CreateDirectory(Path.GetDirectoryName(MetricsLog.MetricsFilePath));
             File.WriteAllText(MetricsLog.MetricsFilePath, "<Metric Area=\"Upload\" />\n");
-            using (new MetricsServer.MetricsServer("http://localhost:8733/metrics/", received))
+            using (new MetricsServer.MetricsServer(ConfigurationManager.AppSettings["MetricsServerUrl"], received))
             {
                 File.WriteAllText(config, "<Settings><Metrics><EnableMetricsCollect value=\"false\" /></Metrics></Settings>");
                 Assert.False(new MetricsUploadController().Upload());

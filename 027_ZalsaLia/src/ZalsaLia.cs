@@ -44,7 +44,6 @@ namespace ZalsaLia
         public event IoloToolStartEventHandle IoloToolStartEvent;
         public event IoloCleanFinishEventHandle IoloCleanFinishEvent;
 
-        private readonly string _localizeDir;
         private volatile bool _stop;
 
         public ZalsaLia()
@@ -52,9 +51,11 @@ namespace ZalsaLia
         {
         }
 
+        /// <summary>
+        /// 028 hands in its localization folder; the runs and reports need none, so it is not kept.
+        /// </summary>
         public ZalsaLia(string localizeDir)
         {
-            _localizeDir = localizeDir;
         }
 
         public string Language { get; set; }

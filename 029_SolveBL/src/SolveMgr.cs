@@ -1,24 +1,13 @@
 namespace SolveBL
 {
     /// <summary>
-    /// A Solve job that the shared progress bar shows (OCAProgressBar); the bar's cancel button
-    /// asks it to stop.
+    /// The Solve job that the shared progress bar (OCAProgressBar) hands its cancel button to.
+    /// No job in these files runs under it, so DoCancel has nothing to stop.
     /// </summary>
     class SolveMgr
     {
-        private volatile bool _isCancel;
-
-        /// <summary>
-        /// Whether the job was asked to stop; the job checks it between its steps.
-        /// </summary>
-        public bool IsCancel
-        {
-            get { return _isCancel; }
-        }
-
         public void DoCancel()
         {
-            _isCancel = true;
         }
     }
 }

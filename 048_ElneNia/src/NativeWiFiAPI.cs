@@ -90,11 +90,9 @@ namespace ElneNia
             wlan_notification_acm_disconnected = 21
         }
 
+        /// <summary>Passed on as read from the API; the code names none of its values.</summary>
         public enum DOT11_BSS_TYPE
         {
-            dot11_BSS_type_infrastructure = 1,
-            dot11_BSS_type_independent = 2,
-            dot11_BSS_type_any = 3
         }
 
         public enum DOT11_PHY_TYPE

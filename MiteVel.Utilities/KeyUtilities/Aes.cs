@@ -28,10 +28,14 @@ namespace MiteVel.Utilities.KeyUtilities
         /// </summary>
         /// <param name="path">Encrypted file</param>
         /// <param name="output">Receives the plain bytes</param>
-        /// <returns>True on success</returns>
+        /// <returns>True on success; false when the file is not one this key encrypted</returns>
         public static bool DecryptFile(string path, ref MemoryStream output)
         {
             byte[] plain = Decrypt(File.ReadAllBytes(path));
+            if (plain == null)
+            {
+                return false;
+            }
             output = new MemoryStream(plain);
             return true;
         }
@@ -49,7 +53,12 @@ namespace MiteVel.Utilities.KeyUtilities
         /// </summary>
         public static bool DecryptFileToString(string path, ref string output, Encoding encoding)
         {
-            using (StreamReader reader = new StreamReader(new MemoryStream(Decrypt(File.ReadAllBytes(path))), encoding))
+            byte[] plain = Decrypt(File.ReadAllBytes(path));
+            if (plain == null)
+            {
+                return false;
+            }
+            using (StreamReader reader = new StreamReader(new MemoryStream(plain), encoding))
             {
                 output = reader.ReadToEnd();
             }
@@ -101,8 +110,15 @@ namespace MiteVel.Utilities.KeyUtilities
             }
         }
 
+        /// <summary>
+        /// The plain bytes, or null when the data is not one this key encrypted.
+        /// </summary>
         private static byte[] Decrypt(byte[] data)
         {
+            if (data.Length <= IvLength)
+            {
+                return null;
+            }
             using (System.Security.Cryptography.Aes aes = System.Security.Cryptography.Aes.Create())
             {
                 byte[] iv = new byte[IvLength];
@@ -111,7 +127,14 @@ namespace MiteVel.Utilities.KeyUtilities
                 aes.IV = iv;
                 using (ICryptoTransform decryptor = aes.CreateDecryptor())
                 {
-                    return decryptor.TransformFinalBlock(data, IvLength, data.Length - IvLength);
+                    try
+                    {
+                        return decryptor.TransformFinalBlock(data, IvLength, data.Length - IvLength);
+                    }
+                    catch (CryptographicException)
+                    {
+                        return null;
+                    }
                 }
             }
         }

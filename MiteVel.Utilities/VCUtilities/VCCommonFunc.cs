@@ -138,8 +138,24 @@ namespace MiteVel.Utilities.VCUtilities
         /// <returns>True only when the state file says "Yes"</returns>
         public static bool IsEUALAccepted()
         {
-            string statePath = VCPathManager.VCProgramDataPath + "SEULA\\State";
-            return File.Exists(statePath) && File.ReadAllText(statePath).Trim() == "Yes";
+            return SEULAState == "Yes";
+        }
+
+        /// <summary>
+        /// What the EULA screen recorded in SEULA\State ("Yes" or "No"), or null before it has.
+        /// </summary>
+        public static string SEULAState
+        {
+            get
+            {
+                string statePath = SEULAFolder + "State";
+                return File.Exists(statePath) ? File.ReadAllText(statePath).Trim() : null;
+            }
+        }
+
+        private static string SEULAFolder
+        {
+            get { return VCPathManager.VCProgramDataPath + "SEULA\\"; }
         }
 
         /// <summary>
@@ -148,7 +164,7 @@ namespace MiteVel.Utilities.VCUtilities
         /// <param name="flag">Flag to clear</param>
         public static void DeleteSEULAFlag(EULAStateFlag flag)
         {
-            string flagPath = VCPathManager.VCProgramDataPath + "SEULA\\" + flag;
+            string flagPath = SEULAFolder + flag;
             if (File.Exists(flagPath))
             {
                 File.Delete(flagPath);
@@ -382,7 +398,7 @@ namespace MiteVel.Utilities.VCUtilities
         /// <returns>True when it runs or was started</returns>
         public bool OpenVCAdminServic()
         {
-            return IsRunning("VCAdmin") || LaunchProgram(AppDomain.CurrentDomain.BaseDirectory + "VCAdmin.exe", string.Empty, string.Empty);
+            return IsRunning("VCAdmin") || LaunchProgram(VCPathManager.VCProgramFilesPath + "VCAdmin.exe", string.Empty, string.Empty);
         }
 
         /// <summary>
@@ -394,7 +410,10 @@ namespace MiteVel.Utilities.VCUtilities
             return IsRunning("VCAgentServer") || new LaunchProcess().OpenVCAgentServic(false, string.Empty);
         }
 
-        private static bool IsRunning(string processName)
+        /// <summary>
+        /// Whether a process of that name runs.
+        /// </summary>
+        public static bool IsRunning(string processName)
         {
             Process[] processes = Process.GetProcessesByName(processName);
             foreach (Process process in processes)

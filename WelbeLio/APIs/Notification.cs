@@ -15,9 +15,7 @@ namespace WelbeLio.APIs
 
     public enum NotificationType
     {
-        Information,
-        Warning,
-        Error
+        Information
     }
 
     public enum ToastDuration

@@ -43,36 +43,59 @@ namespace WelbeLio.App
         public void PopulatePlugins()
         {
             this.plugins.Clear();
-            string featuresPath = Path.Combine(new LocalizationSupport().GetLangPath(), "features.xml");
-            MemoryStream features = new MemoryStream();
+            XmlDocument document;
             try
             {
-                if (!File.Exists(featuresPath) || !Aes.DecryptFile(featuresPath, ref features))
-                {
-                    this.Log("No plugin list in " + featuresPath, Category.Exception);
-                    return;
-                }
-                XmlDocument document = new XmlDocument();
-                document.Load(features);
-                foreach (XmlNode node in document.DocumentElement.ChildNodes)
-                {
-                    XmlElement plugin = node as XmlElement;
-                    if (plugin == null || plugin.Name != "Plugin" || !string.Equals(plugin.GetAttribute("Enabled"), "true", StringComparison.OrdinalIgnoreCase))
-                    {
-                        continue;
-                    }
-                    string name = plugin.GetAttribute("Name");
-                    this.plugins.Add(new PluginDefinition
-                    {
-                        PluginName = name,
-                        FullNameBL = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + "BL.dll"),
-                        FullNamePL = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + "PL.dll")
-                    });
-                }
+                document = LoadFeatures();
             }
             catch (XmlException exception)
             {
                 this.Log("Plugin list not read: " + exception.Message, Category.Exception);
+                return;
+            }
+            if (document == null)
+            {
+                this.Log("No plugin list in " + FeaturesPath, Category.Exception);
+                return;
+            }
+            foreach (XmlNode node in document.DocumentElement.ChildNodes)
+            {
+                XmlElement plugin = node as XmlElement;
+                if (plugin == null || plugin.Name != "Plugin" || !string.Equals(plugin.GetAttribute("Enabled"), "true", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                string name = plugin.GetAttribute("Name");
+                this.plugins.Add(new PluginDefinition
+                {
+                    PluginName = name,
+                    FullNameBL = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + "BL.dll"),
+                    FullNamePL = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + "PL.dll")
+                });
+            }
+        }
+
+        private static string FeaturesPath
+        {
+            get { return Path.Combine(new LocalizationSupport().GetLangPath(), "features.xml"); }
+        }
+
+        /// <summary>
+        /// The decrypted features.xml of the current language folder; null when there is none or
+        /// it is not encrypted with the product's key.
+        /// </summary>
+        internal static XmlDocument LoadFeatures()
+        {
+            MemoryStream features = new MemoryStream();
+            try
+            {
+                if (!File.Exists(FeaturesPath) || !Aes.DecryptFile(FeaturesPath, ref features))
+                {
+                    return null;
+                }
+                XmlDocument document = new XmlDocument();
+                document.Load(features);
+                return document;
             }
             finally
             {

@@ -17,7 +17,6 @@ namespace WelbeLio.App
         VCManagementConsole,
         VCMC,
         VCViewer,
-        MetroOCC,
         BE,
         Update,
         ShellInstaller

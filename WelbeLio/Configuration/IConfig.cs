@@ -28,35 +28,11 @@ namespace WelbeLio.Configuration
     }
 
     /// <summary>
-    /// What ConfigExportAttribute says of a settings page.
-    /// </summary>
-    public interface IConfigMetadata
-    {
-        string TitleKey { get; }
-
-        string Name { get; }
-
-        string Group { get; }
-
-        int Order { get; }
-
-        /// <summary>
-        /// The features.xml setting (Plugin.Setting) the page depends on, if any.
-        /// </summary>
-        string ConfigKey { get; }
-
-        /// <summary>
-        /// The value of ConfigKey that shows the page.
-        /// </summary>
-        string ConfigValue { get; }
-    }
-
-    /// <summary>
     /// Exports a settings page as IConfig with its metadata.
     /// </summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public class ConfigExportAttribute : ExportAttribute, IConfigMetadata
+    public class ConfigExportAttribute : ExportAttribute
     {
         public ConfigExportAttribute(string titleKey, string name, string group, int order, string configKey, string configValue)
             : base(typeof(IConfig))

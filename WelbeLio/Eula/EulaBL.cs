@@ -1,4 +1,3 @@
-using System.IO;
 using System.Threading;
 using MiteVel.Utilities.VCUtilities;
 
@@ -20,7 +19,7 @@ namespace WelbeLio.Eula
     /// </summary>
     public class EulaBL
     {
-        public const string EulaAcceptedEventName = "Global\\VCEulaAcceptedEvent";
+        private const string EulaAcceptedEventName = "Global\\VCEulaAcceptedEvent";
 
         public static EventWaitHandle _eulaAppceptedGlobalEvent;
 
@@ -34,12 +33,7 @@ namespace WelbeLio.Eula
 
         public EULAResult GetSEULAState()
         {
-            string statePath = VCPathManager.VCProgramDataPath + "SEULA\\State";
-            if (!File.Exists(statePath))
-            {
-                return EULAResult.None;
-            }
-            switch (File.ReadAllText(statePath).Trim())
+            switch (VCCommonFunc.SEULAState)
             {
                 case "Yes":
                     return EULAResult.Yes;

@@ -23,26 +23,12 @@ namespace WelbeLio.HelpMenu
         void Initialize();
     }
 
-    public interface IHelpMenuMetadata
-    {
-        string PluginName { get; }
-
-        string TitleKey { get; }
-
-        int Order { get; }
-
-        /// <summary>
-        /// Whether a separator goes before the entry.
-        /// </summary>
-        bool HasSeparator { get; }
-    }
-
     /// <summary>
     /// Exports a help menu entry as IHelpMenuItem with its metadata.
     /// </summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public class HelpMenuExportAttribute : ExportAttribute, IHelpMenuMetadata
+    public class HelpMenuExportAttribute : ExportAttribute
     {
         public HelpMenuExportAttribute(string pluginName, string titleKey, int order, bool hasSeparator)
             : base(typeof(IHelpMenuItem))

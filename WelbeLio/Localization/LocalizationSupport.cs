@@ -1,61 +1,36 @@
-using System;
 using System.ComponentModel.Composition;
-using System.Globalization;
-using System.IO;
+using MiteVel.Utilities.VCUtilities;
 
 namespace WelbeLio.Localization
 {
     /// <summary>
-    /// The installed language folders: &lt;program folder&gt;langregion\&lt;region&gt;\&lt;culture&gt;, in
-    /// the form the callers' lists of allowed paths have.
-    /// The region is the folder named after the machine's country, else Default; the culture is
-    /// the UI culture where the region has a folder for it, else en-US.
+    /// The installed language folder, &lt;program folder&gt;langregion\&lt;region&gt;\&lt;culture&gt;, in
+    /// the form the callers' lists of allowed paths have: the one VCCommonFunc finds for the
+    /// machine's country (else Default) and UI culture (else en-US).
     /// </summary>
     [Export(typeof(ILocalizationSupport))]
     public class LocalizationSupport : ILocalizationSupport
     {
-        private const string DefaultRegion = "Default";
-        private const string DefaultCulture = "en-US";
-
-        private static string LangRegionFolder
-        {
-            get { return AppDomain.CurrentDomain.BaseDirectory + "langregion"; }
-        }
-
         public string GetCurrentRegion()
         {
-            try
-            {
-                string country = RegionInfo.CurrentRegion.TwoLetterISORegionName;
-                if (!string.IsNullOrEmpty(country) && Directory.Exists(LangRegionFolder + "\\" + country))
-                {
-                    return country;
-                }
-            }
-            catch (ArgumentException)
-            {
-            }
-            return DefaultRegion;
+            string regionFolder = this.GetRegionFolder();
+            return regionFolder.Substring(regionFolder.LastIndexOf('\\') + 1);
         }
 
         public string GetCurrentCultureName()
         {
-            string culture = CultureInfo.CurrentUICulture.Name;
-            if (!string.IsNullOrEmpty(culture) && Directory.Exists(this.GetRegionFolder() + "\\" + culture))
-            {
-                return culture;
-            }
-            return DefaultCulture;
+            return VCCommonFunc.Instance.CultureFolder;
         }
 
         public string GetLangPath()
         {
-            return this.GetRegionFolder() + "\\" + this.GetCurrentCultureName();
+            return VCCommonFunc.Instance.LanguagePath;
         }
 
         public string GetRegionFolder()
         {
-            return LangRegionFolder + "\\" + this.GetCurrentRegion();
+            string langPath = this.GetLangPath();
+            return langPath.Substring(0, langPath.LastIndexOf('\\'));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using MiteVel.Utilities.VCUtilities;
 
@@ -35,12 +34,7 @@ namespace WelbeLio.Log
         /// </summary>
         public static void StartVTProcess()
         {
-            Process[] running = Process.GetProcessesByName(VTProcessName);
-            foreach (Process process in running)
-            {
-                process.Dispose();
-            }
-            if (running.Length == 0)
+            if (!VCCommonFunc.IsRunning(VTProcessName))
             {
                 VCCommonFunc.Instance.LaunchProgram(VCPathManager.VCProgramFilesPath + VTProcessName + ".exe", string.Empty, string.Empty, false);
             }

@@ -19,15 +19,10 @@ namespace WelbeLio.WcfHelper
             return new EndpointAddress(new Uri("net.pipe://localhost/" + typeof(TContract).FullName));
         }
 
-        protected virtual NetNamedPipeBinding CreateBinding()
-        {
-            return new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue };
-        }
-
         public void Open()
         {
             this.host = new ServiceHost(typeof(TService));
-            this.host.AddServiceEndpoint(typeof(TContract), this.CreateBinding(), EndpointAddress().Uri);
+            this.host.AddServiceEndpoint(typeof(TContract), new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue }, EndpointAddress().Uri);
             this.host.Open();
         }
 

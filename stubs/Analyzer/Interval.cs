@@ -3,10 +3,10 @@
 // and answers the figures of that span: delivered disk and network bandwidth, background load,
 // and the programs that were busy, started or running in the background. It writes the span for
 // upload to <data folder>\UpldReports: its samples (samples.dat) when the configuration's
-// SaveForUploadFlag is WriteDAT, its figures and the system information (report.xml) when
-// SaveDatForUpload is WriteDAT. The summary tree (SaveDtreeFlag), the previous-week save
-// (SaveAsPreviousFlag), peer reports (RequestPeerRept) and the configuration string are taken and
-// not used: the product reads nothing they would write.
+// SaveForUploadFlag is WriteDAT, and always its figures and the system information (report.xml),
+// as SaveDatForUpload has no other value than WriteDAT. The summary tree (SaveDtreeFlag), the
+// previous-week save (SaveAsPreviousFlag), peer reports (RequestPeerRept) and the configuration
+// string are taken and not used: the product reads nothing they would write.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,16 +30,12 @@ namespace Analyzer
             Samples = Sample.ReadFolder(dataFolder).Where(s => start <= s.Time && s.Time <= stop).ToList();
 
             string uploadFolder = Path.Combine(dataFolder, "UpldReports");
+            Directory.CreateDirectory(uploadFolder);
             if (configInfo.SaveForUpload == dtConfigInfo.SaveForUploadFlag.WriteDAT)
             {
-                Directory.CreateDirectory(uploadFolder);
                 File.WriteAllLines(Path.Combine(uploadFolder, "samples.dat"), Samples.Select(s => s.ToString()));
             }
-            if (configInfo.SaveDatForUpload == dtConfigInfo.SaveDatForUploadFlag.WriteDAT)
-            {
-                Directory.CreateDirectory(uploadFolder);
-                Report(sysInfo).Save(Path.Combine(uploadFolder, "report.xml"));
-            }
+            Report(sysInfo).Save(Path.Combine(uploadFolder, "report.xml"));
         }
 
         /// <summary>

@@ -30,9 +30,7 @@ typedef struct
 
 /* Device-event registration: kept, as the firmware would keep it. */
 static void *registeredWindow;
-static unsigned int registeredEventClass;
 static int eventsEnabled;
-static int eventSet;
 
 /*
  * Finds the first line for an item: one whose first word is name, or, with name NULL, a driver
@@ -115,7 +113,6 @@ int SuGetMachineIDEx(int *machineId)
 int SuRegWnd(void *window, unsigned int eventClass)
 {
     registeredWindow = window;
-    registeredEventClass = eventClass;
     return 1;
 }
 
@@ -138,8 +135,7 @@ int SuEnableSNCXEvents(void)
 
 int SuSetEvent(void)
 {
-    eventSet = eventsEnabled;
-    return eventSet;
+    return eventsEnabled;
 }
 
 int SuIsSupportBIOSFunction(void)

@@ -28,19 +28,11 @@ namespace PELVOVANTmToolkit.Utility
             }
         }
 
-        /// <summary>Appends the text to the log file (or replaces it); an IOException reaches the caller.</summary>
-        public bool UpdateLogFile(string path, string text, bool append)
+        /// <summary>Appends the text to the log file (callers all pass append); an IOException reaches the caller.</summary>
+        public void UpdateLogFile(string path, string text, bool append)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            if (append)
-            {
-                File.AppendAllText(path, text);
-            }
-            else
-            {
-                File.WriteAllText(path, text);
-            }
-            return true;
+            File.AppendAllText(path, text);
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for the .NET Framework's System.Management (WMI) off Windows, where Mono's own
 // System.Management throws. Only the classes and members the product's code calls are here.
-// A query is answered from instance data that a run provides (see InstanceStore), not from a
+// A query is answered from instance data that a run provides (see WqlQuery), not from a
 // WMI service.
 using System.Collections;
 using System.Collections.Generic;
@@ -37,7 +37,7 @@ namespace System.Management
             QueryString = queryString;
         }
 
-        public string QueryString { get; set; }
+        public string QueryString { get; private set; }
     }
 
     public class SelectQuery : ObjectQuery
@@ -80,7 +80,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -98,10 +98,6 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     public class PropertyData
@@ -117,7 +113,7 @@ namespace System.Management
         public object Value { get; private set; }
     }
 
-    public class PropertyDataCollection : IEnumerable
+    public class PropertyDataCollection
     {
         private readonly List<PropertyData> _properties;
 
@@ -139,14 +135,9 @@ namespace System.Management
                 return found;
             }
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _properties.GetEnumerator();
-        }
     }
 
-    public class ManagementBaseObject : IDisposable
+    public class ManagementBaseObject
     {
         internal ManagementBaseObject(List<PropertyData> properties)
         {
@@ -163,10 +154,6 @@ namespace System.Management
         public object GetPropertyValue(string propertyName)
         {
             return Properties[propertyName].Value;
-        }
-
-        public void Dispose()
-        {
         }
     }
 

@@ -1,5 +1,5 @@
-// Part of the System.Management (WMI) stand-in: a WMI class by its path ("Class" or
-// "namespace:Class"), whose instances are those of the class's instance file.
+// Part of the System.Management (WMI) stand-in: a WMI class of root\cimv2 by its name, whose
+// instances are those of the class's instance file.
 namespace System.Management
 {
     public class ManagementClass : IDisposable
@@ -9,12 +9,7 @@ namespace System.Management
 
         public ManagementClass(string path)
         {
-            int colon = path.LastIndexOf(':');
-            if (colon >= 0)
-            {
-                _scopePath = path.Substring(0, colon);
-            }
-            _className = path.Substring(colon + 1);
+            _className = path;
         }
 
         public ManagementObjectCollection GetInstances()

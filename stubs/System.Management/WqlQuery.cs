@@ -10,7 +10,8 @@
 //   </instances>
 // An attribute is a string property; a child element with <item> children a string array; a
 // child element with type="uint8" a byte array of its space-separated numbers. The namespace
-// defaults to root\cimv2. A class without a file has no instances.
+// defaults to root\cimv2. A class without a file has no instances. A condition is built of
+// property = 'text' or number, property > number, AND, OR and parentheses.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -27,7 +28,7 @@ namespace System.Management
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly Regex TokenPattern = new Regex(
-            @"\s*('(?:[^']|'')*'|""[^""]*""|<>|!=|<=|>=|[=<>()]|[^\s=<>!()]+)");
+            @"\s*('(?:[^']|'')*'|[=>()]|[^\s=>()]+)");
 
         public static List<ManagementObject> Run(string scopePath, string wql)
         {
@@ -99,16 +100,10 @@ namespace System.Management
             }
         }
 
-        /// <summary>"\\.\ROOT\WMI" and "root\wmi" name the same namespace.</summary>
+        /// <summary>"ROOT/WMI" and "root\wmi\" name the same namespace (compared without case).</summary>
         private static string NormalizeNamespace(string path)
         {
-            path = (path ?? string.Empty).Replace('/', '\\');
-            if (path.StartsWith(@"\\", StringComparison.Ordinal))
-            {
-                int end = path.IndexOf('\\', 2);
-                path = end < 0 ? string.Empty : path.Substring(end + 1);
-            }
-            return path.Trim('\\');
+            return (path ?? string.Empty).Replace('/', '\\').Trim('\\');
         }
 
         private class Token
@@ -123,7 +118,7 @@ namespace System.Management
             foreach (Match match in TokenPattern.Matches(text ?? string.Empty))
             {
                 string value = match.Groups[1].Value;
-                bool quoted = value.Length > 1 && (value[0] == '\'' || value[0] == '"');
+                bool quoted = value.Length > 1 && value[0] == '\'';
                 tokens.Add(new Token
                 {
                     Text = quoted ? value.Substring(1, value.Length - 2).Replace("''", "'") : value,
@@ -163,11 +158,6 @@ namespace System.Management
 
         private static bool Primary(List<Token> tokens, ref int position, Dictionary<string, object> instance)
         {
-            if (IsWord(tokens, position, "NOT"))
-            {
-                position++;
-                return !Primary(tokens, ref position, instance);
-            }
             if (IsWord(tokens, position, "("))
             {
                 position++;
@@ -191,12 +181,7 @@ namespace System.Management
             switch (op)
             {
                 case "=": return order == 0;
-                case "<>":
-                case "!=": return order != null && order != 0;
-                case "<": return order < 0;
                 case ">": return order > 0;
-                case "<=": return order <= 0;
-                case ">=": return order >= 0;
                 default: throw new ManagementException("Invalid query");
             }
         }

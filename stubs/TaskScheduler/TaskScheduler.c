@@ -7,7 +7,7 @@
  * The scheduled tasks are kept in a text file, the task store, shared with the schtasks.exe
  * stand-in (stubs/schtasks). Its path is given by the TASK_STORE environment variable; unset,
  * there are no tasks. One task a line, "<task path>|<state>", for example
- * "\Sony Corporation\PELVOVAN Care\VKSvcMonitor|Running" (states: Ready, Running, Disabled),
+ * "\<vendor>\PELVOVAN Care\VKSvcMonitor|Running" (states: Ready, Running, Disabled),
  * optionally followed by "|<next run time>" as "YYYY-MM-DD HH:MM:SS" (local time).
  */
 #include <stdio.h>

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using VUAgentLib;
 
 namespace VU5Update
@@ -28,7 +27,7 @@ namespace VU5Update
         /// </summary>
         public int GetSoftwareUpdateAvailableStatus(ref bool needRestart)
         {
-            Dictionary<string, string> state = AgentState();
+            Dictionary<string, string> state = MiteVelObject.ReadSettings();
             string value;
             int status;
             needRestart = state.TryGetValue("NeedRestart", out value) && string.Equals(value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
@@ -41,13 +40,6 @@ namespace VU5Update
         public void VUUnInitialize()
         {
         }
-
-        internal static Dictionary<string, string> AgentState()
-        {
-            return File.Exists(MiteVelObject.SettingsFile)
-                ? File.ReadAllLines(MiteVelObject.SettingsFile).Select(l => l.Split('=')).Where(p => p.Length == 2).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.Last()[1])
-                : new Dictionary<string, string>();
-        }
     }
 
     public static class PELVOVANUpdateCheckMgr
@@ -58,7 +50,7 @@ namespace VU5Update
         public static bool PELVOVANUpdateIsEnbale()
         {
             string value;
-            return PELVOVANUpdate.AgentState().TryGetValue(UpdateSettingTag.EnableSelfUpdate.ToString(), out value)
+            return MiteVelObject.ReadSettings().TryGetValue(UpdateSettingTag.EnableSelfUpdate.ToString(), out value)
                 && string.Equals(value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
         }
     }

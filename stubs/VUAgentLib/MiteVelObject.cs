@@ -28,11 +28,20 @@ namespace VUAgentLib
             }
         }
 
+        /// <summary>
+        /// The "Tag=value" lines of the settings file (none when it is missing); of a tag given twice
+        /// the last line counts.
+        /// </summary>
+        public static Dictionary<string, string> ReadSettings()
+        {
+            return File.Exists(SettingsFile)
+                ? File.ReadAllLines(SettingsFile).Select(l => l.Split('=')).Where(p => p.Length == 2).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.Last()[1])
+                : new Dictionary<string, string>();
+        }
+
         public void SetUpdateSetting(UpdateSettingTag tag, bool value)
         {
-            Dictionary<string, string> settings = File.Exists(SettingsFile)
-                ? File.ReadAllLines(SettingsFile).Select(l => l.Split('=')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1])
-                : new Dictionary<string, string>();
+            Dictionary<string, string> settings = ReadSettings();
             settings[tag.ToString()] = value.ToString();
             File.WriteAllLines(SettingsFile, settings.Select(p => p.Key + "=" + p.Value));
         }

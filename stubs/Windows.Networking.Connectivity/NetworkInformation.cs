@@ -13,7 +13,6 @@ namespace Windows.Networking.Connectivity
     {
         None = 0,
         LocalAccess = 1,
-        ConstrainedInternetAccess = 2,
         InternetAccess = 3
     }
 
@@ -27,11 +26,14 @@ namespace Windows.Networking.Connectivity
 
     public static class NetworkInformation
     {
-        /// <summary>One profile for each network interface but the loopback one.</summary>
+        /// <summary>
+        /// One profile for each network interface but the loopback and tunnel ones, which are not
+        /// connections of their own.
+        /// </summary>
         public static IReadOnlyList<ConnectionProfile> GetConnectionProfiles()
         {
             return NetworkInterface.GetAllNetworkInterfaces()
-                .Where(nic => nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .Where(nic => nic.NetworkInterfaceType != NetworkInterfaceType.Loopback && nic.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
                 .Select(nic => new ConnectionProfile(nic))
                 .ToList();
         }
@@ -46,14 +48,10 @@ namespace Windows.Networking.Connectivity
             _nic = nic;
         }
 
-        public string ProfileName
-        {
-            get { return _nic.Name; }
-        }
-
         /// <summary>
-        /// An interface that is up and has a gateway reaches the internet; one that is up without
-        /// a gateway reaches its local network only; any other has no connectivity.
+        /// An interface that is up and is a point-to-point link or has a gateway reaches the
+        /// internet; one that is up otherwise reaches its local network only; any other has no
+        /// connectivity.
         /// </summary>
         public NetworkConnectivityLevel GetNetworkConnectivityLevel()
         {
@@ -63,7 +61,8 @@ namespace Windows.Networking.Connectivity
             }
             bool hasGateway = _nic.GetIPProperties().GatewayAddresses
                 .Any(g => g.Address != null && !g.Address.Equals(System.Net.IPAddress.Any) && !g.Address.Equals(System.Net.IPAddress.IPv6Any));
-            return hasGateway ? NetworkConnectivityLevel.InternetAccess : NetworkConnectivityLevel.LocalAccess;
+            return _nic.NetworkInterfaceType == NetworkInterfaceType.Ppp || hasGateway
+                ? NetworkConnectivityLevel.InternetAccess : NetworkConnectivityLevel.LocalAccess;
         }
 
         public ConnectionCost GetConnectionCost()

@@ -35,16 +35,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     }
 
     /// <summary>
-    /// A control of a task dialog, known by its name.
+    /// A control of a task dialog.
     /// </summary>
     public abstract class TaskDialogControl
     {
         protected TaskDialogControl(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; private set; }
     }
 
     /// <summary>
@@ -55,10 +52,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public TaskDialogButton(string name, string text)
             : base(name)
         {
-            Text = text;
         }
-
-        public string Text { get; set; }
 
         public event EventHandler Click;
     }
@@ -75,11 +69,10 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     }
 
     /// <summary>
-    /// Raised as the dialog closes, with the result it closes with.
+    /// Raised as the dialog closes.
     /// </summary>
-    public class TaskDialogClosingEventArgs : System.ComponentModel.CancelEventArgs
+    public class TaskDialogClosingEventArgs : EventArgs
     {
-        public TaskDialogResult TaskDialogResult { get; set; }
     }
 
     /// <summary>
@@ -135,14 +128,14 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         /// <summary>
         /// Shows the dialog and returns how the user ended it: here always closed, so Closing is
-        /// raised with Cancel and Cancel returned.
+        /// raised and Cancel returned.
         /// </summary>
         public TaskDialogResult Show()
         {
             EventHandler<TaskDialogClosingEventArgs> closing = Closing;
             if (closing != null)
             {
-                closing(this, new TaskDialogClosingEventArgs { TaskDialogResult = TaskDialogResult.Cancel });
+                closing(this, new TaskDialogClosingEventArgs());
             }
             return TaskDialogResult.Cancel;
         }

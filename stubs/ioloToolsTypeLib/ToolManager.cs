@@ -70,10 +70,6 @@ namespace ioloToolsTypeLib
 
         public object CreateTool(Tools tool, IToolProgress callback)
         {
-            if (!Enum.IsDefined(typeof(Tools), tool))
-            {
-                throw new ArgumentOutOfRangeException("tool");
-            }
             return new Tool(tool);
         }
 

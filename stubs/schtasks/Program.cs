@@ -2,7 +2,8 @@
 // commands the product runs: /end, /change /disable and /delete, each on one task named by /TN.
 // The tasks are kept in the task store shared with the TaskScheduler.dll stand-in
 // (stubs/TaskScheduler): a text file named by the TASK_STORE environment variable, one task a
-// line, "<task path>|<state>", states Ready, Running and Disabled.
+// line, "<task path>|<state>", states Ready, Running and Disabled, optionally followed by
+// "|<next run time>"; /end and /change set the state and keep the other fields. /delete needs /F.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,13 +34,17 @@ namespace schtasks
                 return 1;
             }
 
-            string path = tasks[index].Split('|')[0];
-            string state = tasks[index].Split('|').ElementAtOrDefault(1);
+            string[] fields = tasks[index].Split('|');
+            if (fields.Length < 2)
+            {
+                fields = new[] { fields[0], string.Empty };
+            }
             if (command == "/end")
             {
-                if (state == "Running")
+                if (fields[1] == "Running")
                 {
-                    tasks[index] = path + "|Ready";
+                    fields[1] = "Ready";
+                    tasks[index] = string.Join("|", fields);
                 }
                 Console.WriteLine("{0}: ended", taskName);
             }
@@ -50,19 +55,16 @@ namespace schtasks
                     Console.Error.WriteLine("schtasks stand-in: unknown arguments");
                     return 1;
                 }
-                tasks[index] = path + "|Disabled";
+                fields[1] = "Disabled";
+                tasks[index] = string.Join("|", fields);
                 Console.WriteLine("{0}: disabled", taskName);
             }
             else
             {
                 if (!args.Any(a => a.Equals("/F", StringComparison.OrdinalIgnoreCase)))
                 {
-                    Console.Write("Delete {0} (Y/N)? ", taskName);
-                    string answer = Console.ReadLine();
-                    if (answer == null || !answer.Trim().Equals("Y", StringComparison.OrdinalIgnoreCase))
-                    {
-                        return 0;
-                    }
+                    Console.Error.WriteLine("schtasks stand-in: unknown arguments");
+                    return 1;
                 }
                 tasks.RemoveAt(index);
                 Console.WriteLine("{0}: deleted", taskName);

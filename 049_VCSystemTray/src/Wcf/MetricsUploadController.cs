@@ -14,7 +14,7 @@ namespace VCSystemTray.Wcf
 
     /// <summary>
     /// Sends the metrics file to the metrics server (setting MetricsServerUrl) from a background
-    /// thread, once each period (setting MetricsUploadMinutes), while the user lets metrics be collected
+    /// thread, once an hour, while the user lets metrics be collected
     /// (EnableMetricsCollect in Config\MetricsSetting.config). A file the server took is emptied.
     /// </summary>
     public class MetricsUploadController : IMetricsUploadController
@@ -27,20 +27,11 @@ namespace VCSystemTray.Wcf
             this.uploadThread.Start();
         }
 
-        private static TimeSpan Period
-        {
-            get
-            {
-                int minutes;
-                return int.TryParse(ConfigurationManager.AppSettings["MetricsUploadMinutes"], out minutes) && minutes > 0 ? TimeSpan.FromMinutes(minutes) : TimeSpan.FromHours(1);
-            }
-        }
-
         private void UploadLoop()
         {
             while (true)
             {
-                Thread.Sleep(Period);
+                Thread.Sleep(TimeSpan.FromHours(1));
                 this.Upload();
             }
         }

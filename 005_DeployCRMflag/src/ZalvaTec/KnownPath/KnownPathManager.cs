@@ -43,6 +43,7 @@ namespace ZalvaTec.KnownPath
                     pathString = GetPathById(new Guid("7C5A40EF-A0FB-4BFC-874A-C0F2E0B9FA8E"));
                     break;
                 case PathEnum.ProgramData:
+                case PathEnum.CommonAppDataFolder:
                     pathString = GetPathById(new Guid("62AB5D82-FDC1-4DC3-A9DD-070D1D495D97"));
                     break;
                 case PathEnum.windir:
@@ -63,9 +64,6 @@ namespace ZalvaTec.KnownPath
                 case PathEnum.LocalAppData:
                     pathString = GetPathById(new Guid("F1B32785-6FBA-4FCF-9D55-7B8E7F157091"));
                     break;
-                case PathEnum.CommonAppDataFolder:
-                    pathString = GetPathById(new Guid("62AB5D82-FDC1-4DC3-A9DD-070D1D495D97"));
-                    break;
                 default:
                     break;
             }
@@ -75,43 +73,27 @@ namespace ZalvaTec.KnownPath
         }
 
         /// <summary>
-        /// The ProgramData folder, without a trailing separator. Where the shell has no answer
-        /// (off Windows), the ProgramData variable or the common application data folder stands for it.
+        /// The ProgramData folder, without a trailing separator.
         /// </summary>
         public string GetProgramDataPath()
         {
-            return FirstOf(GetKnownPath(PathEnum.ProgramData), Environment.GetEnvironmentVariable("ProgramData"),
-                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            return GetKnownPath(PathEnum.ProgramData);
         }
 
         /// <summary>
-        /// The Windows folder; where the shell has no answer, the windir or SystemRoot variable.
+        /// The Windows folder.
         /// </summary>
         public string GetWindir()
         {
-            return FirstOf(GetKnownPath(PathEnum.windir), Environment.GetEnvironmentVariable("windir"),
-                Environment.GetEnvironmentVariable("SystemRoot"));
+            return GetKnownPath(PathEnum.windir);
         }
 
         /// <summary>
-        /// The System32 folder; where the shell has no answer, System32 under GetWindir().
+        /// The System32 folder.
         /// </summary>
         public string GetSystem32Path()
         {
-            string windir = GetWindir();
-            return FirstOf(GetKnownPath(PathEnum.system32), string.IsNullOrEmpty(windir) ? windir : windir + "\\System32");
-        }
-
-        private static string FirstOf(params string[] paths)
-        {
-            foreach (string path in paths)
-            {
-                if (!string.IsNullOrEmpty(path))
-                {
-                    return path;
-                }
-            }
-            return String.Empty;
+            return GetKnownPath(PathEnum.system32);
         }
 
         [DllImport("Shell32.dll", CharSet = CharSet.Unicode)]
@@ -126,17 +108,8 @@ namespace ZalvaTec.KnownPath
             int hr = 0;
             IntPtr outPath;
 
-            // Flags 0 and a zero token ask for the default path of the calling user. Where
-            // Shell32 is not there (off Windows) the lookup fails like any other.
-            try
-            {
-                hr = SHGetKnownFolderPath(rfid, 0, IntPtr.Zero, out outPath);
-            }
-            catch (DllNotFoundException)
-            {
-                return String.Empty;
-            }
-            if (hr == 0) 
+            // Flags 0 and a zero token ask for the default path of the calling user.
+            if ((hr = SHGetKnownFolderPath(rfid, 0, IntPtr.Zero, out outPath)) == 0) 
             {
                 string path = Marshal.PtrToStringUni(outPath);
                 // The shell allocates the returned string with the COM task allocator, so it is
