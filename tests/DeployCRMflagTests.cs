@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Microsoft.Win32;
@@ -55,6 +56,55 @@ namespace Client.Tests
                 finally
                 {
                     key.DeleteValue("UpgradeFlag", false);
+                }
+            }
+        }
+    
+        /// <summary>
+        /// The program as the README runs it: the drive of its profile paths is the first letter of
+        /// ProgramFiles, "/" for an absolute path, so the run's system drive is the folder "/:".
+        /// </summary>
+        [Fact]
+        public void DeploysFlagForEachAccountOfTheAccountFile()
+        {
+            string run = "/:/crm-" + Guid.NewGuid().ToString("N");
+            string[] accounts = { "crm" + Guid.NewGuid().ToString("N").Substring(0, 8), "crm" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            try
+            {
+                foreach (string product in new[] { "PELVOVAN Care", "PELVOVAN Care Recovery" })
+                {
+                    Directory.CreateDirectory(Path.Combine(run, "Program Files", "Sony", product));
+                    File.WriteAllText(Path.Combine(run, "Program Files", "Sony", product, "Version.txt"), "8.4.0");
+                }
+                File.WriteAllLines(Path.Combine(run, "passwd"), new[] { "root:x:0:0::/root:/bin/sh", accounts[0] + ":x:1001:1001::/home/a:/bin/sh", accounts[1] + ":x:1002:1002::/home/b:/bin/sh" });
+
+                ProcessStartInfo start = new ProcessStartInfo("mono", "DeployCRMflag.exe")
+                {
+                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                    UseShellExecute = false
+                };
+                start.EnvironmentVariables["MONO_IOMAP"] = "all";
+                start.EnvironmentVariables["ProgramFiles"] = Path.Combine(run, "Program Files");
+                start.EnvironmentVariables["ProgramData"] = Path.Combine(run, "ProgramData");
+                start.EnvironmentVariables["NETAPI32_ACCOUNTS"] = Path.Combine(run, "passwd");
+                using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(start))
+                {
+                    process.WaitForExit();
+                }
+
+                foreach (string account in accounts)
+                {
+                    Assert.True(File.Exists("/:/Users/" + account + "/AppData/Local/Packages/BD9B8345.MiteVel_05bme2bjq6sag/LocalState/CRMflag.vcmdat"));
+                }
+                Assert.False(Directory.Exists("/:/Users/root"));
+            }
+            finally
+            {
+                Directory.Delete(run, true);
+                foreach (string account in accounts)
+                {
+                    if (Directory.Exists("/:/Users/" + account))
+                        Directory.Delete("/:/Users/" + account, true);
                 }
             }
         }
