@@ -67,7 +67,6 @@ namespace AdvancedToolsPL.ViewModel
         #endregion Imports
         
         private readonly IHardwareDiagnostic _HWDiagnostics;
-        private DiagnosticMessegeDialog _diagnosticsMsg;
         ObservableCollection<Diagnostics> _normalDiagnostics = new ObservableCollection<Diagnostics>();
         ObservableCollection<Diagnostics> _advancedDiagnostics = new ObservableCollection<Diagnostics>();
         private readonly IPluginExtensionManager _extensionManager;
@@ -102,6 +101,7 @@ namespace AdvancedToolsPL.ViewModel
             set
             {
                 _isDiagsEnabled = value;
+                OnPropertyChanged("IsDiagsEnabled");
             }
         }
         private bool IsIgnoreTestResult { get ; set; }
@@ -667,7 +667,8 @@ namespace AdvancedToolsPL.ViewModel
 
         private void ShowMessage(string message)
         {
-            _diagnosticsMsg = new DiagnosticMessegeDialog();
+            // A local, so that the view model holds no window and loads where WPF does not.
+            DiagnosticMessegeDialog _diagnosticsMsg = new DiagnosticMessegeDialog();
 
             _diagnosticsMsg.Messege = message;
             _diagnosticsMsg.Owner = Application.Current.MainWindow;

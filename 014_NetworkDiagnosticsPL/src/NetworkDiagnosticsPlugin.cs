@@ -37,9 +37,9 @@ namespace NetworkDiagnosticsPL
                     ParseCommandLine( xme );
                 }, DispatchThread.Publisher );
 
-            // Messages from another instance are only handled in the main care host; other hosts
-            // get only the command-line subscription.
-            if (AppCore.HostProcess == VCHostProcess.MiteVel)
+            // Messages from another instance are only handled in the main-window program; other
+            // hosts get only the command-line subscription.
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                 // Subscribe to command from another instance
                 CrossModuleCommunication<CrossPluginCommandXME>.Subscribe(
                     xme =>
@@ -123,8 +123,10 @@ namespace NetworkDiagnosticsPL
                 // Parse command line parameters of first instance
                 switch( commandLineParameter.ToLowerInvariant() )
                 {
-                    // Launch Network Diagnostics And Troubleshooting page
+                    // Launch Network Diagnostics And Troubleshooting page; -nointernethelp is
+                    // how programs that found no internet start the main window for help.
                     case "-networkdiagnostics":
+                    case "-nointernethelp":
                         // The page opens before logging, so a failing logger lookup cannot stop
                         // navigation.
                         ShowPage<NetworkDiagnosticsView>();

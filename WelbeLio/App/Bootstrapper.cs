@@ -35,6 +35,7 @@ namespace WelbeLio.App
             this.CommandLineArguments = commandLineArguments ?? new string[0];
             this.aggregateCatalog = new AggregateCatalog(new TypeCatalog(typeof(FileLogger), typeof(LocalizationService), typeof(LocalizationSupport), typeof(MetricsLog), typeof(ConfigurationMgr),
                 typeof(ConfigManager), typeof(AuditModeService), typeof(UserAccountService)));
+            this.aggregateCatalog.Catalogs.Add(new TypeCatalog(typeof(PluginExtensionManager), typeof(UserAccessControl.UserAccessControl)));
             this.Container = new CompositionContainer(this.aggregateCatalog);
             this.Container.ComposeExportedValue(new KnownPathManager());
             AppCore.ApplicationService = new ApplicationService(this.Container);

@@ -47,6 +47,16 @@ namespace WelbeLio.PubSub
     }
 
     /// <summary>
+    /// Exports report reportNumber of the disk test as an HTML page to htmlFilePath.
+    /// </summary>
+    public class ExportReportXME
+    {
+        public int reportNumber { get; set; }
+
+        public string htmlFilePath { get; set; }
+    }
+
+    /// <summary>
     /// Opens the manual page at HtmlFilePath.
     /// </summary>
     public class OpenManualXME

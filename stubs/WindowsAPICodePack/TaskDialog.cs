@@ -21,12 +21,14 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     {
         Ok = 0x0001,
         Yes = 0x0002,
-        No = 0x0004
+        No = 0x0004,
+        Cancel = 0x0008
     }
 
     public enum TaskDialogStandardIcon
     {
-        Information
+        Information,
+        None
     }
 
     public enum TaskDialogStartupLocation

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using AdvancedToolsAPI;
+using AdvancedToolsBL;
+using AdvancedToolsPL.ViewModel;
+using MiteVel.Utilities.VCUtilities;
+using NetworkDiagnosticsPL;
+using NetworkDiagnosticsPL.ViewModel;
+using WelbeLio.Localization;
+using Xunit;
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// The Diagnostics page's tests over the hardware test and disk-test stand-ins, whose devices
+    /// these tests give them (HWDIAG_DEVICES, DISKTEST_DEVICE), and the network page's auto-fix run.
+    /// </summary>
+    [Collection("Framework")]
+    public class AdvancedToolsTests : IDisposable
+    {
+        private readonly string work = Path.Combine(Path.GetTempPath(), "advancedtools-tests-" + Guid.NewGuid().ToString("N"));
+
+        public AdvancedToolsTests()
+        {
+            TestEnvironment.Ensure();
+            Directory.CreateDirectory(work);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("HWDIAG_DEVICES", null);
+            Environment.SetEnvironmentVariable("DISKTEST_DEVICE", null);
+            File.Delete(HDDConfigSettingManager.ConfigFilePath);
+            Directory.Delete(work, true);
+        }
+
+        private string WriteFile(string name, string text)
+        {
+            string path = Path.Combine(work, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        private HardwareDiagnostic Machine(params string[] devices)
+        {
+            Environment.SetEnvironmentVariable("HWDIAG_DEVICES", WriteFile("devices.txt", string.Join("\n", devices)));
+            return new HardwareDiagnostic(new LocalizationService(), new HDDConfigSettingManager());
+        }
+
+        [Fact]
+        public void DetectedToolsFillTheNormalAndAdvancedLists()
+        {
+            Environment.SetEnvironmentVariable("DISKTEST_DEVICE", WriteFile("disk.img", "data"));
+            HardwareDiagnostic machine = Machine("CPU", "Speaker", "CPUFD=" + Path.Combine(work, "fan.txt"), "HD=" + Path.Combine(work, "disk.img"));
+            ObservableCollection<Diagnostics> normal = new ObservableCollection<Diagnostics>();
+            ObservableCollection<Diagnostics> advanced = new ObservableCollection<Diagnostics>();
+
+            var detected = machine.GetHardwareDiagnosticTools(ref normal, ref advanced);
+
+            Assert.Equal(new[] { HWDiagName.CPU, HWDiagName.CPUFD, HWDiagName.HD, HWDiagName.HD_ADVANCE }, detected.OrderBy(d => d).ToArray());
+            // A test the page knows by no name of its own comes first and runs under its own name.
+            Assert.Equal(new[] { "Speaker", "CPU", "HD" }, normal.Select(d => d.Parameters));
+            Assert.Equal(new[] { true, false, false }, normal.Select(d => d.IsNeWDiag));
+            Assert.Equal(new[] { "CPUFD", "HD_ADVANCE_QUICK", "HD_ADVANCE_EXTENSIVE" }, advanced.Select(d => d.Parameters));
+        }
+
+        [Fact]
+        public void ARunReportsItsResult()
+        {
+            string disk = WriteFile("disk.img", "data");
+            HardwareDiagnostic machine = Machine("HD=" + disk, "USB=" + Path.Combine(work, "missing"), "CPUFD=" + WriteFile("fan.txt", "2400\n2500\n"), "LAN=" + WriteFile("lan.txt", "x"));
+            Func<Action, HWDiagTestResult> run = start =>
+            {
+                HWDiagTestResult result = HWDiagTestResult.Fail;
+                ManualResetEvent finished = new ManualResetEvent(false);
+                HWDiagFinishEventHandler handler = r => { result = r; finished.Set(); };
+                machine.HWDiagFinishEvent += handler;
+                start();
+                Assert.True(finished.WaitOne(10000));
+                machine.HWDiagFinishEvent -= handler;
+                return result;
+            };
+
+            Assert.Equal(HWDiagTestResult.Pass, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.HD)));
+            Assert.Equal(HWDiagTestResult.Fail, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.USB)));
+            Assert.Equal(HWDiagTestResult.Fail, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.Video)));
+            Assert.Equal(HWDiagTestResult.Fan1Pass, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.CPUFD)));
+            File.WriteAllText(Path.Combine(work, "fan.txt"), "2400\n0\n");
+            Assert.Equal(HWDiagTestResult.Fan2Pass, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.CPUFD)));
+            Assert.Equal(HWDiagTestResult.Pass, run(() => machine.ExecuteHardwareDiagnosticTool(new Diagnostics { Parameters = "LAN", IsNeWDiag = true })));
+        }
+
+        [Fact]
+        public void DiskTestChecksItsSpaceAndExportsItsReport()
+        {
+            Environment.SetEnvironmentVariable("DISKTEST_DEVICE", WriteFile("disk.img", new string('x', 3 << 20)));
+            HardwareDiagnostic machine = Machine();
+            FinishStatus status = FinishStatus.UNABLE_INITIAL;
+            string report = null;
+            ManualResetEvent finished = new ManualResetEvent(false);
+            machine.SeagateFinishEvent += (s, fileRef) => { status = s; report = fileRef; finished.Set(); };
+            Directory.CreateDirectory(Path.GetDirectoryName(HDDConfigSettingManager.ConfigFilePath));
+
+            File.WriteAllText(HDDConfigSettingManager.ConfigFilePath, "<HDDDiagSetting RequiredFreeSpaceMB=\"1000000000000\" />");
+            Assert.False(machine.IsEnoughSpace());
+            machine.StartSeagateHDDDiag(true);
+            Assert.True(finished.WaitOne(10000));
+            Assert.Equal(FinishStatus.HDDSPACE_NOT_ENOUGH, status);
+
+            File.WriteAllText(HDDConfigSettingManager.ConfigFilePath, "<HDDDiagSetting RequiredFreeSpaceMB=\"1\" />");
+            Assert.True(machine.IsEnoughSpace());
+            finished.Reset();
+            machine.StartSeagateHDDDiag(false);
+            Assert.True(finished.WaitOne(30000));
+            Assert.Equal(FinishStatus.SUCCESS, status);
+            int number = int.Parse(Path.GetFileNameWithoutExtension(report).Substring("DiskTest".Length), CultureInfo.InvariantCulture);
+            string html = Path.Combine(work, "report.html");
+            machine.ExportSeagateReportToHTML(number, html);
+            string page = File.ReadAllText(html);
+            Assert.Contains("<th>BytesRead</th><td>" + (3 << 20) + "</td>", page);
+            Assert.Contains("<th>Result</th><td>Pass</td>", page);
+
+            Environment.SetEnvironmentVariable("DISKTEST_DEVICE", Path.Combine(work, "gone.img"));
+            finished.Reset();
+            machine.StartSeagateHDDDiag(true);
+            Assert.True(finished.WaitOne(10000));
+            Assert.Equal(FinishStatus.NO_DEVICE, status);
+        }
+
+        [Fact]
+        public void FanSupportUrlIsBuiltFromTheRegionsContacts()
+        {
+            string languagePath = new LocalizationSupport().GetLangPath();
+            string contacts = VCPathManager.ContactXmlFilePath + "Contact\\" + languagePath.Substring(languagePath.LastIndexOf("langregion", StringComparison.OrdinalIgnoreCase)) + "\\Contacts.xml";
+            Directory.CreateDirectory(Path.GetDirectoryName(contacts.Replace('\\', Path.DirectorySeparatorChar)));
+            File.WriteAllText(contacts, "<Contacts><CPUFDSection Serial=\"true\"><UrlValue>https://support.example/fan</UrlValue>"
+                + "<Redirect>fancheck</Redirect><Category>Fan1</Category></CPUFDSection></Contacts>");
+            bool ownSchema = !File.Exists(VCPathManager.ContactsXSDFilePath);
+            if (ownSchema)
+            {
+                File.WriteAllText(VCPathManager.ContactsXSDFilePath, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"Contacts\"><xs:complexType>"
+                    + "<xs:sequence><xs:any processContents=\"skip\" minOccurs=\"0\" maxOccurs=\"unbounded\" /></xs:sequence></xs:complexType></xs:element></xs:schema>");
+            }
+            string serial = string.Empty, model = string.Empty;
+            VCCommonFunc.Instance.GetSerialNumber(ref serial);
+            VCCommonFunc.Instance.GetModelName(ref model);
+            object viewModel = FormatterServices.GetUninitializedObject(typeof(DiagnosticsViewModel));
+            MethodInfo getFanUrl = typeof(DiagnosticsViewModel).GetMethod("GetFanURL", BindingFlags.NonPublic | BindingFlags.Instance);
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-CA");
+            try
+            {
+                Assert.Equal("https://support.example/fan?Redirect=fancheck&Region=" + new LocalizationSupport().GetCurrentRegion()
+                    + "&OSLanguage=fr&OSLanguage1=fr-CA&ModelName=" + model + "&Category=Fan2&Serial=" + serial,
+                    getFanUrl.Invoke(viewModel, new object[] { HWDiagTestResult.Fan2Pass }));
+
+                // A Contacts.xml its schema rejects gives no page.
+                File.WriteAllText(contacts, "<Contact />");
+                Assert.Equal(string.Empty, getFanUrl.Invoke(viewModel, new object[] { HWDiagTestResult.Fan1Pass }));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+                File.Delete(contacts);
+                if (ownSchema)
+                {
+                    File.Delete(VCPathManager.ContactsXSDFilePath);
+                }
+            }
+        }
+
+        [Fact]
+        public void AutoFixRunEndsCompleted()
+        {
+            using (AutoFixBackgroundWorkers autoFix = new AutoFixBackgroundWorkers())
+            {
+                autoFix.StartAutoFix();
+                SpinWait.SpinUntil(() => autoFix.CurrentStatus != Status.InProgress, 10000);
+                Assert.Equal(Status.Completed, autoFix.CurrentStatus);
+            }
+        }
+    }
+}
