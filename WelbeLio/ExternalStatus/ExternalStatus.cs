@@ -1,15 +1,16 @@
 namespace WelbeLio.ExternalStatus
 {
     /// <summary>
-    /// Whether the process waits on an outside program it started (for example a tool of a page).
+    /// Whether this process is waiting on a program it started outside the product (a tool, a
+    /// system dialog): set while it runs, cleared when it has ended.
     /// </summary>
     public static class ExternalStatus
     {
-        private static volatile bool externalFlag;
+        public static bool IsExternalRunning { get; private set; }
 
-        public static void SetExternalFlag(bool isExternalRunning)
+        public static void SetExternalFlag(bool running)
         {
-            externalFlag = isExternalRunning;
+            IsExternalRunning = running;
         }
     }
 }
