@@ -51,7 +51,7 @@ namespace AdvancedToolsBL
 
         private readonly ILocalizationService localizationService;
         private readonly HDDConfigSettingManager config;
-        private readonly TestTools tools = new TestTools();
+        private TestTools tools = new TestTools();
         private readonly DiskTest diskTest;
 
         [ImportingConstructor]
@@ -80,13 +80,15 @@ namespace AdvancedToolsBL
         }
 
         /// <summary>
-        /// Tests the tools list under a name of their own come first in the normal list, then the
-        /// known ones; the fan, optical-drive and disk tests go to the advanced list. The disk test
-        /// (HD_ADVANCE) is there when the disk-test library has a disk.
+        /// Asks the tools again which tests the machine has. Tests the tools list under a name of
+        /// their own come first in the normal list, then the known ones; the fan, optical-drive and
+        /// disk tests go to the advanced list. The disk test (HD_ADVANCE) is there when the
+        /// disk-test library has a disk.
         /// </summary>
         public List<HWDiagName> GetHardwareDiagnosticTools(ref ObservableCollection<Diagnostics> normalDiagnostics, ref ObservableCollection<Diagnostics> advancedDiagnostics)
         {
             List<HWDiagName> detected = new List<HWDiagName>();
+            this.tools = new TestTools();
             foreach (string test in this.tools.Tests.Where(t => !Tests.Values.Any(v => string.Equals(v[0], t, StringComparison.OrdinalIgnoreCase))))
             {
                 normalDiagnostics.Add(new Diagnostics { Name = test, Description = string.Empty, IsNeWDiag = true, Parameters = test });

@@ -14,7 +14,7 @@ namespace AdvancedToolsPL.View
     /// <summary>
     /// The Advanced Tools Diagnostics page: the tests of this machine, started one at a time.
     /// </summary>
-    [PluginExport("Diagnostics", "08.10_PageTitle_C", "08.10_PageTitle_C", PluginType.Page, "08.10_InstructionalText_C1", 0, "", "", "")]
+    [PluginExport("AdvancedTools", "08.10_PageTitle_C", "08.10_PageTitle_C", PluginType.Page, "08.10_InstructionalText_C1", 10, "ADVANCED_TOOLS", "", "")]
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class DiagnosticsView : Page, IPlugin

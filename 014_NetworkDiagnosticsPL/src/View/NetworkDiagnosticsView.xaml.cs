@@ -19,7 +19,7 @@ namespace NetworkDiagnosticsPL.View
     /// The Network Diagnostics and Troubleshooting page: this device's connection (name, address,
     /// connected or not, internet or not), a recommendation, and the auto-fix run with its status.
     /// </summary>
-    [PluginExport("NetworkDiagnostics", "NDTitle", "NDTitle", PluginType.Page, "", 0, "", "", "")]
+    [PluginExport("NetworkDiagnostics", "NDTitle", "NDTitle", PluginType.Page, "", 20, "ADVANCED_TOOLS", "AdvancedTools", "")]
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class NetworkDiagnosticsView : Page, IPlugin
