@@ -59,7 +59,7 @@ namespace Client.Tests
             File.Delete(Path.Combine(_dataFolder, "features.xml"));
         }
 
-        private void Run(string option)
+        private void Run(string option, string locale = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "ChangeConfigSetting.exe " + option)
             {
@@ -70,6 +70,10 @@ namespace Client.Tests
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["windir"] = _windir;
             start.EnvironmentVariables["TASK_STORE"] = _taskStore;
+            if (locale != null)
+            {
+                start.EnvironmentVariables["LC_ALL"] = locale;
+            }
             using (Process process = Process.Start(start))
             {
                 process.WaitForExit();
@@ -146,6 +150,17 @@ namespace Client.Tests
             File.WriteAllText(Path.Combine(_dataFolder, "features.xml"), "old");
 
             Run("/vudisable");
+
+            Assert.Equal(File.ReadAllBytes(langFile), File.ReadAllBytes(Path.Combine(_dataFolder, "features.xml")));
+        }
+
+        [Fact]
+        public void VuDisableTakesTheLanguageFolderOfTheMachinesRegion()
+        {
+            WriteFeatures(Path.Combine("Default", "en-US"));
+            string langFile = WriteFeatures(Path.Combine("EU", "de-DE"));
+
+            Run("/vudisable", "de_DE.UTF-8");
 
             Assert.Equal(File.ReadAllBytes(langFile), File.ReadAllBytes(Path.Combine(_dataFolder, "features.xml")));
         }

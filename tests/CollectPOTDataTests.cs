@@ -56,15 +56,16 @@ namespace Client.Tests
         public void ServiceHostCollectsThePowerOnPeriodsAfterTheLastRecordAndUploadsThem()
         {
             // Newest first, as the event log answers: a day from 08:00 to 18:00 with two hours of
-            // sleep, and an earlier start at or before the record the last run stopped at (100).
+            // sleep, and an earlier start at or before the record the last run stopped at (998: record
+            // numbers compare as numbers, also across a change of their digit count).
             File.WriteAllText(Path.Combine(_wmi, "Win32_NTLogEvent.xml"), "<instances>"
-                + Event(13, "Kernel-General", "20240305180000", 110, null)
-                + Event(1, "Power-Troubleshooter", "20240305140000", 108, new[] { "", "", "", "", "", "", "", "", "", "", "4", "", "0" })
-                + Event(42, "Kernel-Power", "20240305120000", 107, new[] { "4" })
-                + Event(12, "Kernel-General", "20240305080000", 105, null)
-                + Event(12, "Kernel-General", "20240301080000", 90, null)
+                + Event(13, "Kernel-General", "20240305180000", 1005, null)
+                + Event(1, "Power-Troubleshooter", "20240305140000", 1004, new[] { "", "", "", "", "", "", "", "", "", "", "4", "", "0" })
+                + Event(42, "Kernel-Power", "20240305120000", 1003, new[] { "4" })
+                + Event(12, "Kernel-General", "20240305080000", 1001, null)
+                + Event(12, "Kernel-General", "20240301080000", 990, null)
                 + "</instances>");
-            VCCommonFunc.SetRegistryValue("LastRecordNumber", "100");
+            VCCommonFunc.SetRegistryValue("LastRecordNumber", "998");
 
             RunHost("-getcollectdata", () => Load(_timeRemain) != null);
             XElement period = Load(_timeRemain).Root.Element("TimeInfo").Elements("TimeLength").Single();

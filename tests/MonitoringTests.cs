@@ -83,15 +83,13 @@ namespace Client.Tests
         }
 
         /// <summary>
-        /// The aggregate file of that name in the products' KTData folders (under the vendor's
-        /// folder, which with MONO_IOMAP holds them, and without it begins their names), or null.
+        /// The aggregate file of that name in the KTData folder beside the collectors' VTData
+        /// folder, in the one data folder, or null.
         /// </summary>
         public static string AggregateFile(string name)
         {
-            string programData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            string vendor = CommonFunction.GetDataFolder().Substring(programData.Length).TrimStart('/').Split('\\')[0];
-            return Directory.GetDirectories(programData, vendor + "*")
-                .SelectMany(folder => Directory.GetFiles(folder, name, SearchOption.AllDirectories)).FirstOrDefault();
+            string file = Path.Combine(CommonFunction.GetDataFolder().Replace("VTData", "KTData"), name);
+            return File.Exists(file) ? file : null;
         }
 
         public void Dispose()
@@ -137,12 +135,11 @@ namespace Client.Tests
         [Fact]
         public void HostValidatesAndInitializesTheModules()
         {
-            // 030 stops at user32's RegisterWindowMessage, which Mono lacks.
             string[] expected =
             {
                 "BRITETRA.ModuleInit", "CalvoTra.ModuleInit", "CyvaVel.ModuleInit", "FenmeTix.ModuleInit", "GALNOTRA.GALNOTRAApp",
                 "GARDETRA.ModuleInit", "GalsaTec.ModuleInit", "PrireNor.ModuleInit", "QuanoVex.ModuleInit", "RenlaBex.ModuleInit",
-                "SelbeNor.ModuleInit", "VAIOKMonDisk.ModuleInit", "VAIOKMonNetwork.ModuleInit", "VAIOKMonProcessor.ModuleInit",
+                "SelbeNor.ModuleInit", "TorleTor.ModuleInit", "VAIOKMonDisk.ModuleInit", "VAIOKMonNetwork.ModuleInit", "VAIOKMonProcessor.ModuleInit",
                 "VelteDor.ModuleInit"
             };
             Assert.Equal(expected, _fixture.Modules.Select(m => m.GetType().FullName).OrderBy(n => n, StringComparer.Ordinal));

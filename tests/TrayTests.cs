@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using MiteVel.Utilities.VCUtilities;
 using VCSystemTray.Wcf;
 using WelbeLio.App;
@@ -52,10 +53,15 @@ namespace Client.Tests
             File.WriteAllText(MetricsLog.MetricsFilePath, "<Metric Area=\"Upload\" />\n");
             using (new MetricsServer.MetricsServer(ConfigurationManager.AppSettings["MetricsServerUrl"], received))
             {
-                File.WriteAllText(config, "<Settings><Metrics><EnableMetricsCollect value=\"false\" /></Metrics></Settings>");
+                // The template the tray's /transformsettings copies first (collection off), then
+                // the setting written where the tray writes it.
+                File.Copy(Path.Combine(MonitoringHostFixture.ProductBin, "langregion", "Default", "en-US", "Config", "MetricsSetting.config"), config, true);
                 Assert.False(new MetricsUploadController().Upload());
 
-                File.WriteAllText(config, "<Settings><Metrics><EnableMetricsCollect value=\"true\" /></Metrics></Settings>");
+                XmlDocument settings = new XmlDocument();
+                settings.Load(config);
+                settings.DocumentElement.FirstChild["EnableMetricsCollect"].SetAttribute("value", "true");
+                settings.Save(config);
                 Assert.True(new MetricsUploadController().Upload());
                 Assert.Equal("<Metric Area=\"Upload\" />\n", File.ReadAllText(Directory.GetFiles(received).Single()));
                 Assert.Equal(0, new FileInfo(MetricsLog.MetricsFilePath).Length);

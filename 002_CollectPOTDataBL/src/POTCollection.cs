@@ -140,8 +140,7 @@ namespace CollectPOTDataBL
             }
         }
         /// <summary>
-        /// this function is used to compare string
-        /// Warning!!!: The string's length should be the same.
+        /// this function is used to compare record numbers given as text
         /// </summary>
         /// <param name="sourseA">sourse string</param>
         /// <param name="sourseB">compared string</param>
@@ -149,8 +148,8 @@ namespace CollectPOTDataBL
         private bool StringCMP(string sourseA, string sourseB)
         {
             bool result = false;
-            //if compared result > 0, return true
-            if (1 == sourseA.CompareTo(sourseB))
+            //a number of more digits is the greater one; of as many digits, the one greater as text
+            if (sourseA.Length != sourseB.Length ? sourseA.Length > sourseB.Length : string.CompareOrdinal(sourseA, sourseB) > 0)
             {
                 result = true;
             }
@@ -245,14 +244,14 @@ namespace CollectPOTDataBL
 
                     // Skips events numbered above the newest shutdown record seen this run. The
                     // loop stops at the first record at or below the last one collected.
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (StringCMP(recordNum, _lastNodeToCollected))
                     {
                         continue;
                     }
 
-                    // Unlike the other queries this uses CompareTo, so the record equal to the
-                    // stored number is still kept.
-                    if (-1 == recordNum.CompareTo(_lastNodeHasCollected))
+                    // Unlike the other queries, the record equal to the stored number is still
+                    // kept.
+                    if (StringCMP(_lastNodeHasCollected, recordNum))
                     {
                         break;
                     }
@@ -378,7 +377,7 @@ namespace CollectPOTDataBL
                     
                     CollectEventDetailFromEventLog(eventLogInfo, out createTime, out recordNum);
 
-                    if (-1 == _lastNodeToCollected.CompareTo(recordNum))
+                    if (StringCMP(recordNum, _lastNodeToCollected))
                     {
                         continue;
                     }

@@ -86,7 +86,7 @@ namespace GARDETRA
                     _rawDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                 "Sony Corporation\\PELVOVAN Care\\VTData");
                     _aggrDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                                        "Sony Corporation\\VAIO Care\\KTData");
+                                                        "Sony Corporation\\PELVOVAN Care\\KTData");
                     List<WeeklyFileInfo> weeklyFileList = new List<WeeklyFileInfo>();
                     CommonFunc.GetWeekFileList(_rawDataFolder, RAWDATA_FILENAME, ref weeklyFileList);
 
@@ -429,7 +429,7 @@ namespace GARDETRA
                 }
 
                 //Get Folder path
-                String folder = VAIOKTToolkit.Utilities.CommonFunc.GetDataFolder("Sony Corporation\\VAIO Care", "KTData");
+                String folder = VAIOKTToolkit.Utilities.CommonFunc.GetDataFolder("Sony Corporation\\PELVOVAN Care", "KTData");
 
                 string plainFileName = Path.Combine(folder, filename + ".dat1");
 

@@ -64,7 +64,7 @@ namespace VAIOKMonDisk
                         // expiry are measured from midnight UTC.
                         _utcToday = new DateTime(nowUTC.Year, nowUTC.Month, nowUTC.Day, 0, 0, 0);
                         _rawDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sony Corporation\\PELVOVAN Care\\VTData");
-                        _aggrDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sony Corporation\\VAIO Care\\KTData");
+                        _aggrDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sony Corporation\\PELVOVAN Care\\KTData");
 
                         List<WeeklyFileInfo> weeklyFileList = new List<WeeklyFileInfo>();
                         // Raw files are grouped by week here; each WeeklyFileInfo carries the
@@ -552,7 +552,7 @@ namespace VAIOKMonDisk
                 // The folder is resolved here through GetDataFolder, not from _aggrDataFolder, but
                 // the .dat1 extension must still match COMPLEX_AGGRDATA_FILENAME so that the
                 // cleanup finds these files.
-                string fileFolder = CommonFunc.GetDataFolder("Sony Corporation\\VAIO Care", "KTData");
+                string fileFolder = CommonFunc.GetDataFolder("Sony Corporation\\PELVOVAN Care", "KTData");
                 string fileFullpath = Path.Combine(fileFolder, filename + ".dat1");
                 // A file left for the same week by an earlier run is replaced, so running the same
                 // week again overwrites it rather than appending.

@@ -85,7 +85,7 @@ namespace VAIOKMonNetwork
 
                     _aggrDataFolder = Path.Combine(Environment.GetFolderPath(
                         Environment.SpecialFolder.CommonApplicationData),
-                        "Sony Corporation\\VAIO Care\\KTData");
+                        "Sony Corporation\\PELVOVAN Care\\KTData");
 
                     // Get raw data files, analyze this week data firstly
                     List<WeeklyFileInfo> weeklyFileInfoList = new List<WeeklyFileInfo>();
@@ -398,7 +398,7 @@ namespace VAIOKMonNetwork
                 }
 
                 // Write output file
-                string fileFolder = CommonFunc.GetDataFolder("Sony Corporation\\VAIO Care", "KTData");
+                string fileFolder = CommonFunc.GetDataFolder("Sony Corporation\\PELVOVAN Care", "KTData");
                 string filePath = Path.Combine(fileFolder, filename + ".dat1");
 
                 // Any existing file for the same week is deleted first, so the file written is a

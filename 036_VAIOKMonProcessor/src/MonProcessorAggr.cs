@@ -118,7 +118,7 @@ namespace VAIOKMonProcessor
                                 @"Sony Corporation\PELVOVAN Care\VTData");
                             this._aggrDataFolder = Path.Combine(
                                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                @"Sony Corporation\VAIO Care\KTData");
+                                @"Sony Corporation\PELVOVAN Care\KTData");
 
                             // Get one week rawdata
                             List<WeeklyFileInfo> weeklyFileList = new List<WeeklyFileInfo>();
@@ -464,7 +464,7 @@ namespace VAIOKMonProcessor
                     plainData.Append(monProcessorAggrItem.Bin10_10.ToString());
                 }
 
-                string aggrFolder = CommonFunc.GetDataFolder("Sony Corporation\\VAIO Care", "KTData");
+                string aggrFolder = CommonFunc.GetDataFolder("Sony Corporation\\PELVOVAN Care", "KTData");
                 // The .dat1 extension makes the file match the pattern used by the expiry and size
                 // cleanup.
                 string aggrFilename = Path.Combine(aggrFolder, filename + ".dat1");

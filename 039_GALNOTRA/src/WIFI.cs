@@ -86,7 +86,7 @@ namespace GALNOTRA
                         this._utcToday = new DateTime( now.Year, now.Month, now.Day, 0, 0, 0 );
                                                     
                         this._rawDataFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), @"Sony Corporation\PELVOVAN Care\VTData" );
-                        this._aggrDataFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), @"Sony Corporation\VAIO Care\KTData" );
+                        this._aggrDataFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), @"Sony Corporation\PELVOVAN Care\KTData" );
 
                         List<WeeklyFileInfo> wstateWeeklyFileList = new List<WeeklyFileInfo>();
                         List<WeeklyFileInfo> wsignalWeeklyFileList = new List<WeeklyFileInfo>();
@@ -742,7 +742,7 @@ namespace GALNOTRA
 
                 sb.Append( aggrData.Key ).Append( "\t" );
                 sb.Append( aggrData.Value );
-                var   aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\VAIO Care", "KTData" );
+                var   aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\PELVOVAN Care", "KTData" );
                 var fullFileName = Path.Combine( aggrDataFolder, filename + ".dat1" );
                 // Any existing summary for this week is removed first, so that the existence check
                 // below reflects this write and not a stale file.
@@ -785,7 +785,7 @@ namespace GALNOTRA
                         sb.Append( aggrData[i].Count.ToString() );
                     }
                 }
-                var aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\VAIO Care", "KTData" );
+                var aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\PELVOVAN Care", "KTData" );
                 var fullFileName = Path.Combine( aggrDataFolder, filename + ".dat1" );
                 if( File.Exists( fullFileName ) )
                 {
@@ -825,7 +825,7 @@ namespace GALNOTRA
                 sb.Append( aggrData.Bin80_90 ).Append( "\t" );
                 sb.Append( aggrData.Bin90_100 );
 
-                var aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\VAIO Care", "KTData" );
+                var aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\PELVOVAN Care", "KTData" );
                 var fullFileName = Path.Combine( aggrDataFolder, filename + ".dat1" );
                 if( File.Exists( fullFileName ) )
                 {
@@ -879,7 +879,7 @@ namespace GALNOTRA
                     sb.Append( aggrData[i].Bin14_14.ToString() );
                 }
 
-                var   aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\VAIO Care", "KTData" );
+                var   aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\PELVOVAN Care", "KTData" );
                 var fullFileName = Path.Combine( aggrDataFolder, filename + ".dat1" );
                 if( File.Exists( fullFileName ) )
                 {
@@ -917,7 +917,7 @@ namespace GALNOTRA
                     }
                 }
 
-                var  aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\VAIO Care", "KTData" );
+                var  aggrDataFolder = CommonFunc.GetDataFolder( "Sony Corporation\\PELVOVAN Care", "KTData" );
                 var fullFileName = Path.Combine( aggrDataFolder, filename + ".dat1" );
                 if( File.Exists( fullFileName ) )
                 {

@@ -84,17 +84,17 @@ namespace VCSystemTray
         /// <summary>
         /// Vaio care registry optoin key
         /// </summary>
-        private const string MITEVEL_OPTION_KEY = "SOFTWARE\\Sony Corporation\\VAIO Care\\Options";
+        private const string MITEVEL_OPTION_KEY = "SOFTWARE\\Sony Corporation\\PELVOVAN Care\\Options";
 
         /// <summary>
         /// Vaio care registry option path
         /// </summary>
-        private const string REGISTRY_SUB_KEY_MITEVEL = "SOFTWARE\\Sony Corporation\\VAIO Care";
+        private const string REGISTRY_SUB_KEY_MITEVEL = "SOFTWARE\\Sony Corporation\\PELVOVAN Care";
 
         /// <summary>
         /// Vaio care config path
         /// </summary>
-        private const string VC_DATA_PATH = "\\Sony Corporation\\VAIO Care\\";
+        private const string VC_DATA_PATH = "\\Sony Corporation\\PELVOVAN Care\\";
 
         /// <summary>
         /// True string expression
@@ -490,7 +490,7 @@ namespace VCSystemTray
                 KnownPathManager knownPathManager = new KnownPathManager();
                 string strIntelTelPath = knownPathManager.GetProgramDataPath();
 
-                string releasePath = strIntelTelPath + "\\Sony Corporation\\VAIO Care\\inteldata";
+                string releasePath = strIntelTelPath + "\\Sony Corporation\\PELVOVAN Care\\inteldata";
                 if (Directory.Exists(releasePath))
                 {
                     DirectoryInfo diInfo = new DirectoryInfo(releasePath);

@@ -115,7 +115,8 @@ namespace MiteVel.Utilities.KeyUtilities
         /// </summary>
         private static byte[] Decrypt(byte[] data)
         {
-            if (data.Length <= IvLength)
+            // Cipher text comes in whole blocks; anything else is not a file this key encrypted.
+            if (data.Length <= IvLength || (data.Length - IvLength) % IvLength != 0)
             {
                 return null;
             }

@@ -31,6 +31,19 @@ namespace MiteVel.Utilities.VCUtilities
         private const string DefaultRegion = "Default";
         private const string DefaultCulture = "en-US";
 
+        /// <summary>
+        /// The region folders (langregion\AP, CN, EU, JP, US), each followed by the countries whose
+        /// languages it holds; a country not named here takes Default.
+        /// </summary>
+        private static readonly string[][] CountryRegions =
+        {
+            new[] { "AP", "AU", "HK", "ID", "IN", "KR", "MY", "NZ", "PH", "SG", "TH", "TW", "VN" },
+            new[] { "CN", "CN" },
+            new[] { "EU", "AT", "BE", "BG", "CH", "CZ", "DE", "DK", "ES", "FI", "FR", "GB", "GR", "HU", "IE", "IT", "LU", "NL", "NO", "PL", "PT", "RO", "RU", "SE", "SK", "TR" },
+            new[] { "JP", "JP" },
+            new[] { "US", "BR", "CA", "MX", "US" }
+        };
+
         private static readonly object InstanceLock = new object();
         private static VCCommonFunc _instance;
 
@@ -45,7 +58,7 @@ namespace MiteVel.Utilities.VCUtilities
         {
             if (detectLanguage || string.IsNullOrEmpty(languagePath))
             {
-                string region = FolderOr(LangRegionPath, CurrentCountry(), DefaultRegion);
+                string region = FolderOr(LangRegionPath, RegionOf(CurrentCountry()), DefaultRegion);
                 languagePath = LangRegionPath + region + "\\" + FolderOr(LangRegionPath + region + "\\", CultureInfo.CurrentUICulture.Name, DefaultCulture);
             }
             _languagePath = languagePath.TrimEnd('\\', '/');
@@ -123,6 +136,12 @@ namespace MiteVel.Utilities.VCUtilities
             {
                 return DefaultRegion;
             }
+        }
+
+        private static string RegionOf(string country)
+        {
+            string[] region = CountryRegions.FirstOrDefault(r => Array.IndexOf(r, country, 1) > 0);
+            return region == null ? DefaultRegion : region[0];
         }
 
         private static string FolderOr(string parent, string name, string fallback)

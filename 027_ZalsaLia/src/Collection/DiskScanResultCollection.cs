@@ -10,8 +10,8 @@ namespace ZalsaLia.Collection
 {
     public class DiskScanResultCollection
     {
-        private const string FILE_FOLDER = @"\Sony Corporation\VAIO Care\CollectionLogs";
-        private const string SUB_FILE_FOLDER = @"\Sony Corporation\VAIO Care\CollectionLogs\DiskScanDetection";
+        private const string FILE_FOLDER = @"\Sony Corporation\PELVOVAN Care\CollectionLogs";
+        private const string SUB_FILE_FOLDER = @"\Sony Corporation\PELVOVAN Care\CollectionLogs\DiskScanDetection";
 
         private const string LOF_FILE_NAME = @"DiskScanResult.xml";
         private static List<string> _volumeList = new List<string>();

@@ -19,7 +19,10 @@ namespace MiteVel.Utilities.VCUtilities.FileSecurity
             try
             {
                 MemoryStream plain = new MemoryStream();
-                KeyUtilities.Aes.DecryptFile(encryptedPath, ref plain);
+                if (!KeyUtilities.Aes.DecryptFile(encryptedPath, ref plain))
+                {
+                    return string.Empty;
+                }
                 File.WriteAllBytes(decryptedPath, plain.ToArray());
                 return decryptedPath;
             }
