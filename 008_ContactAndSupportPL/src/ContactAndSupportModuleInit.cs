@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using WelbeLio;
 using WelbeLio.App;
 using WelbeLio.BaseClasses;
-using WelbeLio.DataModel;
 using WelbeLio.PubSub;
 using WelbeLio.Plugins;
 using ContactAndSupportPL.ViewModel;
@@ -62,7 +61,7 @@ namespace ContactAndSupportPL
 
         public void DiagnosticsFailure(object o)
         {
-            if (AppCore.HostProcess == VCHostProcess.VCMC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 DiagnosticsFailureXME dxme = o as DiagnosticsFailureXME;
                 // ToLowerInvariant makes the target match case-insensitive; a null EventTarget
@@ -91,7 +90,7 @@ namespace ContactAndSupportPL
 				switch (command.ToUpperInvariant())
 				{
 					case "-VAIOMANUAL":
-						if (AppCore.HostProcess == VCHostProcess.VCMC)
+						if (AppCore.HostProcess == VCHostProcess.NorlaLia)
 						{
 							xme.CommandLineParameters[i] = string.Empty;
 							ContactAndSupportViewModel contactAndSupportViewModel = AppCore.ApplicationService.GetInstanceOf<ContactAndSupportViewModel>();
@@ -100,7 +99,7 @@ namespace ContactAndSupportPL
 						break;
 
 					case "-CONTACTSONY":
-						if (AppCore.HostProcess == VCHostProcess.VCMC)
+						if (AppCore.HostProcess == VCHostProcess.NorlaLia)
 						{
 							// Pages need contact data; before it loads, only the last switch is
 							// kept in _parameter and replayed once "contactsinfoloaded" arrives.
@@ -117,7 +116,7 @@ namespace ContactAndSupportPL
 						}
 						break;
 					case "-ONTHEWEB":
-						if (AppCore.HostProcess == VCHostProcess.VCMC)
+						if (AppCore.HostProcess == VCHostProcess.NorlaLia)
 						{
 							if(_isContactLoaded)
 							{
@@ -132,7 +131,7 @@ namespace ContactAndSupportPL
 						}
 						break;
 					case "-OTHERLINKS":
-						if (AppCore.HostProcess == VCHostProcess.VCMC)
+						if (AppCore.HostProcess == VCHostProcess.NorlaLia)
 						{
 							if(_isContactLoaded)
 							{
@@ -224,7 +223,7 @@ namespace ContactAndSupportPL
 
         private void NavigateToContactSony(object o)
         {
-			if (AppCore.HostProcess == VCHostProcess.VCMC)
+			if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
 				ContactSonyXME contactSonyXME = o as ContactSonyXME;
 				if (contactSonyXME != null && contactSonyXME.EventTarget.ToLowerInvariant() == CONTACT_EVENT_TARGET)
@@ -245,7 +244,7 @@ namespace ContactAndSupportPL
         //so, here this pub and sub mechanism is utilized
         public void OpenManualHtml(object o)
         {
-            if(AppCore.HostProcess == VCHostProcess.VCMC)
+            if(AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 OpenManualXME htmlXME = o as OpenManualXME;
                 if(htmlXME != null)
@@ -276,7 +275,7 @@ namespace ContactAndSupportPL
                 // retries it once the menu is ready.
                 if(_viewModel.LaunchManualWithoutContactLoaded)
                 {
-                    if (AppCore.HostProcess == VCHostProcess.VCMC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
 					{
 						ContactAndSupportViewModel viewModel = AppCore.ApplicationService.GetInstanceOf<ContactAndSupportViewModel>();
 						viewModel.LaunchManual();

@@ -1,7 +1,6 @@
 using WelbeLio.App;
 using System.Windows.Controls;
 using System.Windows;
-using WelbeLio.Presentation.Design;
 using ContactAndSupportPL.ViewModel;
 
 namespace ContactAndSupportPL.View

@@ -3,7 +3,6 @@ using System.Threading;
 using WelbeLio.APIs;
 using WelbeLio.BaseClasses;
 using WelbeLio.Localization;
-using WelbeLio.Logging;
 
 namespace ContactAndSupportPL.ViewModel
 {

@@ -1,0 +1,42 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using WelbeLio.Plugins;
+
+namespace ContactAndSupportPL.View.Hub
+{
+    /// <summary>
+    /// The contact and support hub: the machine's own links (manual, warranty, others) and the
+    /// way to the contact, on-the-web and other-links pages. Shown instead of a page whose list
+    /// is empty.
+    /// </summary>
+    [PluginExport(Constant.PLUGIN_NAME, "09.04_PageTitle_C", "09.04_PageTitle_C", PluginType.Page, "", Constant.CONTACT_MENU_INDEX, Constant.CONTACT_AND_SUPPORT, "", "")]
+    [Export(typeof(ContactAndSupportHubView))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public partial class ContactAndSupportHubView : ContactAndSupportPage
+    {
+        public ContactAndSupportHubView()
+        {
+            InitializeComponent();
+        }
+
+        protected override string TitleKey
+        {
+            get { return ViewModel.MyVAIOWarrantyContact == null ? "09.04_PageTitle_C" : "09.04_PageTitle_C1"; }
+        }
+
+        private void ContactSony_Click(object sender, RoutedEventArgs e)
+        {
+            ContactAndSupportModuleInit.ShowPage<ContactSonyView>();
+        }
+
+        private void OnTheWeb_Click(object sender, RoutedEventArgs e)
+        {
+            ContactAndSupportModuleInit.ShowPage<OnTheWebView>();
+        }
+
+        private void SonyPartners_Click(object sender, RoutedEventArgs e)
+        {
+            ContactAndSupportModuleInit.ShowPage<SonyPartnersView>();
+        }
+    }
+}
