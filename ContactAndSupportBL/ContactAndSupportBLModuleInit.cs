@@ -9,7 +9,9 @@ namespace ContactAndSupportBL
     /// <summary>
     /// The business side of contact and support: once every plug-in is initialized it reads the
     /// contacts on a background thread and tells the pages to load them ("loadcontactsinfo");
-    /// until then it answers the pages' QueryParseContactsInfoXME with false.
+    /// until then it answers the pages' QueryParseContactsInfoXME with false. Once the pages have
+    /// loaded them ("contactsinfoloaded") the manual can be shown: "VAIOManualMenuLoaded" has the
+    /// pages open a manual asked for before.
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IModuleInit))]
@@ -33,6 +35,15 @@ namespace ContactAndSupportBL
             IsInitialized = true;
             CrossModuleCommunication<QueryParseContactsInfoXME>.SubscribeForQuery(PLUGIN_NAME, query => _parsed);
             CrossModuleCommunication<PluginLoadXME>.Subscribe(PluginsInitialized, DispatchThread.Publisher);
+            CrossModuleCommunication<LoadContactsInfoParametersXME>.Subscribe(ContactsLoaded, DispatchThread.Publisher);
+        }
+
+        private void ContactsLoaded(LoadContactsInfoParametersXME xme)
+        {
+            if (xme.EventTarget == "contactsinfoloaded")
+            {
+                CrossModuleCommunication<LoadContactsInfoParametersXME>.Publish(new LoadContactsInfoParametersXME { EventTarget = "VAIOManualMenuLoaded" });
+            }
         }
 
         private void PluginsInitialized(PluginLoadXME xme)
