@@ -1,3 +1,4 @@
+using SelfHealBL;
 using SolveAPI;
 using System.ComponentModel.Composition;
 using System.Windows;
@@ -16,8 +17,13 @@ namespace SolveBL
         {
         }
 
+        /// <summary>
+        /// "Check for updates now" of the update settings page: the self-update check, not silent,
+        /// so its answer is shown.
+        /// </summary>
         public void CheckMiteVelUpdateNow()
         {
+            new MiteVelSelfUpdate().CheckSelfUpdate(false);
         }
     }
 }
