@@ -63,6 +63,15 @@ namespace WelbeLio.Configuration
     /// </summary>
     public interface IConfigNavigationManager
     {
+        /// <summary>
+        /// The view of the settings page chosen in the window; null while none is.
+        /// </summary>
+        UIElement CurrentConfigView { get; }
+
+        /// <summary>
+        /// Raised when another settings page is chosen.
+        /// </summary>
+        event EventHandler CurrentConfigChanged;
     }
 
     /// <summary>
