@@ -73,9 +73,8 @@ namespace WelbeLio.Eula
         /// </summary>
         internal static void RecordAnswer(EulaType eulaType, bool accepted)
         {
-            string statePath = StatePath(eulaType);
-            Directory.CreateDirectory(Path.GetDirectoryName(statePath));
-            File.WriteAllText(statePath, accepted ? "Yes" : "No");
+            Directory.CreateDirectory(SEULAFolder);
+            File.WriteAllText(StatePath(eulaType), accepted ? "Yes" : "No");
 
             EventWaitHandle waiting;
             if (eulaType == EulaType.VC && EventWaitHandle.TryOpenExisting(EulaAcceptedEventName, out waiting))
@@ -87,9 +86,14 @@ namespace WelbeLio.Eula
             }
         }
 
+        private static string SEULAFolder
+        {
+            get { return VCPathManager.VCProgramDataPath + "SEULA\\"; }
+        }
+
         private static string StatePath(EulaType eulaType)
         {
-            return VCPathManager.VCProgramDataPath + "SEULA\\" + (eulaType == EulaType.VC ? "State" : eulaType.ToString());
+            return SEULAFolder + (eulaType == EulaType.VC ? "State" : eulaType.ToString());
         }
 
         private static EULAResult ToResult(string state)
