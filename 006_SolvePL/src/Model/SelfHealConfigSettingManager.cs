@@ -55,7 +55,7 @@ namespace SolvePL.Model
             }
             else
             {
-                document.LoadXml("<configuration><UpdateSetting /></configuration>");
+                document.LoadXml("<Settings><UpdateSetting /></Settings>");
             }
             SetValue(document, AUTO_INSTALL_UPDATES, configSettings.AutoInstallUpdates);
             SetValue(document, AUTO_INSTALL_ONLY_CRITICAL_UPDATES, configSettings.AutoInstallOnlyCriticalUpdates);
