@@ -98,7 +98,8 @@ namespace NorlaLia.View
 
         /// <summary>
         /// The pages without a parent, grouped by hub in the order of their exports, each with the
-        /// pages that name it as parent beneath it.
+        /// pages that name it as parent beneath it. Titles are the page's plug-in strings (the
+        /// export's name), else the host's.
         /// </summary>
         private UIElement CreateStartPage()
         {
@@ -109,7 +110,7 @@ namespace NorlaLia.View
             {
                 if (hub.Key.Length > 0)
                 {
-                    start.Children.Add(new TextBlock { Text = Localized(null, hub.Key), FontSize = 16, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 12, 0, 4) });
+                    start.Children.Add(new TextBlock { Text = Localized(hub.First().Metadata.Name, hub.Key), FontSize = 16, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 12, 0, 4) });
                 }
                 foreach (Lazy<IPlugin, IPluginMetadata> page in hub)
                 {
@@ -125,8 +126,8 @@ namespace NorlaLia.View
 
         private UIElement PageLink(Lazy<IPlugin, IPluginMetadata> page, Lazy<IPlugin, IPluginMetadata> parent, double indent)
         {
-            Hyperlink link = new Hyperlink(new Run(Localized(null, page.Metadata.TitleKey)));
-            link.ToolTip = Localized(null, page.Metadata.TooltipKey);
+            Hyperlink link = new Hyperlink(new Run(Localized(page.Metadata.Name, page.Metadata.TitleKey)));
+            link.ToolTip = Localized(page.Metadata.Name, page.Metadata.TooltipKey);
             link.Click += (sender, e) =>
             {
                 try
