@@ -44,7 +44,8 @@ namespace Client.Tests
         [Fact]
         public void HostOnAFreshDataFolderLoadsThePluginsTheShippedFeaturesEnable()
         {
-            string[] plugins = ShippedPlugins();
+            // The pages (PL) are WPF, which Mono cannot load: each plug-in with a business side (BL) must load.
+            string[] plugins = ShippedPlugins().Where(name => File.Exists(Path.Combine(MonitoringHostFixture.ProductBin, name + "BL.dll"))).ToArray();
             Assert.Contains("Solve", plugins);
             string programData = Path.Combine(TestEnvironment.ProgramData, "fresh");
             ProcessStartInfo start = new ProcessStartInfo("mono", "VCBackground.exe")
