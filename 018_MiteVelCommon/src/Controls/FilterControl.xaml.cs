@@ -26,6 +26,15 @@ namespace MiteVel.Common.Controls
         /// </summary>
         public static readonly DependencyProperty ShowFilterListGridButtonProperty =
            DependencyProperty.Register("ShowFilterListGridButton", typeof(bool), typeof(FilterControl), new UIPropertyMetadata(false));
+
+        /// <summary>
+        /// The page title and description, shown in the title and description blocks.
+        /// </summary>
+        public static readonly DependencyProperty TitleProperty =
+           DependencyProperty.Register("Title", typeof(string), typeof(FilterControl), new UIPropertyMetadata(""));
+
+        public static readonly DependencyProperty DescriptionProperty =
+           DependencyProperty.Register("Description", typeof(string), typeof(FilterControl), new UIPropertyMetadata(""));
     
 
         public FilterControl()
@@ -55,9 +64,9 @@ namespace MiteVel.Common.Controls
             set { SetValue(OptionalButtonProperty, value); }
         }
 
-        public string ShowSonyContentControl
+        public bool ShowSonyContentControl
         {
-            get { return (string)GetValue(ShowSonyContentControlProperty); }
+            get { return (bool)GetValue(ShowSonyContentControlProperty); }
             set { SetValue(ShowSonyContentControlProperty, value); }
         }
 
@@ -65,6 +74,18 @@ namespace MiteVel.Common.Controls
         {
             get { return (bool)GetValue(ShowFilterListGridButtonProperty); }
             set { SetValue(ShowFilterListGridButtonProperty, value); }
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
+        }
+
+        public string Description
+        {
+            get { return (string)GetValue(DescriptionProperty); }
+            set { SetValue(DescriptionProperty, value); }
         }
 
         /// <summary>

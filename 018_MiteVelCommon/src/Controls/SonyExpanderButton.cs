@@ -17,9 +17,9 @@ namespace MiteVel.Common.Controls
         }
 
         public static readonly DependencyProperty TextMarginProperty;
-        public string TextMargin
+        public Thickness TextMargin
         {
-            get { return (string)GetValue(TextMarginProperty); } 
+            get { return (Thickness)GetValue(TextMarginProperty); } 
             set { SetValue(TextMarginProperty, value); }
         }
 

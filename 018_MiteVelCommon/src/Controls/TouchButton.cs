@@ -21,7 +21,7 @@ namespace MiteVel.Common.Controls
             this.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             if (bounds.Contains(point.Position) && Command != null && Command.CanExecute(CommandParameter))
             {
-                Command.Execute(null);
+                Command.Execute(CommandParameter);
             }
            
             ReleaseTouchCapture(e.TouchDevice);
