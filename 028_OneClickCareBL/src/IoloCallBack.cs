@@ -2,7 +2,6 @@ using System.Windows;
 using System.ServiceModel;
 
 using ZalsaLia;
-using OneClickCareAPI.Plugin;
 using OneClickCareAPI.CrossProcessCommunication;
 
 

@@ -1,10 +1,8 @@
 using System;
 using WelbeLio.App;
 using WelbeLio.PubSub;
-using WelbeLio.ProcAction;
 using WelbeLio.ProgressBar;
 using WelbeLio.Localization;
-using WelbeLio.ModComm;
 
 
 namespace OneClickCareBL

@@ -5,17 +5,12 @@ using WelbeLio;
 using WelbeLio.PubSub;
 using WelbeLio.HighPrivilegeCommonFunc;
 using WelbeLio.Metrics;
-using WelbeLio.ProcAction;
 using WelbeLio.App;
-using WelbeLio.ModComm;
-using WelbeLio.Communication.CBT;
 using WelbeLio.Localization;
 using WelbeLio.Plugins;
-using WelbeLio.UiThreadHelper;
-using WelbeLio.BootOptions;
-using Vu5Update;
 using System.Collections.Generic;
 using System.Threading;
+using OneClickCareAPI;
 
 namespace OneClickCareBL
 {

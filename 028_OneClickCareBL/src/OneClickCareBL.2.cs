@@ -18,9 +18,6 @@ using WelbeLio.Localization;
 using WelbeLio.Logger;
 using WelbeLio.Metrics;
 using WelbeLio.PubSub;
-using PELVOVANIntegrations.Tools;
-using PELVOVANIntegrations.Tools.Enum;
-using PELVOVANIntegrations.Tools.Model;
 
 namespace OneClickCareBL
 {

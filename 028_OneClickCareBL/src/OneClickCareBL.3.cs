@@ -25,18 +25,14 @@ using System.ComponentModel.Composition;
 
 using OneClickCareAPI;
 using OneClickCareAPI.CrossProcessCommunication;
-using Microsoft.Windows.Internal;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using WelbeLio.ExternalStatus;
-using WelbeLio.ProductInformation;
 using MiteVel.Utilities.VCUtilities.FileSecurity;
 using System.ServiceModel;
 using WelbeLio.App;
 using ZalvaTec.KnownPath;
 using System.Linq.Expressions;
 using WelbeLio.StateManager;
-using WelbeLio.Observer;
 #endregion
 
 namespace OneClickCareBL {

@@ -22,8 +22,6 @@ using WelbeLio.HighPrivilegeCommonFunc;
 using WelbeLio.Localization;
 using WelbeLio.PubSub;
 using WelbeLio.StateManager;
-using WelbeLio.Updater;
-using calnonor.ManagedPELVOVANRecoveryMedia;
 
 namespace OneClickCareBL
 {

@@ -12,23 +12,13 @@ using MiteVel.Utilities.VCUtilities;
 using WelbeLio;
 using WelbeLio.App;
 using WelbeLio.Metrics;
-using WelbeLio.OCSelfHealing;
-using WelbeLio.UI;
-using WelbeLio.PELVOVANRecoveryMedia;
-using WelbeLio.OCSelfHealing.WindowsUpdateReader.APIs;
-using WelbeLio.PELVOVANUpdate;
 using System.ServiceModel;
 using WelbeLio.HighPrivilegeCommonFunc;
 using ZalsaLia;
-using WelbeLio.SelfHealingEngine;
-using WelbeLio.UI.Dialog;
 using WelbeLio.PubSub;
 using WelbeLio.APIs;
 using System.Collections.ObjectModel;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using WelbeLio.OCSelfHealing.WindowsUpdateReader.APIs.Client;
-using WelbeLio.SelfHealingEngine.SelfHealingFramework;
-using PELVOVANIntegrations;
 using System.ComponentModel.Composition;
 
 namespace OneClickCareBL

@@ -10,18 +10,13 @@ using System.Xml;
 using System.Windows;
 using System.ComponentModel.Composition;
 
-using OneClickCareBL.Convert;
-using VAIOValidMgr = WelbeLio.ConfigurationManager.VAIOValidationAssembly;
 using OneClickCareAPI;
-using FacadeLib;
+using OneClickCareAPI.CrossProcessCommunication;
 
 //VC PL APIs
 using WelbeLio.APIs;
 using WelbeLio.App;
-using WelbeLio.Profiler;
 using WelbeLio.Metrics;
-using WelbeLio.Passport;
-using WelbeLio.VaioPassport;
 using WelbeLio.PubSub;
 using WelbeLio.ConfigurationManager;
 using WelbeLio.HighPrivilegeCommonFunc;
@@ -32,13 +27,9 @@ using VU5Update;
 
 //Utilities namespace
 using MiteVel.Utilities.KeyUtilities;
-using MiteVel.Utilities.VCPassportModule;
-using MiteVel.Utilities.VCPassportModule.Utility;
 using ZalsaLia;
 using VAIOIntegrations.Tools;
 using MiteVel.Utilities.VCUtilities;
-using VAIORecoveryMedia;
-using MiteVel.Utilities.BaseModule;
 using System.Xml.Serialization;
 
 namespace OneClickCareBL

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Xml;
 
-using MiteVel.Utilities.VCConfig;
-using MiteVel.Utilities.VCLog;
 using MiteVel.Utilities.VCUtilities;
 
 namespace OneClickCareBL

@@ -1,5 +1,4 @@
 using System;
-using MiteVel.Utilities.VCLog;
 using WelbeLio.PubSub;
 
 using WelbeLio.ProgressBar;

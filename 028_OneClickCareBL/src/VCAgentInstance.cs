@@ -2,8 +2,6 @@ using System.Windows.Threading;
 using WelbeLio.PubSub;
 using WelbeLio.Localization;
 using System.ComponentModel.Composition;
-using MiteVel.Utilities.VCLog;
-using MiteVel.Utilities.VCCrypto;
 using OneClickCareAPI;
 using WelbeLio.APIs;
 

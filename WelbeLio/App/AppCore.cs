@@ -33,6 +33,11 @@ namespace WelbeLio.App
         /// </summary>
         public static Dispatcher UIDispatcher { get; set; }
 
+        /// <summary>
+        /// Whether a run checks the free disk space its report needs before it starts.
+        /// </summary>
+        public static bool IsCheckDiskSpace { get; set; }
+
         public static StateManagerService StateManager
         {
             get { return stateManager; }

@@ -35,6 +35,15 @@ namespace VU5Update
         }
 
         /// <summary>
+        /// The update program the agent starts (its VUStartPath setting); empty when not set.
+        /// </summary>
+        public string GetVUStartPath()
+        {
+            string value;
+            return MiteVelObject.ReadSettings().TryGetValue("VUStartPath", out value) ? value : string.Empty;
+        }
+
+        /// <summary>
         /// Releases the component; the stand-in holds nothing.
         /// </summary>
         public void VUUnInitialize()

@@ -26,12 +26,14 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
     public enum TaskDialogStandardIcon
     {
-        Information
+        Information,
+        Error
     }
 
     public enum TaskDialogStartupLocation
     {
-        CenterScreen
+        CenterScreen,
+        CenterOwner
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using OneClickCareAPI;
 using OneClickCareAPI.CrossProcessCommunication;
 using System.ServiceModel;
 using System.ComponentModel.Composition;
-using MiteVel.Utilities.VCLog;
 using WelbeLio.Localization;
 using WelbeLio.App;
 

@@ -1,5 +1,4 @@
 using System;
-using MiteVel.Utilities.VCLog;
 using OneClickCareAPI;
 using MiteVel.Utilities.VCUtilities;
 using OneClickCareAPI.CrossProcessCommunication;

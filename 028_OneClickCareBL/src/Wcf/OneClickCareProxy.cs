@@ -1,4 +1,3 @@
-using MiteVel.Utilities.VCLog;
 using OneClickCareAPI;
 using OneClickCareAPI.CrossProcessCommunication;
 using System;

@@ -1,6 +1,5 @@
 using OneClickCareAPI;
 using MiteVel.Utilities.VCUtilities;
-using MiteVel.Utilities.VCLog;
 using OneClickCareAPI.CrossProcessCommunication;
 using WelbeLio.PubSub;
 using WelbeLio.APIs;

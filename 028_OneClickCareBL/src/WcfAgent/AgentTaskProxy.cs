@@ -1,6 +1,5 @@
 using OneClickCareAPI;
 using MiteVel.Utilities.VCUtilities;
-using MiteVel.Utilities.VCLog;
 using System.ServiceModel;
 using OneClickCareAPI.CrossProcessCommunication;
 using System;
