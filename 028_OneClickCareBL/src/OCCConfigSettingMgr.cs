@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using WelbeLio.Localization;
 using OneClickCareAPI;
+using OneClickCareAPI.CrossProcessCommunication;
 using WelbeLio.App;
 using MiteVel.Utilities.VCUtilities;
 using System.Xml;
@@ -102,19 +103,9 @@ namespace OneClickCareBL
             try
             {
                 string NextRunTime = string.Empty;
-                bool success = VCCommonFunc.Instance.OpenVCAgentServic();
-                if (success)
-                {
-                    AgentTaskProxy agentProxy = new AgentTaskProxy();
-                    if (tryOpenAgentHost(ref agentProxy))
-                    {
-                        // If the agent service does not start or the proxy never opens,
-                        // NextRunTime stays empty, the conversion throws, and the next run is
-                        // shown as dashes.
-                        NextRunTime = agentProxy.GetNextRunTime();
-                        agentProxy.Close();
-                    }
-                }
+                // If the agent service does not start or the proxy never opens, NextRunTime stays
+                // empty, the conversion throws, and the next run is shown as dashes.
+                CallAgent(agent => NextRunTime = agent.GetNextRunTime());
                 nextTime = Convert.ToDateTime(NextRunTime, en_culture);
             }
             catch (Exception)
@@ -235,16 +226,7 @@ namespace OneClickCareBL
                 {
                     try
                     {
-                        bool success = VCCommonFunc.Instance.OpenVCAgentServic();
-                        if (success)
-                        {
-                            AgentTaskProxy agentProxy = new AgentTaskProxy();
-                            if (this.tryOpenAgentHost(ref agentProxy))
-                            {
-                                agentProxy.ToggleCollector(configSettings.EnablePerfMonitor);
-                                agentProxy.Close();
-                            }
-                        }
+                        CallAgent(agent => agent.ToggleCollector(configSettings.EnablePerfMonitor));
                     }
                     catch (Exception)
                     {
@@ -859,6 +841,46 @@ namespace OneClickCareBL
 
 
         /// <summary>
+        /// The task definitions ship in the language folder; the data folder's copy, which the
+        /// schedule is written into, is made from it on first use.
+        /// </summary>
+        private void CopyTaskFile(string taskFile)
+        {
+            if (File.Exists(taskFile))
+                return;
+            if (null == _localSupport)
+                _localSupport = AppCore.ApplicationService.GetInstanceOf<WelbeLio.Localization.ILocalizationSupport>();
+            string shipped = Path.Combine(_localSupport.GetLangPath(), "Config\\" + taskFile.Substring(taskFile.LastIndexOf("\\") + 1));
+            if (File.Exists(shipped))
+            {
+                Directory.CreateDirectory(taskFile.Substring(0, taskFile.LastIndexOf("\\")));
+                File.Copy(shipped, taskFile);
+            }
+        }
+
+        /// <summary>
+        /// Calls the agent's task service: in the agent host itself in process, from any other
+        /// host through its proxy once the agent runs.
+        /// </summary>
+        private void CallAgent(Action<ITaskAgentServiceContract> call)
+        {
+            if (AppCore.HostProcess == VCHostProcess.VCAgentServer)
+            {
+                call(new AgentTask());
+                return;
+            }
+            if (VCCommonFunc.Instance.OpenVCAgentServic())
+            {
+                AgentTaskProxy agentProxy = new AgentTaskProxy();
+                if (tryOpenAgentHost(ref agentProxy))
+                {
+                    call(agentProxy);
+                    agentProxy.Close();
+                }
+            }
+        }
+
+        /// <summary>
         /// Works like WaitForWcf but returns true on success, and the caller must use the proxy
         /// passed back by ref.
         /// </summary>
@@ -915,19 +937,10 @@ namespace OneClickCareBL
                 string s = knownpath.GetSystem32Path() + "\\schtasks.exe";
 
                 //remove existed task
-                bool success = VCCommonFunc.Instance.OpenVCAgentServic();
-                if (success)
-                {
-                    AgentTaskProxy agentProxy = new AgentTaskProxy();
-                    if (tryOpenAgentHost(ref agentProxy))
-                    {
-                        // The full schtasks path is put in front of the arguments as well as
-                        // passed as the program.
-                        args = s + " " + args;
-                        agentProxy.LaunchProgramByVCAgent(s, args, "C:\\Windows\\System32", true);
-                        agentProxy.Close();
-                    }
-                }
+                // The full schtasks path is put in front of the arguments as well as passed as
+                // the program; it runs in its own folder.
+                string deleteArgs = s + " " + args;
+                CallAgent(agent => agent.LaunchProgramByVCAgent(s, deleteArgs, knownpath.GetSystem32Path(), true));
                 //只有开启状态检查才去修改管理计划任务
                 if (isonecheckboxchecked)
                 {
@@ -939,6 +952,7 @@ namespace OneClickCareBL
                                 string zonepath = MiteVel.Utilities.VCUtilities.VCPathManager.VCOneClickWeeklyXmlFilePath;
                                 // Weekly and bi-weekly share one XML file and differ only in the
                                 // WeeksInterval written into it.
+                                CopyTaskFile(zonepath);
                                 updateXML(zonepath, hour, getWeekString(daytime), "1");//1为weekly
                                 args = sb.Append("\"").Append(zonepath).Append("\"").ToString();
                                 break;
@@ -946,6 +960,7 @@ namespace OneClickCareBL
                         case ScheduleInterval.BiWeekly:
                             {
                                 string zonepath = MiteVel.Utilities.VCUtilities.VCPathManager.VCOneClickWeeklyXmlFilePath;
+                                CopyTaskFile(zonepath);
                                 updateXML(zonepath, hour, getWeekString(daytime), "2");//2为bi-weekly
                                 args = sb.Append("\"").Append(zonepath).Append("\"").ToString();
                                 break;
@@ -955,24 +970,16 @@ namespace OneClickCareBL
                                 string zonepath = MiteVel.Utilities.VCUtilities.VCPathManager.VCOneClickMonthlyXmlFilePath;
                                 // The monthly task gets only the new start hour; the weekday
                                 // passed in is ignored for this interval.
+                                CopyTaskFile(zonepath);
                                 updateXML(zonepath, hour, getWeekString(daytime), "4");//4为monthly
                                 args = sb.Append("\"").Append(zonepath).Append("\"").ToString();
                                 break;
                             }
                     }
-                    success = VCCommonFunc.Instance.OpenVCAgentServic();
-                    if (success)
-                    {
-                        AgentTaskProxy agentProxy = new AgentTaskProxy();
-                        if (tryOpenAgentHost(ref agentProxy))
-                        {
-                            // Runs even when the XML update failed, so the task may be created
-                            // from an unchanged file.
-                            args = s + " " + args;
-                            agentProxy.LaunchProgramByVCAgent(s, args, "C:\\Windows\\System32", true);
-                            agentProxy.Close();
-                        }
-                    }
+                    // Runs even when the XML update failed, so the task may be created from an
+                    // unchanged file.
+                    string createArgs = s + " " + args;
+                    CallAgent(agent => agent.LaunchProgramByVCAgent(s, createArgs, knownpath.GetSystem32Path(), true));
                 }
             }
             catch (Exception)

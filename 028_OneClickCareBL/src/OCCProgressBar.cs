@@ -25,7 +25,11 @@ namespace OneClickCareBL
 
         public OCCProgressBar()
         {
+            // A host without the shell's progress window (the window-less VCAdmin) has none:
+            // then nothing is shown.
             _progress = AppCore.ApplicationService.GetInstanceOf<IProgressData>();
+            if (_progress == null)
+                return;
             _progress.IsIndeterminateProgress = false;
             _progress.IsVisible = false;
         }
@@ -54,6 +58,8 @@ namespace OneClickCareBL
         }
         public void IncreaseProgress(int progress, string title, string desc, string toolBranding = null)
         {
+            if (_progress == null)
+                return;
             _progress.Progress = progress;
             _progress.Title = title;
             _progress.Description = desc;
@@ -65,6 +71,12 @@ namespace OneClickCareBL
 
         public void StartProgressBar(OneClickCareBL occBL, string des, string toolBranding = null)
         {
+            // The target for cancel is replaced on each start; a cancel before the first start
+            // would dereference null.
+            _occBL = occBL;
+            isEnding = false;
+            if (_progress == null)
+                return;
             _progress.IsIndeterminateProgress = false;
             // Removing the handler before adding it keeps one subscription across repeated starts,
             // so one cancel never calls DoCancelWork twice.
@@ -76,11 +88,6 @@ namespace OneClickCareBL
             _progress.Description = des;
             _progress.IsVisible = true;
             _progress.ToolBranding = toolBranding;
-
-            // The target for cancel is replaced on each start; a cancel before the first start
-            // would dereference null.
-            _occBL = occBL;
-            isEnding = false;
         }
 
         /// <summary>
@@ -90,6 +97,8 @@ namespace OneClickCareBL
         public void EndProgressBar()
         {
           isEnding = true;
+          if (_progress == null)
+              return;
           _progress.Progress = 0;
           _progress.Description = string.Empty;
           _progress.ToolBranding = string.Empty;

@@ -535,7 +535,7 @@ namespace OneClickCareBL
 
                 // The collections are assigned on the UI dispatcher because OccReport and its
                 // lists may be data-bound to WPF elements.
-                AppCore.UIDispatcher.Invoke((Action)delegate()
+                AppCore.UIDispatcher.Invoke((Delegate)(Action)delegate()
                 {
                     report.PerformanceChecks = performance;
                     report.SystemSettingsChecks = systemSettings;
@@ -738,7 +738,7 @@ namespace OneClickCareBL
                                                        spaceRequire/1024/ 1024 +
                                                        _localize.GetLocalizedResource<string>(CURRENT_BLNAME, "05.00_ExportSpace_1b") );
                                 };
-                            AppCore.UIDispatcher.Invoke(actShowWindowHML, System.Windows.Threading.DispatcherPriority.Normal);
+                            AppCore.UIDispatcher.Invoke((Delegate)actShowWindowHML, System.Windows.Threading.DispatcherPriority.Normal);
                         }
                     }
                 }
@@ -802,7 +802,7 @@ namespace OneClickCareBL
                                                                                           CURRENT_BLNAME,
                                                                                           "05.00_ExportSpace_1b"));
                                                            };
-                                AppCore.UIDispatcher.Invoke(actShowWindowHML, System.Windows.Threading.DispatcherPriority.Normal);
+                                AppCore.UIDispatcher.Invoke((Delegate)actShowWindowHML, System.Windows.Threading.DispatcherPriority.Normal);
                             }
                         }
                     }

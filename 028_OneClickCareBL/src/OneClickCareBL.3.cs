@@ -160,8 +160,8 @@ namespace OneClickCareBL {
         public int FixAIssue(int testItem) {
             int res = 0;
 
-            // for non management console version.
-            if (AppCore.HostProcess != VCHostProcess.VCManagementConsole) {
+            // for non management console version, other than the admin service itself.
+            if (AppCore.HostProcess != VCHostProcess.VCManagementConsole && AppCore.HostProcess != VCHostProcess.VCAdmin) {
                 bool isUserGroup = _commonFunc.CheckUserGroup();
                 if (isUserGroup) {
                     OneClickCareProxy occProxy = new OneClickCareProxy();
@@ -256,7 +256,7 @@ namespace OneClickCareBL {
                         FixPerformanceItems();
                     } else {
 
-                        if (AppCore.HostProcess != VCHostProcess.VCManagementConsole) {
+                        if (AppCore.HostProcess != VCHostProcess.VCManagementConsole && AppCore.HostProcess != VCHostProcess.VCAdmin) {
                             bool res = VCCommonFunc.Instance.OpenVCAdminServic();
                             if (res) {
                                 OneClickCareProxy occProxy = new OneClickCareProxy();
@@ -274,8 +274,8 @@ namespace OneClickCareBL {
                                     _notification.SetSystemTrayTooltipAsync(item);
                                 }
 
-                                // simulate Admin notify. Local direct call. 
-                                if (AppCore.HostProcess == VCHostProcess.VCManagementConsole) {
+                                // simulate Admin notify: the main window through its data service.
+                                if (AppCore.HostProcess == VCHostProcess.NorlaLia) {
                                     AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().NotifyPLUpdateUI(0, OCCOperation.Finished, type);
                                 } else {
                                     NotifyPLUpdateUI(0, OCCOperation.Finished, type);
@@ -694,7 +694,7 @@ namespace OneClickCareBL {
 
                 case "8":
                     if (CurrentVCVer()) {
-                        AppCore.UIDispatcher.Invoke(new Action(() => {
+                        AppCore.UIDispatcher.Invoke((Delegate)new Action(() => {
                             ShowStandardTaskDialog("This function is not supported.", TaskDialogStandardButtons.Ok);
                         }), DispatcherPriority.DataBind);
                     }

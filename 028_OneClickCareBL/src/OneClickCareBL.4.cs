@@ -133,18 +133,15 @@ namespace OneClickCareBL
                         {
                             //v146348 beginning: 
                             bool WinDefRun=_proxy.IsWindowDfgRunning();
-                            // In the explicit-options branch, ScanItem is still 0 at this point,
-                            // so clearing the defrag bit leaves it 0. When Windows defrag is
-                            // running, no tool is selected and the confirmation dialog below is
-                            // skipped.
+                            // The caller's flags; a running Windows defrag drops only disk defrag
+                            // from them, as on the saved-options path.
+                            ScanItem = (ZalsaLia.ZalsaLiaTypes)options;
                             if (WinDefRun)
                             {
                                 //popup dialog to user, windows defrag is running, try al;l again latter
                                 string msg = _localize.GetLocalizedResource<string>(CURRENT_BLNAME,"5.28_WinDefragIsRunning");
                                 this.ShowStandardTaskDialog(msg, TaskDialogStandardButtons.Ok);
 
-                                // ScanItem starts at 0 on this path, so this clear changes
-                                // nothing. The run is skipped because ScanItem stays 0.
                                 ScanItem &= ~(ZalsaLia.ZalsaLiaTypes.DiskDefrag);
 
                             }
@@ -161,9 +158,6 @@ namespace OneClickCareBL
                                     //disable windows defrag
                                     _proxy.ToggleWinDefrag(false);
                                 }
-                                // The caller's flags are taken only when Windows defrag is not
-                                // running.
-                                ScanItem = (ZalsaLia.ZalsaLiaTypes)options;
                             }
                             //v146348 end
                         }
@@ -787,9 +781,10 @@ namespace OneClickCareBL
 
                     if (!string.IsNullOrEmpty(Url))
                     {
-                        // Cri maps to Batt1 and Behind maps to Batt2. Any other result leaves
-                        // issueType empty, and that is still passed to IsSupportCategory.
-                        if (battRes == CheckResult.Cri) issueType = "Batt1"; else if (battRes == CheckResult.Behind) issueType = "Batt2";
+                        // Dead maps to Batt1 and Alarm maps to Batt2 (the results the report
+                        // gives). Any other result leaves issueType empty, and that is still
+                        // passed to IsSupportCategory.
+                        if (battRes == CheckResult.Dead) issueType = "Batt1"; else if (battRes == CheckResult.Alarm) issueType = "Batt2";
                         {
                             if (analyzeNode.IsSupportCategory(IssueNode, issueType))
                                 isShow = true;

@@ -71,10 +71,10 @@ namespace OneClickCareBL
                     return;
                 }
             }
-            // In the VC host the work is forwarded over IPC and this process does none of the
+            // In the main window (NorlaLia) the work is forwarded over IPC and this process does none of the
             // checks itself. This comes after the disk-space test, so a short disk blocks the
             // forward too.
-            if (AppCore.HostProcess == VCHostProcess.VC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 VC_IPC_RunCoCheckIndividual();
                 return;
@@ -215,7 +215,7 @@ namespace OneClickCareBL
                     return;
                 }
             }
-            if (AppCore.HostProcess == VCHostProcess.VC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 VC_IPC_RunCoCheckIndividual();
                 return;
@@ -386,7 +386,7 @@ namespace OneClickCareBL
                 if (fixFlg)
                 {
                     reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg };
-                    if (AppCore.HostProcess == VCHostProcess.VC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                     {
                         AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().ShowRetryDialog(testResult, reportField, hasFailedItem && lastFailedItem == testItem);
                     }
@@ -407,7 +407,7 @@ namespace OneClickCareBL
                     else
                     {
                         reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg, Result = testResult.ToString() };
-                        if (AppCore.HostProcess == VCHostProcess.VC)
+                        if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                         {
                             AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().UpdateRecord_Click(reportField, fixFlg, -1);
                         }
@@ -512,7 +512,7 @@ namespace OneClickCareBL
                 if (fixFlg)
                 {
                     reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg };
-                    if (AppCore.HostProcess == VCHostProcess.VC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                     {
                         AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().ShowRetryDialog(testResult, reportField, hasFailedItem && lastFailedItem == testItem);
                     }
@@ -531,7 +531,7 @@ namespace OneClickCareBL
                     else
                     {
                         reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg, Result = testResult.ToString() };
-                        if (AppCore.HostProcess == VCHostProcess.VC)
+                        if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                         {
                             AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().UpdateRecord_Click(reportField, fixFlg, -1);
                         }
@@ -577,7 +577,7 @@ namespace OneClickCareBL
             if (!OCHelper.RebootNeedResumeFix(_localize.GetLocalizedResource<string>(CURRENT_BLNAME, "5.20_Text_21")))
             {
                 OCHelper.SetRunOnce(VCPathManager.OneClickCareExePath, titleDes);
-                if (AppCore.HostProcess == VCHostProcess.VC)
+                if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                 {
                     VC_IPC_TimeToPowerBIWORunOnseResume();
                 }
@@ -626,7 +626,7 @@ namespace OneClickCareBL
             {
                 if (fixFlg)
                 {
-                    if (AppCore.HostProcess == VCHostProcess.VC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                     {
                         AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().ParseOCCReport(_performanceChecks, _systemSettingChecks, _securityChecks);
                     }
@@ -796,7 +796,7 @@ namespace OneClickCareBL
             // The icon is restored and the UI notified only after FixAll returns, so an exception
             // from FixAll skips both.
             RestoreSystemTrayIcon();
-            if (AppCore.HostProcess == VCHostProcess.VC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().NotifyPLUpdateUI(0, OCCOperation.FixAll, type);
             }

@@ -231,11 +231,11 @@ namespace OneClickCareBL
             }
 
             int saveResult = _repOption.SaveXML(ref _tempReportXML);
-            GetOCCReport(_performanceChecks, _systemSettingChecks, _securityChecks);
 
             // The newest report is this run's from here: the later steps add to it and save it.
             if (saveResult > 0)
             {
+                _theNewestReportName = "Report" + saveResult.ToString().PadLeft(5, '0') + ".xml";
                 if (vhdResult.Count > 0)
                 {
                     CompareResultGetVHDReport(vhdResult);
@@ -254,7 +254,6 @@ namespace OneClickCareBL
                 {
                     VCCommonFunc.SetRegistryValue(REGISTRYVALUE_LASTONECLICKRUN, runTime);
                 }
-                GetOCCReport(_performanceChecks, _systemSettingChecks, _securityChecks);
             }
 
             _occProcessBar.EndProgressBar();

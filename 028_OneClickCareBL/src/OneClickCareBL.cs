@@ -483,9 +483,9 @@ namespace OneClickCareBL
                 // cannot tell a skipped request from a started one.
                 if (!AppCore.StateManager.IsLocked(LockType.OCC))
                 {
-                    // Outside the viewer process the check is handed to the admin service over
-                    // WCF; inside it the check runs locally.
-                    if (AppCore.HostProcess != VCHostProcess.VCViewer)
+                    // Outside the viewer process and the admin service the check is handed to the
+                    // admin service over WCF; inside them the check runs locally.
+                    if (AppCore.HostProcess != VCHostProcess.VCViewer && AppCore.HostProcess != VCHostProcess.VCAdmin)
                     {
                         // Subscribed before the hand-off so a failed cancel reported by the other
                         // process can still reset the tray and lock here.
@@ -514,10 +514,8 @@ namespace OneClickCareBL
                                 _notification.SetSystemTrayTooltipAsync(trayTooltip);
                             }
 
-                            // This branch is reached only when the host is not the viewer, so the
-                            // first arm never runs and the UI is always told through the local
-                            // NotifyPLUpdateUI.
-                            if (AppCore.HostProcess == VCHostProcess.VCViewer)
+                            // The main window tells its page through its data service.
+                            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                             {
                                 var vcPL = AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>();
                                 vcPL.NotifyPLUpdateUI(0, OCCOperation.End, type);

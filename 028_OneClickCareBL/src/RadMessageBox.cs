@@ -7,9 +7,17 @@ namespace OneClickCareBL
     /// </summary>
     internal static class RadMessageBox
     {
-        public static MessageBoxResult Show(Window owner, string text)
+        public static void Show(object owner, string text)
         {
-            return owner == null ? MessageBox.Show(text) : MessageBox.Show(owner, text);
+            Window window = owner as Window;
+            if (window == null)
+            {
+                MessageBox.Show(text);
+            }
+            else
+            {
+                MessageBox.Show(window, text);
+            }
         }
     }
 }

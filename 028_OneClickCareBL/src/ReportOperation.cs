@@ -842,7 +842,8 @@ namespace OneClickCareBL
             // empty "reportlist" document is created here when it is missing.
             this.InitOCCRepListxml();
             // 创建xml文件
-            if ( !xml.SaveXml( paths + xmlFile ) )
+            bool saved = xml.SaveXml( paths + xmlFile );
+            if ( !saved )
             {
                 // 处理磁盘空间足够时，报告输出失败的情况。
                 var_noSpace = xml.IsRemainingSpaceEnough( paths + xmlFile );
@@ -868,12 +869,8 @@ namespace OneClickCareBL
                     }
                     else
                     {
-                        // 文件删除成功，再尝试保存文件
-                        xml.SaveXml( paths + xmlFile );
-
-                        // The file is encrypted in place, with the same path as source and
-                        // destination, so the plain XML on disk is replaced by the encrypted form.
-                        Aes.EncryptFile( paths + xmlFile , paths + xmlFile , Encoding.UTF8 );
+                        // 文件删除成功，再尝试保存文件: then it is numbered and indexed as below.
+                        saved = xml.SaveXml( paths + xmlFile );
                     }
                 }
                 else
@@ -882,9 +879,10 @@ namespace OneClickCareBL
                     num = -2;
                 }
             }
-            else
+            if ( saved )
             {
-                // Encrypt Report file
+                // Encrypt Report file: in place, with the same path as source and destination,
+                // so the plain XML on disk is replaced by the encrypted form.
                 Aes.EncryptFile( paths + xmlFile , paths + xmlFile , Encoding.UTF8 );
 
                 // In audit mode the counter lives only in this instance's _reportNum, so audit
@@ -942,7 +940,7 @@ namespace OneClickCareBL
                         // The dialog is built and shown on the UI dispatcher because this method
                         // can run off the UI thread.
                         WelbeLio.App.AppCore.UIDispatcher.Invoke(
-                              ( Action ) ( ( ) =>
+                              ( Delegate ) ( Action ) ( ( ) =>
                               {
                                   var checkMsg = new TaskDialog
                                   {

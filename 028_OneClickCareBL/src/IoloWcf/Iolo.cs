@@ -130,7 +130,7 @@ namespace OneClickCareBL.IoloWcf
                     _iolo.RunClean(item);
                     if (_isOCCCheck)        // If this function is called by MiteVel Plugin, do recheck after clean.
                     {
-                        var Blogic = new OneClickCareBL();
+                        var Blogic = AppCore.ApplicationService.GetInstanceOf<OneClickCareBL>();
                         _recheck = new ZalsaLia.ZalsaLia();
                         // Removing before adding keeps exactly one subscription even if the same
                         // handler were attached twice.
@@ -196,7 +196,7 @@ namespace OneClickCareBL.IoloWcf
                 EndProgressBar(); // Clicked the [Maintenance(PremiumTUNEUP)] button, and Maintenance failed, the progressbar should be ended.
                 if (publisher != PUBLISHER_SYSTEMTUNEUP)
                 {
-                    if(AppCore.HostProcess == VCHostProcess.MiteVel)
+                    if(AppCore.HostProcess == VCHostProcess.VCAdmin)
                     AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().NotifyPLUpdateUI((int)OCCScanStatus.ScanError, OCCOperation.FullScan, FixType.AllFix);
                 }
             }
@@ -881,7 +881,7 @@ namespace OneClickCareBL.IoloWcf
                 // Must make sure the Cancel-calling could wait IOLO complete ending.
                 Thread.Sleep(1000);
                 EndProgressBar();
-                if (AppCore.HostProcess == VCHostProcess.MiteVel)
+                if (AppCore.HostProcess == VCHostProcess.VCAdmin)
                     AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().NotifyPLUpdateUI((int)OCCScanStatus.ScanError, OCCOperation.FullScan, FixType.AllFix);
             }) { IsBackground = true }.Start();
         }

@@ -22,7 +22,7 @@ namespace OneClickCareBL.VCWcf
 
 		public OneClickCareData ()
         {
-            if (AppCore.HostProcess != VCHostProcess.VCAdmin)
+            if (AppCore.HostProcess != VCHostProcess.NorlaLia)
             {
                 _proxy = new OneClickCareDataProxy();
             }

@@ -1,0 +1,210 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using Microsoft.Win32;
+using MiteVel.Utilities.KeyUtilities;
+using MiteVel.Utilities.VCUtilities;
+using OneClickCareAPI;
+using OneClickCareBL;
+using OneClickCareBL.VCWcf;
+using WelbeLio.App;
+using WelbeLio.Localization;
+using WelbeLio.Metrics;
+using WelbeLio.PubSub;
+using WelbeLio.StateManager;
+using Xunit;
+
+namespace Client.Tests
+{
+    [Collection("Framework")]
+    public class OneClickCareTests
+    {
+        private const string FirewallKey = @"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\StandardProfile";
+
+        public OneClickCareTests()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        private static IOneClickCare StartAdminHost(params string[] args)
+        {
+            Features.Write("OneClickCare", "CommonPlugin", "MetricsController");
+            new HostBootstrapper(VCHostProcess.VCAdmin, args).Run();
+            return AppCore.ApplicationService.GetInstanceOf<IOneClickCare>();
+        }
+
+        private static void WaitForRunEnd()
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (AppCore.StateManager.IsLocked(LockType.OCC) && watch.Elapsed < TimeSpan.FromMinutes(2))
+            {
+                Thread.Sleep(100);
+            }
+            Assert.False(AppCore.StateManager.IsLocked(LockType.OCC));
+        }
+
+        private static int NewestReportNumber()
+        {
+            int number;
+            int.TryParse(VCCommonFunc.GetRegistryValue("ReportNumber"), out number);
+            return number;
+        }
+
+        private static XmlDocument ReadReport(int number)
+        {
+            string text = string.Empty;
+            Aes.DecryptFileToString(VCPathManager.ReportFolderPath + "Report" + number.ToString().PadLeft(5, '0') + ".xml", ref text, Encoding.UTF8);
+            XmlDocument report = new XmlDocument();
+            report.LoadXml(text);
+            return report;
+        }
+
+        [Fact]
+        public void AdminHostRunsTheCheckAndWritesAReportTheHtmlViewReads()
+        {
+            IOneClickCare care = StartAdminHost();
+            int before = NewestReportNumber();
+
+            // In the administrator host the check runs there, not over the pipe to itself.
+            Assert.True(care.BeginOneClickCare(FixType.All, CheckType.None));
+            WaitForRunEnd();
+
+            int number = NewestReportNumber();
+            Assert.Equal(before + 1, number);
+            XmlDocument report = ReadReport(number);
+            Assert.NotNull(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='Firewall']"));
+            Assert.NotNull(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='UserAccountControlsettings']"));
+            Assert.Contains("Report" + number.ToString().PadLeft(5, '0') + ".html", File.ReadAllText(VCPathManager.HtmlIndexFilePath));
+
+            string html = Path.Combine(TestEnvironment.ProgramData, "view.html");
+            Assert.True(((OneClickCareBL.OneClickCareBL)care).ViewOCCReport(number, html));
+            Assert.Contains("Firewall", File.ReadAllText(html));
+        }
+
+        [Fact]
+        public void AdminHostFixesTheFirewallSetting()
+        {
+            IOneClickCare care = StartAdminHost();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(FirewallKey))
+            {
+                key.SetValue("EnableFirewall", 0, RegistryValueKind.DWord);
+            }
+            try
+            {
+                Assert.Equal(CheckResultCode.GOOD, care.FixAIssue(WindowsSecurityCenter.FIREWALL));
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(FirewallKey))
+                {
+                    Assert.Equal(1, key.GetValue("EnableFirewall"));
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Services\SharedAccess", false);
+            }
+        }
+
+        [Fact]
+        public void AutoCheckLogsTheBatteryAndRunsTheBatteryCheck()
+        {
+            string wmi = Path.Combine(TestEnvironment.ProgramData, "wmi-battery");
+            Directory.CreateDirectory(wmi);
+            File.WriteAllText(Path.Combine(wmi, "BatteryStaticData.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" DesignedCapacity=\"50000\" Capabilities=\"0\" /></instances>");
+            File.WriteAllText(Path.Combine(wmi, "BatteryFullChargedCapacity.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" FullChargedCapacity=\"45000\" /></instances>");
+            File.WriteAllText(Path.Combine(wmi, "BatteryStatus.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" RemainingCapacity=\"30000\" /></instances>");
+            string previous = Environment.GetEnvironmentVariable("WMI_INSTANCES");
+            Environment.SetEnvironmentVariable("WMI_INSTANCES", wmi);
+            try
+            {
+                int before = NewestReportNumber();
+                StartAdminHost("-autocheck");
+                WaitForRunEnd();
+
+                Assert.Contains("BatteryInformation", File.ReadAllText(MetricsLog.MetricsFilePath));
+                int number = NewestReportNumber();
+                Assert.Equal(before + 1, number);
+                XmlDocument report = ReadReport(number);
+                Assert.NotNull(report.SelectSingleNode("rootNode/VC"));
+                Assert.Null(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='Firewall']"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WMI_INSTANCES", previous);
+            }
+        }
+
+        [Fact]
+        public void SettingsAreSavedRereadAndTheTaskRebuilt()
+        {
+            string windir = Path.Combine(TestEnvironment.ProgramData, "windir");
+            Directory.CreateDirectory(Path.Combine(windir, "System32"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schtasks.exe"), Path.Combine(windir, "System32", "schtasks.exe"), true);
+            string store = Path.Combine(windir, "tasks.txt");
+            File.WriteAllText(store, string.Empty);
+            string oldWindir = Environment.GetEnvironmentVariable("windir");
+            string oldStore = Environment.GetEnvironmentVariable("TASK_STORE");
+            Environment.SetEnvironmentVariable("windir", windir);
+            Environment.SetEnvironmentVariable("TASK_STORE", store);
+            try
+            {
+                // The shipped defaults and task definitions, in the test host's language folder.
+                string config = Path.Combine(new LocalizationSupport().GetLangPath(), "Config");
+                Directory.CreateDirectory(config);
+                foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "langregion", "Default", "en-US", "Config")))
+                {
+                    File.Copy(file, Path.Combine(config, Path.GetFileName(file)), true);
+                }
+
+                // The agent host, where the settings manager reaches the task service in process.
+                Features.Write("OneClickCare");
+                new HostBootstrapper(VCHostProcess.VCAgentServer, new string[0]).Run();
+                IOCCConfigSettingManager manager = AppCore.ApplicationService.GetInstanceOf<IOCCConfigSettingManager>();
+                OCCConfigSettings settings = manager.GetConfigSetting();
+                Assert.Equal(ScheduleInterval.Monthly, settings.OptionInterval);
+
+                settings.OptionInterval = ScheduleInterval.Weekly;
+                settings.OptionOneRunDay = 2;
+                settings.OptionOneRunTime = 8;
+                manager.SaveConfigSetting(settings);
+
+                OCCConfigSettings reread = new OCCConfigSettingMgr().ParseConfigurationFile();
+                Assert.Equal(ScheduleInterval.Weekly, reread.OptionInterval);
+                Assert.Equal(2, reread.OptionOneRunDay);
+                Assert.Equal(8, reread.OptionOneRunTime);
+
+                string[] task = File.ReadAllLines(store).Single().Split('|');
+                Assert.EndsWith("VCOneClick", task[0]);
+                DateTime next = DateTime.Parse(task[2]);
+                Assert.Equal(DayOfWeek.Tuesday, next.DayOfWeek);
+                Assert.Equal(8, next.Hour);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("windir", oldWindir);
+                Environment.SetEnvironmentVariable("TASK_STORE", oldStore);
+            }
+        }
+
+        [Fact]
+        public void MainWindowDataServiceActsInItsOwnProcess()
+        {
+            Features.Write("OneClickCare");
+            new HostBootstrapper(VCHostProcess.NorlaLia, new string[0]).Run();
+            string[] published = null;
+            Action<CommandLineParametersXME> handler = m => published = m.CommandLineParameters;
+            CrossModuleCommunication<CommandLineParametersXME>.Subscribe(handler, DispatchThread.Publisher);
+            try
+            {
+                new OneClickCareData().RefreshHistory(1);
+                Assert.Equal(new[] { "-historychanged", "1" }, published);
+            }
+            finally
+            {
+                CrossModuleCommunication<CommandLineParametersXME>.Unsubscribe(handler);
+            }
+        }
+    }
+}
