@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel.Composition.Hosting;
 using System.Threading;
+using WelbeLio.APIs;
 
 namespace WelbeLio.App
 {
@@ -16,6 +18,14 @@ namespace WelbeLio.App
             : base(commandLineArguments)
         {
             this.hostProcess = hostProcess;
+        }
+
+        /// <summary>
+        /// The tray's notifications reach the tray over its command channel.
+        /// </summary>
+        protected override void ConfigureHostCatalogs(AggregateCatalog aggregateCatalog)
+        {
+            aggregateCatalog.Catalogs.Add(new TypeCatalog(typeof(NotificationForwarder)));
         }
 
         protected override void ConfigureHost()
