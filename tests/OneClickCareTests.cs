@@ -66,7 +66,14 @@ namespace Client.Tests
         [Fact]
         public void AdminHostRunsTheCheckAndWritesAReportTheHtmlViewReads()
         {
-            IOneClickCare care = StartAdminHost();
+            // The performance monitor's samples: the network moved 1000 bytes a second 30-60 days
+            // ago and 1500 since.
+            Directory.CreateDirectory(VCPathManager.IntelDataFolderPath);
+            File.WriteAllLines(Path.Combine(VCPathManager.IntelDataFolderPath, "samples.dat"), Enumerable.Range(1, 59).Select(day =>
+                "S\t" + DateTime.Now.AddDays(-day).ToString("o", System.Globalization.CultureInfo.InvariantCulture) + "\t3600\t0.2\t0\t" + (3600 * (day < 30 ? 1500 : 1000))));
+            Features.Write("OneClickCare", "CommonPlugin", "IntelMonitor");
+            new HostBootstrapper(VCHostProcess.VCAdmin, new string[0]).Run();
+            IOneClickCare care = AppCore.ApplicationService.GetInstanceOf<IOneClickCare>();
             int before = NewestReportNumber();
 
             // In the administrator host the check runs there, not over the pipe to itself.
@@ -78,11 +85,13 @@ namespace Client.Tests
             XmlDocument report = ReadReport(number);
             Assert.NotNull(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='Firewall']"));
             Assert.NotNull(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='UserAccountControlsettings']"));
+            Assert.NotNull(report.SelectSingleNode("rootNode/Performance/check[@HelpTopic='NetworkBandwidth']"));
             Assert.Contains("Report" + number.ToString().PadLeft(5, '0') + ".html", File.ReadAllText(VCPathManager.HtmlIndexFilePath));
 
             string html = Path.Combine(TestEnvironment.ProgramData, "view.html");
             Assert.True(((OneClickCareBL.OneClickCareBL)care).ViewOCCReport(number, html));
             Assert.Contains("Firewall", File.ReadAllText(html));
+            Directory.Delete(VCPathManager.IntelDataFolderPath, true);
         }
 
         [Fact]

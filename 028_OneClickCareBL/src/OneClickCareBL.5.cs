@@ -644,6 +644,7 @@ namespace OneClickCareBL
             {
                 IMonitor monitor = AppCore.ApplicationService.GetInstanceOf<IMonitor>();
                 monitor.Initialize(_langPath, _currentCultureName);
+                monitor.SetIntelData();
                 XMLWrapper item = (XMLWrapper)monitor.ConstructReport(false);
 
 

@@ -9,6 +9,13 @@ namespace WelbeLio.APIs
         void Initialize(string languagePath, string cultureFolder);
 
         /// <summary>
+        /// Builds the current and the previous 30 days' intervals of the collected data, which
+        /// the report's bandwidth and CPU rows read.
+        /// </summary>
+        /// <returns>True when they were built</returns>
+        bool SetIntelData();
+
+        /// <summary>
         /// The "Performance" report (an XMLWrapper); with constructForMetrics its figures also go
         /// to the metrics.
         /// </summary>
