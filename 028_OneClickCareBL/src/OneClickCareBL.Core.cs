@@ -275,16 +275,7 @@ namespace OneClickCareBL
             }
             try
             {
-                _isAbort = false;
-                if (type == FixType.BeforeSecurityUpdate)
-                {
-                    SystemSettingWSCCheck(FixType.SystemSettings, true);
-                }
-                else
-                {
-                    SecurityWSCCheck(FixType.Security, true);
-                    FixAll_AfterBCs(FixType.Security);
-                }
+                FixAll_AfterBCs(type == FixType.BeforeSecurityUpdate ? FixType.SystemSettings : FixType.Security);
             }
             finally
             {
