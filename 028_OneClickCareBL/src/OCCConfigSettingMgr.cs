@@ -320,16 +320,7 @@ namespace OneClickCareBL
                             if (string.IsNullOrEmpty(NextRunOCC))
                             {
                                 string NextRunTime = string.Empty;
-                                bool success = VCCommonFunc.Instance.OpenVCAgentServic();
-                                if (success)
-                                {
-                                    AgentTaskProxy agentProxy = new AgentTaskProxy();
-                                    if (this.tryOpenAgentHost(ref agentProxy))
-                                    {
-                                        NextRunTime = agentProxy.GetNextRunTime();
-                                        agentProxy.Close();
-                                    }
-                                }
+                                CallAgent(agent => NextRunTime = agent.GetNextRunTime());
                                 configSettings.NextRunOCC = NextRunTime;
                             }
                             else
@@ -465,16 +456,7 @@ namespace OneClickCareBL
                             if (string.IsNullOrEmpty(NextRunOCC))
                             {
                                 string NextRunTime = string.Empty;
-                                bool success = VCCommonFunc.Instance.OpenVCAgentServic();
-                                if (success)
-                                {
-                                    AgentTaskProxy agentProxy = new AgentTaskProxy();
-                                    if (this.tryOpenAgentHost(ref agentProxy))
-                                    {
-                                        NextRunTime = agentProxy.GetNextRunTime();
-                                        agentProxy.Close();
-                                    }
-                                }
+                                CallAgent(agent => NextRunTime = agent.GetNextRunTime());
                                 configSettings.NextRunOCC = NextRunTime;
                             }
                             else
