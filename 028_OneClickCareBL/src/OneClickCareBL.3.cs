@@ -25,18 +25,14 @@ using System.ComponentModel.Composition;
 
 using OneClickCareAPI;
 using OneClickCareAPI.CrossProcessCommunication;
-using Microsoft.Windows.Internal;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using WelbeLio.ExternalStatus;
-using WelbeLio.ProductInformation;
 using MiteVel.Utilities.VCUtilities.FileSecurity;
 using System.ServiceModel;
 using WelbeLio.App;
 using ZalvaTec.KnownPath;
 using System.Linq.Expressions;
 using WelbeLio.StateManager;
-using WelbeLio.Observer;
 #endregion
 
 namespace OneClickCareBL {
@@ -164,8 +160,8 @@ namespace OneClickCareBL {
         public int FixAIssue(int testItem) {
             int res = 0;
 
-            // for non management console version.
-            if (AppCore.HostProcess != VCHostProcess.VCManagementConsole) {
+            // for non management console version, other than the admin service itself.
+            if (AppCore.HostProcess != VCHostProcess.VCManagementConsole && AppCore.HostProcess != VCHostProcess.VCAdmin) {
                 bool isUserGroup = _commonFunc.CheckUserGroup();
                 if (isUserGroup) {
                     OneClickCareProxy occProxy = new OneClickCareProxy();
@@ -260,7 +256,7 @@ namespace OneClickCareBL {
                         FixPerformanceItems();
                     } else {
 
-                        if (AppCore.HostProcess != VCHostProcess.VCManagementConsole) {
+                        if (AppCore.HostProcess != VCHostProcess.VCManagementConsole && AppCore.HostProcess != VCHostProcess.VCAdmin) {
                             bool res = VCCommonFunc.Instance.OpenVCAdminServic();
                             if (res) {
                                 OneClickCareProxy occProxy = new OneClickCareProxy();
@@ -278,8 +274,8 @@ namespace OneClickCareBL {
                                     _notification.SetSystemTrayTooltipAsync(item);
                                 }
 
-                                // simulate Admin notify. Local direct call. 
-                                if (AppCore.HostProcess == VCHostProcess.VCManagementConsole) {
+                                // simulate Admin notify: the main window through its data service.
+                                if (AppCore.HostProcess == VCHostProcess.NorlaLia) {
                                     AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().NotifyPLUpdateUI(0, OCCOperation.Finished, type);
                                 } else {
                                     NotifyPLUpdateUI(0, OCCOperation.Finished, type);
@@ -698,7 +694,7 @@ namespace OneClickCareBL {
 
                 case "8":
                     if (CurrentVCVer()) {
-                        AppCore.UIDispatcher.Invoke(new Action(() => {
+                        AppCore.UIDispatcher.Invoke((Delegate)new Action(() => {
                             ShowStandardTaskDialog("This function is not supported.", TaskDialogStandardButtons.Ok);
                         }), DispatcherPriority.DataBind);
                     }

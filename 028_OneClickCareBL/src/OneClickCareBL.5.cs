@@ -12,23 +12,13 @@ using MiteVel.Utilities.VCUtilities;
 using WelbeLio;
 using WelbeLio.App;
 using WelbeLio.Metrics;
-using WelbeLio.OCSelfHealing;
-using WelbeLio.UI;
-using WelbeLio.PELVOVANRecoveryMedia;
-using WelbeLio.OCSelfHealing.WindowsUpdateReader.APIs;
-using WelbeLio.PELVOVANUpdate;
 using System.ServiceModel;
 using WelbeLio.HighPrivilegeCommonFunc;
 using ZalsaLia;
-using WelbeLio.SelfHealingEngine;
-using WelbeLio.UI.Dialog;
 using WelbeLio.PubSub;
 using WelbeLio.APIs;
 using System.Collections.ObjectModel;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using WelbeLio.OCSelfHealing.WindowsUpdateReader.APIs.Client;
-using WelbeLio.SelfHealingEngine.SelfHealingFramework;
-using PELVOVANIntegrations;
 using System.ComponentModel.Composition;
 
 namespace OneClickCareBL
@@ -81,10 +71,10 @@ namespace OneClickCareBL
                     return;
                 }
             }
-            // In the VC host the work is forwarded over IPC and this process does none of the
+            // In the main window (NorlaLia) the work is forwarded over IPC and this process does none of the
             // checks itself. This comes after the disk-space test, so a short disk blocks the
             // forward too.
-            if (AppCore.HostProcess == VCHostProcess.VC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 VC_IPC_RunCoCheckIndividual();
                 return;
@@ -225,7 +215,7 @@ namespace OneClickCareBL
                     return;
                 }
             }
-            if (AppCore.HostProcess == VCHostProcess.VC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 VC_IPC_RunCoCheckIndividual();
                 return;
@@ -396,7 +386,7 @@ namespace OneClickCareBL
                 if (fixFlg)
                 {
                     reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg };
-                    if (AppCore.HostProcess == VCHostProcess.VC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                     {
                         AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().ShowRetryDialog(testResult, reportField, hasFailedItem && lastFailedItem == testItem);
                     }
@@ -417,7 +407,7 @@ namespace OneClickCareBL
                     else
                     {
                         reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg, Result = testResult.ToString() };
-                        if (AppCore.HostProcess == VCHostProcess.VC)
+                        if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                         {
                             AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().UpdateRecord_Click(reportField, fixFlg, -1);
                         }
@@ -522,7 +512,7 @@ namespace OneClickCareBL
                 if (fixFlg)
                 {
                     reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg };
-                    if (AppCore.HostProcess == VCHostProcess.VC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                     {
                         AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().ShowRetryDialog(testResult, reportField, hasFailedItem && lastFailedItem == testItem);
                     }
@@ -541,7 +531,7 @@ namespace OneClickCareBL
                     else
                     {
                         reportField = new CheckReportField { HelpTopic = testKey, TaskId = testName, TaskName = testName, Description = testDescription, Link = testCommand, LinkArgs = testArg, Result = testResult.ToString() };
-                        if (AppCore.HostProcess == VCHostProcess.VC)
+                        if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                         {
                             AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().UpdateRecord_Click(reportField, fixFlg, -1);
                         }
@@ -587,7 +577,7 @@ namespace OneClickCareBL
             if (!OCHelper.RebootNeedResumeFix(_localize.GetLocalizedResource<string>(CURRENT_BLNAME, "5.20_Text_21")))
             {
                 OCHelper.SetRunOnce(VCPathManager.OneClickCareExePath, titleDes);
-                if (AppCore.HostProcess == VCHostProcess.VC)
+                if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                 {
                     VC_IPC_TimeToPowerBIWORunOnseResume();
                 }
@@ -636,7 +626,7 @@ namespace OneClickCareBL
             {
                 if (fixFlg)
                 {
-                    if (AppCore.HostProcess == VCHostProcess.VC)
+                    if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                     {
                         AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().ParseOCCReport(_performanceChecks, _systemSettingChecks, _securityChecks);
                     }
@@ -654,6 +644,7 @@ namespace OneClickCareBL
             {
                 IMonitor monitor = AppCore.ApplicationService.GetInstanceOf<IMonitor>();
                 monitor.Initialize(_langPath, _currentCultureName);
+                monitor.SetIntelData();
                 XMLWrapper item = (XMLWrapper)monitor.ConstructReport(false);
 
 
@@ -806,7 +797,7 @@ namespace OneClickCareBL
             // The icon is restored and the UI notified only after FixAll returns, so an exception
             // from FixAll skips both.
             RestoreSystemTrayIcon();
-            if (AppCore.HostProcess == VCHostProcess.VC)
+            if (AppCore.HostProcess == VCHostProcess.NorlaLia)
             {
                 AppCore.ApplicationService.GetInstanceOf<IOneClickCareVCContract>().NotifyPLUpdateUI(0, OCCOperation.FixAll, type);
             }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using NorlaLia.Properties;
 using NorlaLia.View;
+using WelbeLio.APIs;
 using WelbeLio.App;
 using WelbeLio.Eula;
 using WelbeLio.Localization;
@@ -53,6 +54,9 @@ namespace NorlaLia
         protected override void ConfigureHostCatalogs(AggregateCatalog aggregateCatalog)
         {
             aggregateCatalog.Catalogs.Add(new AssemblyCatalog(typeof(MainWindow).Assembly));
+            // The tray's notifications (INotification, which the pages import) reach the tray as from
+            // the window-less hosts.
+            aggregateCatalog.Catalogs.Add(new TypeCatalog(typeof(NotificationForwarder)));
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using OneClickCareAPI;
 using OneClickCareAPI.CrossProcessCommunication;
 using System.ServiceModel;
 using System.ComponentModel.Composition;
-using MiteVel.Utilities.VCLog;
 using WelbeLio.Localization;
 using WelbeLio.App;
 
@@ -23,7 +22,7 @@ namespace OneClickCareBL.VCWcf
 
 		public OneClickCareData ()
         {
-            if (AppCore.HostProcess != VCHostProcess.VCAdmin)
+            if (AppCore.HostProcess != VCHostProcess.NorlaLia)
             {
                 _proxy = new OneClickCareDataProxy();
             }
