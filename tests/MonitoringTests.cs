@@ -47,6 +47,8 @@ namespace Client.Tests
             Environment.SetEnvironmentVariable("WMI_INSTANCES", wmi);
             Environment.SetEnvironmentVariable("BRAVAFENUTILS_DATA", Path.Combine(Data, "BravafenUtils.txt"));
             Environment.SetEnvironmentVariable("RECORDTOVI_FILE", Path.Combine(Work, "records.txt"));
+            File.Copy(Path.Combine(Data, "Wlan.txt"), Path.Combine(Work, "Wlan.txt"));
+            Environment.SetEnvironmentVariable("WLANAPI_DATA", Path.Combine(Work, "Wlan.txt"));
 
             // What the vendor's installer does: register the library's path where the wrapper reads it.
             Type wrapper = Assembly.LoadFrom(Path.Combine(ProductBin, "SelbeNor.dll")).GetType("SelbeNor.BravafenUtilsWrapper");
@@ -164,6 +166,21 @@ namespace Client.Tests
             string text = File.ReadAllText(MonitoringHostFixture.RawFile(prefix, DateTime.UtcNow));
             Assert.StartsWith(header, text);
             Assert.Contains(sample, text);
+        }
+
+        [Fact]
+        public void WiFiCollectorWritesTheConnectionAndItsSignalFromTheRadio()
+        {
+            Environment.SetEnvironmentVariable("WLANAPI_DATA", Path.Combine(_fixture.Work, "Wlan.txt"));
+            object plugin = _fixture.Collector("ElneNia.ElneNia");
+            // One tick of the sampling timer, then the host's periodic save; the connected state was
+            // queued when the host created the collector.
+            plugin.GetType().GetMethod("GetWIFIInfoPInList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plugin, new object[] { null });
+            _fixture.Host.SaveData(false);
+
+            string bssid = Utilities.HashSrl.GetHashedSerial("00:1a:2b:3c:4d:5e", null);
+            Assert.Contains("\t0\t" + bssid + "\tt\t7\t4\t80\r\n", File.ReadAllText(MonitoringHostFixture.RawFile("WState", DateTime.UtcNow)));
+            Assert.Contains("\tn\t6\t2437\tt\t7\t4\t80\r\n", File.ReadAllText(MonitoringHostFixture.RawFile("WSignal", DateTime.UtcNow)));
         }
 
         [Fact]
