@@ -2,6 +2,7 @@ namespace ConnectionSetupUI
 {
     using System;
     using System.Windows;
+    using Localization = global::Localization; // not the System.Windows.Localization class
     using System.Windows.Controls;
     using System.Threading;
     using System.Resources;

@@ -4,6 +4,7 @@ namespace ConnectionSetupUI
     using Microsoft.Win32;
 
     using System.Windows;
+    using Localization = global::Localization; // not the System.Windows.Localization class
     using System.Windows.Controls;
     using System.Threading;
     using MetricsLogging;
@@ -172,6 +173,11 @@ namespace ConnectionSetupUI
             timer.Elapsed -= new System.Timers.ElapsedEventHandler(timer_Elapsed);
             timer.Stop();
             timer.Dispose();
+            // The button poll and its handler end with the page, so a later press posts nothing
+            // from a page no longer shown, and a revisit adds the handler once.
+            timer2.Stop();
+            timer2.Dispose();
+            ConnectedSuccessfully -= new EventDelegate(Page23WPSConnecting_ConnectedSuccessfully);
         }
 
         private void EnableButtons()

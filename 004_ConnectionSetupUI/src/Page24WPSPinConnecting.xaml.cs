@@ -12,7 +12,6 @@ using ConnectionSetupBL;
 using Jalvonex.Utilities;
 using System.Text;
 using System.Windows.Data;
-using SonyCommonLib;
 using MetricsLogging;
 using System.Text.RegularExpressions;
 using System.Timers;

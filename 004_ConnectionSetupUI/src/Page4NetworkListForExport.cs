@@ -111,6 +111,7 @@ namespace ConnectionSetupUI
                 VECMetricsLogging.PhilatelistCall(50, null);
                 this._bDoubleClick = true;
                 OnFooterButton4Click();
+                this._bDoubleClick = false;
             }
         }
 

@@ -50,7 +50,7 @@ namespace ConnectionSetupUI
 
             if (!_regex.Match(value.ToString()).Success)
             {
-                return new ValidationResult(true, ErrorInvalid);
+                return new ValidationResult(false, ErrorInvalid);
             }
 
             if ((value.ToString().Length == 8) && (!ValidateChecksum(value.ToString()))) 

@@ -9,6 +9,7 @@
  *   interface  {guid}  description  radio=on|off  switch=on|off  connected=<ssid>
  *   network    <ssid>  bssid=00:11:22:33:44:55  signal=<0-100>  channel=<n>  frequency=<kHz>
  *              phy=<DOT11_PHY_TYPE>  key=<key>  pin=<8-digit WPS PIN>  button=pressed
+ *              (a network with a PIN supports WPS: its BSS entry carries the WPS element)
  *   profile    <name>  key=<key>
  * A network with a key is secured (WPA2-Personal, AES), without one open. Every interface sees
  * every network while its radio and switch are on. Connecting, disconnecting and saving a
@@ -320,6 +321,16 @@ static Profile *FindProfile(Store *store, const char *name)
     return NULL;
 }
 
+/* Reads the store and finds the interface: ERROR_SUCCESS, or the error the call answers. */
+static uint32_t LoadInterface(Store *store, const GUID *guid, Interface **item)
+{
+    if (!Load(store))
+    {
+        return ERROR_SERVICE_NOT_ACTIVE;
+    }
+    return (*item = FindInterface(store, guid)) == NULL ? ERROR_NOT_FOUND : ERROR_SUCCESS;
+}
+
 static int RadioOn(const Interface *item)
 {
     return item->radio && item->hwSwitch;
@@ -458,13 +469,10 @@ uint32_t WlanQueryInterface(void *handle, const GUID *guid, uint32_t opcode, voi
     Store store;
     Interface *item;
     Network *network;
-    if (!Load(&store))
+    uint32_t result = LoadInterface(&store, guid, &item);
+    if (result != ERROR_SUCCESS)
     {
-        return ERROR_SERVICE_NOT_ACTIVE;
-    }
-    if ((item = FindInterface(&store, guid)) == NULL)
-    {
-        return ERROR_NOT_FOUND;
+        return result;
     }
     network = item->connected[0] != '\0' && RadioOn(item) ? FindNetwork(&store, item->connected) : NULL;
     if (valueType != NULL)
@@ -536,16 +544,16 @@ uint32_t WlanGetNetworkBssList(void *handle, const GUID *guid, const DOT11_SSID 
     Store store;
     Interface *item;
     int count = 0;
-    if (!Load(&store))
+    uint32_t result = LoadInterface(&store, guid, &item);
+    if (result != ERROR_SUCCESS)
     {
-        return ERROR_SERVICE_NOT_ACTIVE;
+        return result;
     }
-    if ((item = FindInterface(&store, guid)) == NULL)
-    {
-        return ERROR_NOT_FOUND;
-    }
-    uint32_t *header = calloc(1, 8 + store.networkCount * sizeof(WLAN_BSS_ENTRY));
+    /* A WPS-capable network (one with a PIN) carries the WPS information element after the entries. */
+    static const uint8_t wpsElement[16] = { 0xdd, 14, 0x00, 0x50, 0xf2, 0x04, 0x10, 0x4a, 0, 1, 0x10, 0x10, 0x44, 0, 1, 2 };
+    uint32_t *header = calloc(1, 8 + store.networkCount * (sizeof(WLAN_BSS_ENTRY) + sizeof(wpsElement)));
     WLAN_BSS_ENTRY *entries = (WLAN_BSS_ENTRY *)(header + 2);
+    uint8_t *elements = (uint8_t *)(entries + store.networkCount);
     for (int i = 0; RadioOn(item) && i < store.networkCount; i++)
     {
         Network *network = &store.networks[i];
@@ -562,8 +570,15 @@ uint32_t WlanGetNetworkBssList(void *handle, const GUID *guid, const DOT11_SSID 
         entry->uLinkQuality = (uint32_t)network->signal;
         entry->bInRegDomain = 1;
         entry->ulChCenterFrequency = network->frequency;
+        if (network->pin[0] != '\0')
+        {
+            memcpy(elements, wpsElement, sizeof(wpsElement));
+            entry->ulIeOffset = (uint32_t)(elements - (uint8_t *)entry);
+            entry->ulIeSize = sizeof(wpsElement);
+            elements += sizeof(wpsElement);
+        }
     }
-    header[0] = (uint32_t)(8 + count * sizeof(WLAN_BSS_ENTRY));
+    header[0] = (uint32_t)(elements - (uint8_t *)header);
     header[1] = (uint32_t)count;
     *list = header;
     return ERROR_SUCCESS;
@@ -572,13 +587,11 @@ uint32_t WlanGetNetworkBssList(void *handle, const GUID *guid, const DOT11_SSID 
 uint32_t WlanScan(void *handle, const GUID *guid, const DOT11_SSID *ssid, const void *ie, void *reserved)
 {
     Store store;
-    if (!Load(&store))
+    Interface *item;
+    uint32_t result = LoadInterface(&store, guid, &item);
+    if (result != ERROR_SUCCESS)
     {
-        return ERROR_SERVICE_NOT_ACTIVE;
-    }
-    if (FindInterface(&store, guid) == NULL)
-    {
-        return ERROR_NOT_FOUND;
+        return result;
     }
     Notify(guid, ACM_SCAN_COMPLETE, NULL, NULL, 0);
     return ERROR_SUCCESS;
@@ -589,13 +602,10 @@ uint32_t WlanGetAvailableNetworkList(void *handle, const GUID *guid, uint32_t fl
     Store store;
     Interface *item;
     int count = 0;
-    if (!Load(&store))
+    uint32_t result = LoadInterface(&store, guid, &item);
+    if (result != ERROR_SUCCESS)
     {
-        return ERROR_SERVICE_NOT_ACTIVE;
-    }
-    if ((item = FindInterface(&store, guid)) == NULL)
-    {
-        return ERROR_NOT_FOUND;
+        return result;
     }
     uint32_t *header = calloc(1, 8 + store.networkCount * sizeof(WLAN_AVAILABLE_NETWORK));
     WLAN_AVAILABLE_NETWORK *entries = (WLAN_AVAILABLE_NETWORK *)(header + 2);
@@ -673,16 +683,32 @@ uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WC
     return ERROR_SUCCESS;
 }
 
+uint32_t WlanDeleteProfile(void *handle, const GUID *guid, const WCHAR *profileName, void *reserved)
+{
+    Store store;
+    Profile *profile;
+    char name[33];
+    FromWide(name, sizeof(name), profileName);
+    pthread_mutex_lock(&storeLock);
+    if (!Load(&store) || FindInterface(&store, guid) == NULL || (profile = FindProfile(&store, name)) == NULL)
+    {
+        pthread_mutex_unlock(&storeLock);
+        return ERROR_NOT_FOUND;
+    }
+    *profile = store.profiles[--store.profileCount];
+    Save(&store);
+    pthread_mutex_unlock(&storeLock);
+    return ERROR_SUCCESS;
+}
+
 uint32_t WlanGetProfileList(void *handle, const GUID *guid, void *reserved, void **list)
 {
     Store store;
-    if (!Load(&store))
+    Interface *item;
+    uint32_t result = LoadInterface(&store, guid, &item);
+    if (result != ERROR_SUCCESS)
     {
-        return ERROR_SERVICE_NOT_ACTIVE;
-    }
-    if (FindInterface(&store, guid) == NULL)
-    {
-        return ERROR_NOT_FOUND;
+        return result;
     }
     uint32_t *header = calloc(1, 8 + store.profileCount * sizeof(WLAN_PROFILE_INFO));
     WLAN_PROFILE_INFO *items = (WLAN_PROFILE_INFO *)(header + 2);
