@@ -12,7 +12,6 @@ namespace ConnectionProfile
         public static bool WPSButtonPressed;
 
         public string SSID { get; set; }
-        public uint SignalQuality { get; set; }
         public bool SecurityEnabled { get; set; }
         public bool HasProfile { get; set; }
         public bool IsSelected { get; set; }
@@ -48,7 +47,7 @@ namespace ConnectionProfile
             WlanApi.Scan(wlanInterface);
             NetworkList = new ObservableCollection<NetworkProfile>(WlanApi.AvailableNetworks(wlanInterface)
                 .OrderByDescending(n => n.SignalQuality)
-                .Select(n => new NetworkProfile { SSID = n.Ssid, SignalQuality = n.SignalQuality, SecurityEnabled = n.SecurityEnabled, HasProfile = n.HasProfile }));
+                .Select(n => new NetworkProfile { SSID = n.Ssid, SecurityEnabled = n.SecurityEnabled, HasProfile = n.HasProfile }));
             return NetworkList.Count > 0;
         }
 

@@ -97,7 +97,6 @@ namespace ConnectionSetupBL
         public NetworkProfile CurrentProfile { get; private set; }
         public NetworkProfile ConnectedProfile { get; private set; }
         public bool IsPage8Shown { get; private set; }
-        public EntryPoint TheEntryPoint { get; private set; }
 
         /// <summary>Set by a start over from a network's pages; a new flow clears it.</summary>
         public bool ChooseDifferentNetworkDisabled { get; private set; }
@@ -132,7 +131,7 @@ namespace ConnectionSetupBL
             lock (_lock)
             {
                 StopFlow();
-                TheEntryPoint = entryPoint;
+                Log("Flow from " + entryPoint);
                 ChooseDifferentNetworkDisabled = false;
                 UserInputAREvent.Reset();
                 ManualResetEvent stop = new ManualResetEvent(false);

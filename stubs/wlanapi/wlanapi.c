@@ -721,46 +721,6 @@ uint32_t WlanGetProfileList(void *handle, const GUID *guid, void *reserved, void
     return ERROR_SUCCESS;
 }
 
-/* The profile's XML; its key in plain text only when asked (WLAN_PROFILE_GET_PLAINTEXT_KEY). */
-uint32_t WlanGetProfile(void *handle, const GUID *guid, const WCHAR *profileName, void *reserved, WCHAR **profileXml,
-                        uint32_t *flags, uint32_t *access)
-{
-    Store store;
-    Profile *profile;
-    char name[33], xml[2048], security[512] = "";
-    if (!Load(&store))
-    {
-        return ERROR_SERVICE_NOT_ACTIVE;
-    }
-    FromWide(name, sizeof(name), profileName);
-    if (FindInterface(&store, guid) == NULL || (profile = FindProfile(&store, name)) == NULL)
-    {
-        return ERROR_NOT_FOUND;
-    }
-    if (profile->key[0] != '\0')
-    {
-        snprintf(security, sizeof(security),
-                 "<authEncryption><authentication>WPA2PSK</authentication><encryption>AES</encryption></authEncryption>"
-                 "<sharedKey><keyType>passPhrase</keyType><protected>%s</protected><keyMaterial>%s</keyMaterial></sharedKey>",
-                 flags != NULL && (*flags & 4) != 0 ? "false" : "true", flags != NULL && (*flags & 4) != 0 ? profile->key : "");
-    }
-    else
-    {
-        Copy(security, sizeof(security), "<authEncryption><authentication>open</authentication><encryption>none</encryption></authEncryption>");
-    }
-    snprintf(xml, sizeof(xml),
-             "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>%s</name>"
-             "<SSIDConfig><SSID><name>%s</name></SSID></SSIDConfig><connectionType>ESS</connectionType><connectionMode>auto</connectionMode>"
-             "<MSM><security>%s</security></MSM></WLANProfile>", profile->name, profile->name, security);
-    *profileXml = malloc((strlen(xml) + 1) * sizeof(WCHAR));
-    ToWide(*profileXml, strlen(xml) + 1, xml);
-    if (access != NULL)
-    {
-        *access = 0x7; /* WLAN_READ_ACCESS | WLAN_EXECUTE_ACCESS | WLAN_WRITE_ACCESS */
-    }
-    return ERROR_SUCCESS;
-}
-
 /* Connects the interface to the network of that name with its saved profile's key. */
 static uint32_t ConnectProfile(const GUID *guid, const char *name)
 {
