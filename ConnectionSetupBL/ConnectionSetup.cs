@@ -380,7 +380,8 @@ namespace ConnectionSetupBL
 
         /// <summary>
         /// Finds the wireless interface; while its radio or switch is off, shows the switch page
-        /// until it is on (true) or the user goes elsewhere (false).
+        /// until it is on (true) or the user goes elsewhere (false). Without one, the search finds
+        /// no network (true).
         /// </summary>
         private bool WaitForRadio(ManualResetEvent stop)
         {
@@ -388,7 +389,7 @@ namespace ConnectionSetupBL
             while (true)
             {
                 _wlan = WlanApi.Interfaces().FirstOrDefault();
-                if (_wlan != Guid.Empty && BravafenMiscUtils.IsWLANRadioOn())
+                if (_wlan == Guid.Empty || BravafenMiscUtils.IsWLANRadioOn())
                 {
                     return true;
                 }
