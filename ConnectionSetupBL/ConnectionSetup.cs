@@ -96,6 +96,7 @@ namespace ConnectionSetupBL
         public UserSelection TheUserSelection { get; set; }
         public NetworkProfile CurrentProfile { get; private set; }
         public NetworkProfile ConnectedProfile { get; private set; }
+        /// <summary>Whether the automatic-setup question (page 8) came first; no flow of this engine shows it.</summary>
         public bool IsPage8Shown { get; private set; }
 
         /// <summary>Set by a start over from a network's pages; a new flow clears it.</summary>
