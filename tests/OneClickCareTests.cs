@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -213,6 +215,40 @@ namespace Client.Tests
             finally
             {
                 CrossModuleCommunication<CommandLineParametersXME>.Unsubscribe(handler);
+            }
+        }
+    
+        /// <summary>
+        /// The battery check's fix link is offered for the results the check gives (Dead: Batt1,
+        /// Alarm: Batt2) where the region's Contacts.xml lists that category.
+        /// </summary>
+        [Fact]
+        public void BatteryFixLinkFollowsTheBatteryResults()
+        {
+            string languagePath = new LocalizationSupport().GetLangPath();
+            string contacts = VCPathManager.ContactXmlFilePath + "Contact\\" + languagePath.Substring(languagePath.LastIndexOf("langregion", StringComparison.OrdinalIgnoreCase)) + "\\Contacts.xml";
+            Directory.CreateDirectory(Path.GetDirectoryName(contacts.Replace('\\', Path.DirectorySeparatorChar)));
+            File.WriteAllText(contacts, "<Contacts><BatterySection><UrlValue>https://support.example/battery</UrlValue><Category>Batt1</Category></BatterySection></Contacts>");
+            bool ownSchema = !File.Exists(VCPathManager.ContactsXSDFilePath);
+            if (ownSchema)
+            {
+                File.WriteAllText(VCPathManager.ContactsXSDFilePath, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"Contacts\"><xs:complexType>"
+                    + "<xs:sequence><xs:any processContents=\"skip\" minOccurs=\"0\" maxOccurs=\"unbounded\" /></xs:sequence></xs:complexType></xs:element></xs:schema>");
+            }
+            object occ = FormatterServices.GetUninitializedObject(typeof(global::OneClickCareBL.OneClickCareBL));
+            MethodInfo isShown = typeof(global::OneClickCareBL.OneClickCareBL).GetMethod("IsShowBattFixthisIssue", BindingFlags.NonPublic | BindingFlags.Instance);
+            try
+            {
+                Assert.True((bool)isShown.Invoke(occ, new object[] { CheckResult.Dead }));
+                Assert.False((bool)isShown.Invoke(occ, new object[] { CheckResult.Alarm }));
+            }
+            finally
+            {
+                File.Delete(contacts);
+                if (ownSchema)
+                {
+                    File.Delete(VCPathManager.ContactsXSDFilePath);
+                }
             }
         }
     }
