@@ -181,6 +181,11 @@ namespace Client.Tests
                 settings.OptionOneRunTime = 8;
                 manager.SaveConfigSetting(settings);
 
+                // IntelMonitor's question to this plug-in: whether the performance monitor runs.
+                CrossModuleCallbackData[] answers = null;
+                CrossModuleCommunication<QueryConfigSettingXME>.Ask(new QueryConfigSettingXME { EventTarget = "RunIntelMonitor" }, replies => answers = replies);
+                Assert.Contains(answers, answer => answer.PluginName == "OneClickCare" && true.Equals(answer.PluginReply));
+
                 OCCConfigSettings reread = new OCCConfigSettingMgr().ParseConfigurationFile();
                 Assert.Equal(ScheduleInterval.Weekly, reread.OptionInterval);
                 Assert.Equal(2, reread.OptionOneRunDay);

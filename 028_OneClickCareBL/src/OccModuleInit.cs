@@ -28,6 +28,8 @@ namespace OneClickCareBL
             // Subscribes before starting any host so command line parameters published later are
             // still parsed by ParseCommandLine.
             CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.Publisher);
+            // IntelMonitor asks this plug-in whether the performance monitor runs ("RunIntelMonitor").
+            CrossModuleCommunication<QueryConfigSettingXME>.SubscribeForQuery("OneClickCare", AnswerConfigQuery);
             
             // Exactly one branch runs per host process; each opens its endpoints on a background
             // thread so Initialize does not block on opening them, and the thread will not keep
@@ -101,6 +103,19 @@ namespace OneClickCareBL
         {
             get { return this._isInitialized; }
             set { this._isInitialized = value; }
+        }
+
+        /// <summary>
+        /// The one-click care settings other plug-ins ask for: "RunIntelMonitor", the performance
+        /// monitor setting (RunPerfMonitor, formerly RunIntelMonitor). Null for any other setting.
+        /// </summary>
+        private object AnswerConfigQuery(QueryConfigSettingXME query)
+        {
+            if (query.EventTarget != "RunIntelMonitor")
+            {
+                return null;
+            }
+            return new OCCConfigSettingMgr().ParseConfigurationFile().EnablePerfMonitor;
         }
 
         /// <summary>

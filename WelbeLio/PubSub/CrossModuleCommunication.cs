@@ -83,7 +83,8 @@ namespace WelbeLio.PubSub
 
         /// <summary>
         /// Asks every plug-in that answers queries of type T, and calls back with one answer each
-        /// (an empty array when none answers) before returning.
+        /// (an empty array when none answers) before returning. A plug-in whose handler gives null
+        /// has no answer to that query.
         /// </summary>
         public static void Ask(T query, Action<CrossModuleCallbackData[]> callback)
         {
@@ -92,7 +93,7 @@ namespace WelbeLio.PubSub
             {
                 current = answerers.ToArray();
             }
-            callback(current.Select(a => new CrossModuleCallbackData(a.Key, a.Value(query))).ToArray());
+            callback(current.Select(a => new CrossModuleCallbackData(a.Key, a.Value(query))).Where(answer => answer.PluginReply != null).ToArray());
         }
     }
 }
