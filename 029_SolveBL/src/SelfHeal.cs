@@ -1,6 +1,7 @@
 using SelfHealBL;
 using SolveAPI;
 using System.ComponentModel.Composition;
+using UpdateCheckAPI;
 using System.Windows;
 
 namespace SolveBL
