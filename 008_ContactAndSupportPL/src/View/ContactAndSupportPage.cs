@@ -89,6 +89,10 @@ namespace ContactAndSupportPL.View
         public void NavigateToView()
         {
             ViewModel.ContactViewType = PageType;
+            // The pages share the view model, whose title and contacts tell no change: bound
+            // again, the page shows its own title and the contacts read since it was made.
+            DataContext = null;
+            DataContext = ViewModel;
             NavigationManager.NavigateTo(this, null);
         }
 
