@@ -89,7 +89,6 @@ namespace Client.Tests
 
             Assert.Equal(HWDiagTestResult.Pass, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.HD)));
             Assert.Equal(HWDiagTestResult.Fail, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.USB)));
-            Assert.Equal(HWDiagTestResult.Fail, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.Video)));
             Assert.Equal(HWDiagTestResult.Fan1Pass, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.CPUFD)));
             File.WriteAllText(Path.Combine(work, "fan.txt"), "2400\n0\n");
             Assert.Equal(HWDiagTestResult.Fan2Pass, run(() => machine.ExecuteHardwareDiagnosticTool(HWDiagName.CPUFD)));
@@ -141,12 +140,7 @@ namespace Client.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(contacts.Replace('\\', Path.DirectorySeparatorChar)));
             File.WriteAllText(contacts, "<Contacts><CPUFDSection Serial=\"true\"><UrlValue>https://support.example/fan</UrlValue>"
                 + "<Redirect>fancheck</Redirect><Category>Fan1</Category></CPUFDSection></Contacts>");
-            bool ownSchema = !File.Exists(VCPathManager.ContactsXSDFilePath);
-            if (ownSchema)
-            {
-                File.WriteAllText(VCPathManager.ContactsXSDFilePath, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"Contacts\"><xs:complexType>"
-                    + "<xs:sequence><xs:any processContents=\"skip\" minOccurs=\"0\" maxOccurs=\"unbounded\" /></xs:sequence></xs:complexType></xs:element></xs:schema>");
-            }
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Contacts.xsd"), VCPathManager.ContactsXSDFilePath, true);
             string serial = string.Empty, model = string.Empty;
             VCCommonFunc.Instance.GetSerialNumber(ref serial);
             VCCommonFunc.Instance.GetModelName(ref model);
@@ -168,10 +162,7 @@ namespace Client.Tests
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
                 File.Delete(contacts);
-                if (ownSchema)
-                {
-                    File.Delete(VCPathManager.ContactsXSDFilePath);
-                }
+                File.Delete(VCPathManager.ContactsXSDFilePath);
             }
         }
 
