@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using AdvancedToolsAPI;
 using MiteVel.Utilities.VCUtilities;
+using WelbeLio.App;
 
 namespace AdvancedToolsBL
 {
@@ -62,12 +63,27 @@ namespace AdvancedToolsBL
             }
         }
 
+        /// <summary>
+        /// Raised on the host's UI thread where there is one, as the page rebuilds its bound lists
+        /// on it; the file watcher's own thread may not change them.
+        /// </summary>
         private void RaiseConfigChanged()
         {
-            EventHandler changed = this.OnConfigChanged;
-            if (changed != null)
+            System.Action raise = () =>
             {
-                changed();
+                EventHandler changed = this.OnConfigChanged;
+                if (changed != null)
+                {
+                    changed();
+                }
+            };
+            if (AppCore.UIDispatcher != null)
+            {
+                AppCore.UIDispatcher.BeginInvoke(raise);
+            }
+            else
+            {
+                raise();
             }
         }
     }
