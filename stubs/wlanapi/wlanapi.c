@@ -35,6 +35,7 @@
 #define ERROR_TIMEOUT 1460
 #define ERROR_ACCESS_DENIED 5
 #define ERROR_INVALID_STATE 5023
+#define ERROR_NOT_ENOUGH_MEMORY 8
 
 /* Reason codes this stand-in reports. */
 #define REASON_NETWORK_NOT_AVAILABLE 0x28002
@@ -676,6 +677,11 @@ uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WC
         profile = &store.profiles[store.profileCount++];
         Copy(profile->name, sizeof(profile->name), name);
     }
+    if (profile == NULL)
+    {
+        pthread_mutex_unlock(&storeLock);
+        return ERROR_NOT_ENOUGH_MEMORY;
+    }
     XmlValue(xml, "keyMaterial", profile->key, sizeof(profile->key));
     Save(&store);
     pthread_mutex_unlock(&storeLock);
@@ -820,6 +826,11 @@ uint32_t WlanWpsConnect(void *handle, const GUID *guid, const WCHAR *ssid, const
     {
         profile = &store.profiles[store.profileCount++];
         Copy(profile->name, sizeof(profile->name), name);
+    }
+    if (profile == NULL)
+    {
+        pthread_mutex_unlock(&storeLock);
+        return ERROR_NOT_ENOUGH_MEMORY;
     }
     Copy(profile->key, sizeof(profile->key), network->key);
     Save(&store);
