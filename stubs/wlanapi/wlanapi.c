@@ -492,14 +492,6 @@ uint32_t WlanQueryInterface(void *handle, const GUID *guid, uint32_t opcode, voi
         *data = state;
         return ERROR_SUCCESS;
     }
-    case 6: /* interface_state */
-    {
-        uint32_t *state = malloc(4);
-        *state = !RadioOn(item) ? 0 : network != NULL ? 1 : 4;
-        *size = 4;
-        *data = state;
-        return ERROR_SUCCESS;
-    }
     case 7: /* current_connection */
     {
         if (network == NULL)
