@@ -632,17 +632,30 @@ uint32_t WlanGetAvailableNetworkList(void *handle, const GUID *guid, uint32_t fl
     return ERROR_SUCCESS;
 }
 
-/* Reads the text of <tag>...</tag> of a profile's XML; "" when absent. */
+/* Reads the text of <tag>...</tag> of a profile's XML, its character entities decoded; "" when absent. */
 static void XmlValue(const char *xml, const char *tag, char *target, size_t size)
 {
+    static const char *entities[][2] = { { "&amp;", "&" }, { "&lt;", "<" }, { "&gt;", ">" }, { "&quot;", "\"" }, { "&apos;", "'" } };
     char open[64];
     const char *start, *end;
+    size_t length = 0;
     snprintf(open, sizeof(open), "<%s>", tag);
     target[0] = '\0';
-    if ((start = strstr(xml, open)) != NULL && (end = strchr(start += strlen(open), '<')) != NULL)
+    if ((start = strstr(xml, open)) == NULL || (end = strchr(start += strlen(open), '<')) == NULL)
     {
-        snprintf(target, size, "%.*s", (int)(end - start), start);
+        return;
     }
+    while (start < end && length + 1 < size)
+    {
+        size_t i = 0;
+        while (i < 5 && strncmp(start, entities[i][0], strlen(entities[i][0])) != 0)
+        {
+            i++;
+        }
+        target[length++] = i < 5 ? entities[i][1][0] : *start;
+        start += i < 5 ? strlen(entities[i][0]) : 1;
+    }
+    target[length] = '\0';
 }
 
 uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WCHAR *profileXml, const WCHAR *security,
