@@ -35,6 +35,7 @@
 #define ERROR_TIMEOUT 1460
 #define ERROR_ACCESS_DENIED 5
 #define ERROR_INVALID_STATE 5023
+#define ERROR_NOT_ENOUGH_MEMORY 8
 
 /* Reason codes this stand-in reports. */
 #define REASON_NETWORK_NOT_AVAILABLE 0x28002
@@ -491,14 +492,6 @@ uint32_t WlanQueryInterface(void *handle, const GUID *guid, uint32_t opcode, voi
         *data = state;
         return ERROR_SUCCESS;
     }
-    case 6: /* interface_state */
-    {
-        uint32_t *state = malloc(4);
-        *state = !RadioOn(item) ? 0 : network != NULL ? 1 : 4;
-        *size = 4;
-        *data = state;
-        return ERROR_SUCCESS;
-    }
     case 7: /* current_connection */
     {
         if (network == NULL)
@@ -639,17 +632,30 @@ uint32_t WlanGetAvailableNetworkList(void *handle, const GUID *guid, uint32_t fl
     return ERROR_SUCCESS;
 }
 
-/* Reads the text of <tag>...</tag> of a profile's XML; "" when absent. */
+/* Reads the text of <tag>...</tag> of a profile's XML, its character entities decoded; "" when absent. */
 static void XmlValue(const char *xml, const char *tag, char *target, size_t size)
 {
+    static const char *entities[][2] = { { "&amp;", "&" }, { "&lt;", "<" }, { "&gt;", ">" }, { "&quot;", "\"" }, { "&apos;", "'" } };
     char open[64];
     const char *start, *end;
+    size_t length = 0;
     snprintf(open, sizeof(open), "<%s>", tag);
     target[0] = '\0';
-    if ((start = strstr(xml, open)) != NULL && (end = strchr(start += strlen(open), '<')) != NULL)
+    if ((start = strstr(xml, open)) == NULL || (end = strchr(start += strlen(open), '<')) == NULL)
     {
-        snprintf(target, size, "%.*s", (int)(end - start), start);
+        return;
     }
+    while (start < end && length + 1 < size)
+    {
+        size_t i = 0;
+        while (i < 5 && strncmp(start, entities[i][0], strlen(entities[i][0])) != 0)
+        {
+            i++;
+        }
+        target[length++] = i < 5 ? entities[i][1][0] : *start;
+        start += i < 5 ? strlen(entities[i][0]) : 1;
+    }
+    target[length] = '\0';
 }
 
 uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WCHAR *profileXml, const WCHAR *security,
@@ -675,6 +681,11 @@ uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WC
     {
         profile = &store.profiles[store.profileCount++];
         Copy(profile->name, sizeof(profile->name), name);
+    }
+    if (profile == NULL)
+    {
+        pthread_mutex_unlock(&storeLock);
+        return ERROR_NOT_ENOUGH_MEMORY;
     }
     XmlValue(xml, "keyMaterial", profile->key, sizeof(profile->key));
     Save(&store);
@@ -820,6 +831,11 @@ uint32_t WlanWpsConnect(void *handle, const GUID *guid, const WCHAR *ssid, const
     {
         profile = &store.profiles[store.profileCount++];
         Copy(profile->name, sizeof(profile->name), name);
+    }
+    if (profile == NULL)
+    {
+        pthread_mutex_unlock(&storeLock);
+        return ERROR_NOT_ENOUGH_MEMORY;
     }
     Copy(profile->key, sizeof(profile->key), network->key);
     Save(&store);
