@@ -257,6 +257,10 @@ namespace VCSystemTray
             // This assembly's exports are added so that MainWindow can be resolved from the
             // container in CreateShell.
             aggregateCatalog.Catalogs.Add(new AssemblyCatalog(typeof(MainWindow).Assembly));
+
+            // The tray's notifications (INotification) are made here, so that those the other
+            // hosts send over the command channel are taken from the start.
+            AppCore.ApplicationService.GetInstanceOf<WelbeLio.APIs.INotification>();
         }
 
         /// <summary>
