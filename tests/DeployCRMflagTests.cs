@@ -106,6 +106,11 @@ namespace Client.Tests
                     if (Directory.Exists("/:/Users/" + account))
                         Directory.Delete("/:/Users/" + account, true);
                 }
+                foreach (string folder in new[] { "/:/Users", "/:" })
+                {
+                    if (Directory.Exists(folder) && Directory.GetFileSystemEntries(folder).Length == 0)
+                        Directory.Delete(folder);
+                }
             }
         }
     }
