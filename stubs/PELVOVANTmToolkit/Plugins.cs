@@ -18,7 +18,5 @@ namespace PELVOVANTmToolkit.Plugins
     public interface IPlugin
     {
         void SaveData(bool shutdown = false);
-
-        void DeleteRepeatData();
     }
 }
