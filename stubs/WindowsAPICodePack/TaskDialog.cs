@@ -50,26 +50,19 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     /// </summary>
     public abstract class TaskDialogControl
     {
-        protected TaskDialogControl(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
     }
 
     /// <summary>
-    /// A custom button; Click is raised when the user presses it.
+    /// A custom button; Click is raised when the user presses it. Its name is not read here.
     /// </summary>
     public class TaskDialogButton : TaskDialogControl
     {
         public TaskDialogButton(string name, string text)
-            : base(name)
         {
             Text = text;
         }
 
-        public string Text { get; set; }
+        public string Text { get; private set; }
 
         public event EventHandler Click;
 
