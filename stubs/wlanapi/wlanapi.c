@@ -322,6 +322,18 @@ static Profile *FindProfile(Store *store, const char *name)
     return NULL;
 }
 
+/* The saved profile of the name, added when there is none; NULL when the store is full. */
+static Profile *SavedProfile(Store *store, const char *name)
+{
+    Profile *profile = FindProfile(store, name);
+    if (profile == NULL && store->profileCount < MAX_ITEMS)
+    {
+        profile = &store->profiles[store->profileCount++];
+        Copy(profile->name, sizeof(profile->name), name);
+    }
+    return profile;
+}
+
 /* Reads the store and finds the interface: ERROR_SUCCESS, or the error the call answers. */
 static uint32_t LoadInterface(Store *store, const GUID *guid, Interface **item)
 {
@@ -677,12 +689,7 @@ uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WC
         pthread_mutex_unlock(&storeLock);
         return ERROR_INVALID_PARAMETER;
     }
-    if ((profile = FindProfile(&store, name)) == NULL && store.profileCount < MAX_ITEMS)
-    {
-        profile = &store.profiles[store.profileCount++];
-        Copy(profile->name, sizeof(profile->name), name);
-    }
-    if (profile == NULL)
+    if ((profile = SavedProfile(&store, name)) == NULL)
     {
         pthread_mutex_unlock(&storeLock);
         return ERROR_NOT_ENOUGH_MEMORY;
@@ -827,12 +834,7 @@ uint32_t WlanWpsConnect(void *handle, const GUID *guid, const WCHAR *ssid, const
         pthread_mutex_unlock(&storeLock);
         return pin == NULL ? ERROR_TIMEOUT : ERROR_ACCESS_DENIED;
     }
-    if ((profile = FindProfile(&store, name)) == NULL && store.profileCount < MAX_ITEMS)
-    {
-        profile = &store.profiles[store.profileCount++];
-        Copy(profile->name, sizeof(profile->name), name);
-    }
-    if (profile == NULL)
+    if ((profile = SavedProfile(&store, name)) == NULL)
     {
         pthread_mutex_unlock(&storeLock);
         return ERROR_NOT_ENOUGH_MEMORY;
