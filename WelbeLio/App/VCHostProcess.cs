@@ -6,8 +6,6 @@ namespace WelbeLio.App
     public enum VCHostProcess
     {
         Unknown = 0,
-        VC,
-        MiteVel,
         NorlaLia,
         VCSystemTray,
         VCAgentServer,
@@ -15,7 +13,6 @@ namespace WelbeLio.App
         VCService64Bit,
         VCBackground,
         VCManagementConsole,
-        VCMC,
         VCViewer,
         BE,
         Update,
