@@ -172,7 +172,10 @@ namespace MiteVel.Utilities.VCUtilities
             }
         }
 
-        private static string SEULAFolder
+        /// <summary>
+        /// The folder where the EULA screen records its answers.
+        /// </summary>
+        public static string SEULAFolder
         {
             get { return VCPathManager.VCProgramDataPath + "SEULA\\"; }
         }

@@ -73,7 +73,7 @@ namespace WelbeLio.Eula
         /// </summary>
         internal static void RecordAnswer(EulaType eulaType, bool accepted)
         {
-            Directory.CreateDirectory(SEULAFolder);
+            Directory.CreateDirectory(VCCommonFunc.SEULAFolder);
             File.WriteAllText(StatePath(eulaType), accepted ? "Yes" : "No");
 
             EventWaitHandle waiting;
@@ -86,14 +86,9 @@ namespace WelbeLio.Eula
             }
         }
 
-        private static string SEULAFolder
-        {
-            get { return VCPathManager.VCProgramDataPath + "SEULA\\"; }
-        }
-
         private static string StatePath(EulaType eulaType)
         {
-            return SEULAFolder + (eulaType == EulaType.VC ? "State" : eulaType.ToString());
+            return VCCommonFunc.SEULAFolder + (eulaType == EulaType.VC ? "State" : eulaType.ToString());
         }
 
         private static EULAResult ToResult(string state)
