@@ -39,8 +39,6 @@ namespace OneClickCareAPI
         Notice,
         Warning,
         Alarm,
-        Behind,
-        Cri,
         Dead
     }
 
