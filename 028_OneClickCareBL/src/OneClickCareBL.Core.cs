@@ -336,7 +336,6 @@ namespace OneClickCareBL
         /// </summary>
         private void Check_SHA1()
         {
-            MetricsController.LogItem("Security", "CheckStatus", "SHA1", CheckResultCode.NOTMONITORED.ToString());
         }
 
         private void AddRecord_Click(XMLWrapper vc, string name, string task, string description, string result, string link, string arg, int sortIndex)
