@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml;
+using MiteVel.Utilities.VCUtilities;
 using OneClickCareAPI;
 using WelbeLio.App;
 using WelbeLio.UserAccountCheck;
@@ -163,42 +162,18 @@ namespace OneClickCareBL
         }
 
         /// <summary>
-        /// IP address, gateway, the gateway's answer to a ping and MAC address of the first
-        /// network interface that is up with a gateway, in that order.
+        /// IP address, gateway, the gateway's answer to a ping and MAC address of the connected
+        /// network interface, in that order (SystemInformationWrapper.GetIPAddress).
         /// </summary>
         public void GetIPAddress(ref List<string> ipList)
         {
-            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            string ip = string.Empty, gateway = string.Empty, ping = string.Empty, mac = string.Empty;
+            if (SystemInformationWrapper.GetIPAddress(ref ip, ref gateway, ref ping, ref mac))
             {
-                if (nic.OperationalStatus != OperationalStatus.Up || nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
-                {
-                    continue;
-                }
-                IPInterfaceProperties properties = nic.GetIPProperties();
-                GatewayIPAddressInformation gateway = properties.GatewayAddresses.FirstOrDefault(g => g.Address.AddressFamily == AddressFamily.InterNetwork);
-                UnicastIPAddressInformation address = properties.UnicastAddresses.FirstOrDefault(a => a.Address.AddressFamily == AddressFamily.InterNetwork);
-                if (gateway == null || address == null)
-                {
-                    continue;
-                }
-                string ping;
-                try
-                {
-                    using (Ping pinger = new Ping())
-                    {
-                        PingReply reply = pinger.Send(gateway.Address, 1000);
-                        ping = reply.Status == IPStatus.Success ? reply.RoundtripTime + "ms" : reply.Status.ToString();
-                    }
-                }
-                catch (Exception)
-                {
-                    ping = IPStatus.Unknown.ToString();
-                }
-                ipList.Add(address.Address.ToString());
-                ipList.Add(gateway.Address.ToString());
+                ipList.Add(ip);
+                ipList.Add(gateway);
                 ipList.Add(ping);
-                ipList.Add(string.Join("-", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2"))));
-                return;
+                ipList.Add(mac);
             }
         }
 
