@@ -407,15 +407,15 @@ namespace ElneNia
                         break;
                     case NativeWiFiAPI.WLAN_NOTIFICATION_ACM.wlan_notification_acm_connection_complete:
                         target = NativeWiFiAPI.WlanState.wlan_state_connected;
-                        // On connection_complete the attributes are read again before the reason
-                        // code and the state are recorded, so both records carry the newly joined
-                        // access point rather than the previous one.
-                        GetWlanAttributes();
                         if (wlanNotifData.pData != IntPtr.Zero)  // null check
                         {
                             connectionData = new NativeWiFiAPI.WLAN_CONNECTION_NOTIFICATION_DATA(wlanNotifData.pData);
                             SaveErrorData(connectionData.wlanReasonCode.ToString(), target);
                         }
+                        // On connection_complete the attributes are read again before the state is
+                        // recorded, so the record carries the newly joined access point rather
+                        // than the previous one.
+                        GetWlanAttributes();
                         SaveWlanDataE(target);
                         break;
                     // Disconnecting and interface removal are recorded with the attributes from
