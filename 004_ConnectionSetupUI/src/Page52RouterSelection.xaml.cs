@@ -164,7 +164,9 @@ namespace ConnectionSetupUI
                 }
                 else
                 {
-                    // With no manufacturer chosen, the model list holds the placeholder only.
+                    // With no manufacturer chosen, the model list holds the placeholder and the
+                    // P10TurnOnSwitch text.
+                    comboBoxModel.Items.Add(ConnectionSetupUI.Properties.Resources.P10TurnOnSwitch);
                     comboBoxModel.SelectedItem = lbModel.Content;
                 }
 
