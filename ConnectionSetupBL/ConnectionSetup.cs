@@ -99,9 +99,6 @@ namespace ConnectionSetupBL
         /// <summary>Whether the automatic-setup question (page 8) came first; no flow of this engine shows it.</summary>
         public bool IsPage8Shown { get; private set; }
 
-        /// <summary>Set by a start over from a network's pages; a new flow clears it.</summary>
-        public bool ChooseDifferentNetworkDisabled { get; private set; }
-
         /// <summary>Cleared as the push-button page shows; set when its connection is made.</summary>
         public bool WPSButtonPushed
         {
@@ -133,7 +130,6 @@ namespace ConnectionSetupBL
             {
                 StopFlow();
                 Log("Flow from " + entryPoint);
-                ChooseDifferentNetworkDisabled = false;
                 UserInputAREvent.Reset();
                 ManualResetEvent stop = new ManualResetEvent(false);
                 _stopFlow = stop;
@@ -168,9 +164,9 @@ namespace ConnectionSetupBL
             }
         }
 
+        /// <summary>A start over from a network's pages; no flow of this engine offers another network to turn off.</summary>
         public void SetDisableChooseDifferentNetwork()
         {
-            ChooseDifferentNetworkDisabled = true;
         }
 
         /// <summary>Start over from the cable page: the flow shows the main menu.</summary>

@@ -7,7 +7,6 @@ namespace Tracer
     public enum TLogSeverity
     {
         sInformational,
-        sWarning,
         sError
     }
 
