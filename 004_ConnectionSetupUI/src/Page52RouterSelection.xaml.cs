@@ -164,9 +164,7 @@ namespace ConnectionSetupUI
                 }
                 else
                 {
-                    // With no manufacturer chosen, the model list holds the placeholder and the
-                    // P10TurnOnSwitch text.
-                    comboBoxModel.Items.Add(ConnectionSetupUI.Properties.Resources.P10TurnOnSwitch);
+                    // With no manufacturer chosen, the model list holds the placeholder only.
                     comboBoxModel.SelectedItem = lbModel.Content;
                 }
 
