@@ -68,7 +68,10 @@ namespace Client.Tests
             Assert.Equal(2, XDocument.Parse(finished).Root.Elements("analysis_report").Count());
 
             // The recycle bin alone runs the cleanup too; a stop asked before the run ends it at once.
+            started.Clear();
             iolo.RunClean(ZalsaLiaTypes.RecycleBinClean | ZalsaLiaTypes.RP);
+            Assert.Equal(new[] { "PCCleanup clean", "RegistryCompactor clean" }, started);
+            Assert.Equal("<Iolo><RegistryDefrag /><PCCleanup>0</PCCleanup></Iolo>", finished);
             iolo.StopCleaning();
             started.Clear();
             iolo.RunClean(ZalsaLiaTypes.DC);
