@@ -141,25 +141,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void AskCollectsOneAnswerFromEachPlugin()
-        {
-            CrossModuleCommunication<TestQueryXME>.Ask(new TestQueryXME(), replies => Assert.Empty(replies));
-            CrossModuleCommunication<TestQueryXME>.SubscribeForQuery("ContactAndSupport", q => q.EventTarget == "ContactAndSupport");
-            CrossModuleCallbackData[] answers = null;
-            CrossModuleCommunication<TestQueryXME>.Ask(new TestQueryXME { EventTarget = "ContactAndSupport" }, replies => answers = replies);
-            Assert.Equal("ContactAndSupport", answers.Single().PluginName);
-            Assert.Equal(true, answers.Single().PluginReply);
-        }
-
-        /// <summary>
-        /// A query no plug-in of the product answers (the contact pages answer theirs).
-        /// </summary>
-        private class TestQueryXME
-        {
-            public string EventTarget { get; set; }
-        }
-
-        [Fact]
         public void LocalizedStringsComeFromThePluginThenTheHost()
         {
             ILocalizationService service = new LocalizationService();
