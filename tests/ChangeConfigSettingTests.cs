@@ -144,21 +144,11 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void VuDisableReplacesTheProgramDataCopyWithTheLanguageFoldersFile()
-        {
-            string langFile = WriteFeatures(Path.Combine("Default", "en-US"));
-            File.WriteAllText(Path.Combine(_dataFolder, "features.xml"), "old");
-
-            Run("/vudisable");
-
-            Assert.Equal(File.ReadAllBytes(langFile), File.ReadAllBytes(Path.Combine(_dataFolder, "features.xml")));
-        }
-
-        [Fact]
-        public void VuDisableTakesTheLanguageFolderOfTheMachinesRegion()
+        public void VuDisableReplacesTheProgramDataCopyWithTheFileOfTheMachinesRegion()
         {
             WriteFeatures(Path.Combine("Default", "en-US"));
             string langFile = WriteFeatures(Path.Combine("EU", "de-DE"));
+            File.WriteAllText(Path.Combine(_dataFolder, "features.xml"), "old");
 
             Run("/vudisable", "de_DE.UTF-8");
 
