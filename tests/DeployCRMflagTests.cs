@@ -21,10 +21,19 @@ namespace Client.Tests
         [InlineData("8.4", true)]
         [InlineData("8.3.9", false)]
         [InlineData("not a version", false)]
+        [InlineData(null, false)]
         public void VersionFileDecidesDeploy(string firstLine, bool deploy)
         {
+            // No first line: no version file.
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, firstLine + Environment.NewLine + "9.9");
+            if (firstLine == null)
+            {
+                File.Delete(file);
+            }
+            else
+            {
+                File.WriteAllText(file, firstLine + Environment.NewLine + "9.9");
+            }
             try
             {
                 Assert.Equal(deploy, (bool)Call("IsVCVersionHigherThan84", file));
@@ -33,12 +42,6 @@ namespace Client.Tests
             {
                 File.Delete(file);
             }
-        }
-
-        [Fact]
-        public void MissingVersionFileRefusesDeploy()
-        {
-            Assert.False((bool)Call("IsVCVersionHigherThan84", Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")));
         }
 
         [Fact]
