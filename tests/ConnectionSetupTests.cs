@@ -70,7 +70,6 @@ namespace Client.Tests
             _setup.StopFlow();
             _server.Close();
             File.Delete(_data);
-            Registry.LocalMachine.DeleteSubKeyTree(ProbeKey, false);
         }
 
         /// <summary>The probe page (while the internet is up) and the router's page behind its login admin/router-pw.</summary>
