@@ -11,6 +11,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include "../utf16.h"
 
 #define NERR_Success 0
 #define ERROR_INVALID_LEVEL 124
@@ -26,26 +27,7 @@ typedef struct
 /* The UTF-8 name as UTF-16 at out; returns the number of units written, with the terminator. */
 static size_t ToUtf16(const char *name, unsigned short *out)
 {
-    const unsigned char *p = (const unsigned char *)name;
-    size_t length = 0;
-    while (*p != '\0')
-    {
-        unsigned int c = *p++;
-        if (c >= 0xC0 && (*p & 0xC0) == 0x80)
-        {
-            int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : 1;
-            c &= 0x3F >> more;
-            while (more-- > 0 && (*p & 0xC0) == 0x80)
-                c = (c << 6) | (*p++ & 0x3F);
-        }
-        if (c >= 0x10000)
-        {
-            c -= 0x10000;
-            out[length++] = (unsigned short)(0xD800 | (c >> 10));
-            c = 0xDC00 | (c & 0x3FF);
-        }
-        out[length++] = (unsigned short)c;
-    }
+    size_t length = AppendUtf16(out, 0, (const unsigned char *)name, (const unsigned char *)name + strlen(name));
     out[length++] = 0;
     return length;
 }

@@ -9,6 +9,7 @@
  */
 #include <stdlib.h>
 #include <string.h>
+#include "../utf16.h"
 
 typedef struct
 {
@@ -75,7 +76,6 @@ static int Folder(const GUID *id, char *buffer, size_t size)
 int SHGetKnownFolderPath(const GUID *rfid, unsigned int flags, void *token, unsigned short **path)
 {
     char folder[4096];
-    const unsigned char *p;
     size_t length = 0;
 
     (void)flags;
@@ -86,24 +86,7 @@ int SHGetKnownFolderPath(const GUID *rfid, unsigned int flags, void *token, unsi
     *path = malloc((strlen(folder) + 1) * sizeof(unsigned short));
     if (*path == NULL)
         return E_FAIL;
-    for (p = (const unsigned char *)folder; *p != '\0';)
-    {
-        unsigned int c = *p++;
-        if (c >= 0xC0 && (*p & 0xC0) == 0x80)
-        {
-            int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : 1;
-            c &= 0x3F >> more;
-            while (more-- > 0 && (*p & 0xC0) == 0x80)
-                c = (c << 6) | (*p++ & 0x3F);
-        }
-        if (c >= 0x10000)
-        {
-            c -= 0x10000;
-            (*path)[length++] = (unsigned short)(0xD800 | (c >> 10));
-            c = 0xDC00 | (c & 0x3FF);
-        }
-        (*path)[length++] = (unsigned short)c;
-    }
+    length = AppendUtf16(*path, 0, (const unsigned char *)folder, (const unsigned char *)folder + strlen(folder));
     (*path)[length] = 0;
     return 0;
 }
