@@ -14,6 +14,9 @@ namespace ConnectionProfile
         public string SSID { get; set; }
         public bool SecurityEnabled { get; set; }
         public bool HasProfile { get; set; }
+        /// <summary>The network's authentication and cipher (DOT11 values), which its profile takes.</summary>
+        public uint Authentication { get; set; }
+        public uint Cipher { get; set; }
         public bool IsSelected { get; set; }
         public string SecurityKey { get; set; }
         public string PIN { get; set; }
@@ -47,7 +50,7 @@ namespace ConnectionProfile
             WlanApi.Scan(wlanInterface);
             NetworkList = new ObservableCollection<NetworkProfile>(WlanApi.AvailableNetworks(wlanInterface)
                 .OrderByDescending(n => n.SignalQuality)
-                .Select(n => new NetworkProfile { SSID = n.Ssid, SecurityEnabled = n.SecurityEnabled, HasProfile = n.HasProfile }));
+                .Select(n => new NetworkProfile { SSID = n.Ssid, SecurityEnabled = n.SecurityEnabled, HasProfile = n.HasProfile, Authentication = n.Authentication, Cipher = n.Cipher }));
             return NetworkList.Count > 0;
         }
 

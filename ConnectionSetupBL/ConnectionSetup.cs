@@ -76,7 +76,6 @@ namespace ConnectionSetupBL
     public class ConnectionSetup
     {
         private const string SettingsKey = @"SOFTWARE\PELVOVAN\ConnectionSetup";
-        private const int PushButtonSeconds = 120;
 
         /// <summary>A page to show, with the state it is to show (Question.None: as it comes).</summary>
         public event Action<int, Question> PageRequested;
@@ -193,21 +192,15 @@ namespace ConnectionSetupBL
         }
 
         /// <summary>
-        /// The push-button connection, run by the push-button page on a pool thread: tries until
-        /// the router's button is pressed (then WPSButtonPressed), the page gives up or 2 minutes pass.
+        /// The push-button connection, run by the push-button page on a pool thread: waits for the
+        /// router's button (then WPSButtonPressed) until the page gives up or the WPS walk time passes.
         /// </summary>
         public void ConnectUsingPBC(object state)
         {
             NetworkProfile profile = CurrentProfile;
-            DateTime end = DateTime.UtcNow.AddSeconds(PushButtonSeconds);
-            while (!_pushButtonCancelled && profile != null && DateTime.UtcNow < end)
+            if (profile != null && WlanApi.WpsConnect(_wlan, profile.SSID, null, () => _pushButtonCancelled) == WlanApi.ERROR_SUCCESS)
             {
-                if (WlanApi.WpsConnect(_wlan, profile.SSID, null) == WlanApi.ERROR_SUCCESS && IsConnectedTo(profile.SSID))
-                {
-                    NetworkProfile.WPSButtonPressed = true;
-                    return;
-                }
-                Thread.Sleep(1000);
+                NetworkProfile.WPSButtonPressed = true;
             }
         }
 
@@ -433,7 +426,7 @@ namespace ConnectionSetupBL
                     case UserSelection.BACK:
                         return false;
                     case UserSelection.NEXT:
-                        WlanApi.SetProfile(_wlan, network.SSID, network.SecurityKey);
+                        WlanApi.SetProfile(_wlan, network.SSID, network.SecurityKey, network.Authentication, network.Cipher);
                         if (Connect(network.SSID))
                         {
                             Connected(stop, network, Question.None);
@@ -464,7 +457,7 @@ namespace ConnectionSetupBL
                     case UserSelection.GOTO_PUSH_BUTTON:
                         return PushButton(stop, network);
                     case UserSelection.GOTO_PIN_CONNECT:
-                        if (WlanApi.WpsConnect(_wlan, network.SSID, network.PIN) == WlanApi.ERROR_SUCCESS && IsConnectedTo(network.SSID))
+                        if (WlanApi.WpsConnect(_wlan, network.SSID, network.PIN, () => false) == WlanApi.ERROR_SUCCESS)
                         {
                             Connected(stop, network, Question.None);
                             return true;
@@ -517,7 +510,7 @@ namespace ConnectionSetupBL
                         return true;
                     case UserSelection.ButtonConnectNoSecurity:
                         Show(WizardPages.WaitForSystem);
-                        WlanApi.SetProfile(_wlan, network.SSID, null);
+                        WlanApi.SetProfile(_wlan, network.SSID, null, network.Authentication, network.Cipher);
                         if (!Connect(network.SSID))
                         {
                             WlanApi.DeleteProfile(_wlan, network.SSID);
@@ -652,16 +645,10 @@ namespace ConnectionSetupBL
             }
         }
 
-        /// <summary>Connects with the saved profile of that name; true when connected to it.</summary>
+        /// <summary>Connects with the saved profile of that name; true when the connection is made.</summary>
         private bool Connect(string ssid)
         {
-            return WlanApi.Connect(_wlan, ssid) == WlanApi.ERROR_SUCCESS && IsConnectedTo(ssid);
-        }
-
-        private bool IsConnectedTo(string ssid)
-        {
-            WlanNetwork connection = WlanApi.CurrentConnection(_wlan);
-            return connection != null && connection.Ssid == ssid;
+            return WlanApi.Connect(_wlan, ssid) == WlanApi.ERROR_SUCCESS;
         }
 
         private bool InRange(string ssid)

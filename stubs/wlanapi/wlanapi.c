@@ -8,20 +8,23 @@
  * line each, tab-separated fields (name=value after the first two):
  *   interface  {guid}  description  radio=on|off  switch=on|off  connected=<ssid>
  *   network    <ssid>  bssid=00:11:22:33:44:55  signal=<0-100>  channel=<n>  frequency=<kHz>
- *              phy=<DOT11_PHY_TYPE>  key=<key>  pin=<8-digit WPS PIN>  button=pressed
+ *              phy=<DOT11_PHY_TYPE>  key=<key>  auth=<authentication>  cipher=<encryption>
+ *              pin=<8-digit WPS PIN>  button=pressed
  *              (a network with a PIN supports WPS: its BSS entry carries the WPS element)
- *   profile    <name>  key=<key>
- * A network with a key is secured (WPA2-Personal, AES), without one open. Every interface sees
- * every network while its radio and switch are on. Connecting, disconnecting and saving a
- * profile write the file back, so each program that names the same file sees the result.
- * A connection succeeds when the network is in range and the profile's key is the network's;
- * else it ends with connection_attempt_fail. Notifications go to the callbacks registered in
- * this process. Without the setting (or its file) the service is not running (1062).
- * WPS has no flat call in the platform (its Windows Connect Now device is COM): the engine
- * calls WlanWpsConnect here in its place. A push-button attempt succeeds while the network's
- * button is pressed, a PIN attempt when the PIN is the network's; both then save the
- * network's profile with its key, as the router hands it over, and connect.
+ *   profile    <name>  key=<key>  auth=<authentication>  cipher=<encryption>
+ * Authentication and encryption are named as in a profile's XML (open, shared, WPA, WPAPSK,
+ * WPA2, WPA2PSK; none, WEP, TKIP, AES); without them a network or profile with a key is
+ * WPA2PSK with AES, one without a key open. Every interface sees every network while its
+ * radio and switch are on. Connecting, disconnecting and saving a profile write the file back,
+ * so each program that names the same file sees the result.
+ * WlanConnect returns as the attempt starts; the attempt then ends on a thread of its own with
+ * connection_complete when the network is in range and the profile's key, authentication and
+ * encryption are the network's, else with connection_attempt_fail. Notifications go to the
+ * callbacks registered in this process. Without the setting (or its file) the service is not
+ * running (1062). WPS is not here: the platform does it through its Windows Connect Now device
+ * (COM; stubs/WCNDeviceObjectLib stands in for it).
  */
+#define _GNU_SOURCE /* the recursive mutex initializer */
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -32,8 +35,6 @@
 #define ERROR_INVALID_PARAMETER 87
 #define ERROR_NOT_FOUND 1168
 #define ERROR_SERVICE_NOT_ACTIVE 1062
-#define ERROR_TIMEOUT 1460
-#define ERROR_ACCESS_DENIED 5
 #define ERROR_INVALID_STATE 5023
 #define ERROR_NOT_ENOUGH_MEMORY 8
 
@@ -139,12 +140,12 @@ typedef void (*NotificationCallback)(WLAN_NOTIFICATION_DATA *data, void *context
 typedef struct { char guid[40]; char description[TEXT_LEN]; int radio, hwSwitch; char connected[33]; } Interface;
 typedef struct
 {
-    char ssid[33], key[64], pin[16];
+    char ssid[33], key[64], pin[16], auth[16], cipher[16];
     uint8_t bssid[6];
     int signal, channel, phy, button;
     uint32_t frequency;
 } Network;
-typedef struct { char name[33], key[64]; } Profile;
+typedef struct { char name[33], key[64], auth[16], cipher[16]; } Profile;
 
 typedef struct
 {
@@ -155,6 +156,8 @@ typedef struct
 } Store;
 
 static pthread_mutex_t storeLock = PTHREAD_MUTEX_INITIALIZER;
+/* Recursive: a callback may call the service again. */
+static pthread_mutex_t registrationLock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 static struct { void *handle; uint32_t sources; NotificationCallback callback; void *context; } registrations[16];
 
 static const char *Field(char **fields, int count, const char *name)
@@ -173,6 +176,34 @@ static const char *Field(char **fields, int count, const char *name)
 static void Copy(char *target, size_t size, const char *text)
 {
     snprintf(target, size, "%s", text);
+}
+
+/* The authentication and encryption of a line, by default those of the key (see the top). */
+static void Security(char **fields, int count, const char *key, char *auth, char *cipher)
+{
+    const char *value = Field(fields, count, "auth");
+    Copy(auth, 16, value[0] != '\0' ? value : key[0] != '\0' ? "WPA2PSK" : "open");
+    value = Field(fields, count, "cipher");
+    Copy(cipher, 16, value[0] != '\0' ? value : key[0] != '\0' ? "AES" : "none");
+}
+
+/* The DOT11_AUTH_ALGORITHM and DOT11_CIPHER_ALGORITHM values of a profile's names. */
+static uint32_t AuthAlgorithm(const char *name)
+{
+    static const char *names[] = { "open", "shared", "WPA", "WPAPSK", "", "WPA2", "WPA2PSK" };
+    for (uint32_t i = 0; i < 7; i++)
+    {
+        if (strcmp(names[i], name) == 0)
+        {
+            return i + 1;
+        }
+    }
+    return 1;
+}
+
+static uint32_t CipherAlgorithm(const char *name)
+{
+    return strcmp(name, "WEP") == 0 ? 0x101 : strcmp(name, "TKIP") == 0 ? 2 : strcmp(name, "AES") == 0 ? 4 : 0;
 }
 
 /* Reads the store; 0 when the setting or its file is missing. */
@@ -230,12 +261,14 @@ static int Load(Store *store)
             item->frequency = (uint32_t)strtoul(Field(fields, count, "frequency"), NULL, 10);
             item->phy = atoi(Field(fields, count, "phy"));
             item->button = strcmp(Field(fields, count, "button"), "pressed") == 0;
+            Security(fields, count, item->key, item->auth, item->cipher);
         }
         else if (strcmp(fields[0], "profile") == 0 && store->profileCount < MAX_ITEMS)
         {
             Profile *item = &store->profiles[store->profileCount++];
             Copy(item->name, sizeof(item->name), fields[1]);
             Copy(item->key, sizeof(item->key), Field(fields, count, "key"));
+            Security(fields, count, item->key, item->auth, item->cipher);
         }
     }
     fclose(file);
@@ -260,13 +293,14 @@ static void Save(const Store *store)
     {
         const Network *item = &store->networks[i];
         const uint8_t *b = item->bssid;
-        fprintf(file, "network\t%s\tbssid=%02x:%02x:%02x:%02x:%02x:%02x\tsignal=%d\tchannel=%d\tfrequency=%u\tphy=%d\tkey=%s\tpin=%s%s\n",
+        fprintf(file, "network\t%s\tbssid=%02x:%02x:%02x:%02x:%02x:%02x\tsignal=%d\tchannel=%d\tfrequency=%u\tphy=%d\tkey=%s\tauth=%s\tcipher=%s\tpin=%s%s\n",
                 item->ssid, b[0], b[1], b[2], b[3], b[4], b[5], item->signal, item->channel, item->frequency, item->phy,
-                item->key, item->pin, item->button ? "\tbutton=pressed" : "");
+                item->key, item->auth, item->cipher, item->pin, item->button ? "\tbutton=pressed" : "");
     }
     for (int i = 0; i < store->profileCount; i++)
     {
-        fprintf(file, "profile\t%s\tkey=%s\n", store->profiles[i].name, store->profiles[i].key);
+        const Profile *item = &store->profiles[i];
+        fprintf(file, "profile\t%s\tkey=%s\tauth=%s\tcipher=%s\n", item->name, item->key, item->auth, item->cipher);
     }
     fclose(file);
 }
@@ -394,6 +428,7 @@ static void Notify(const GUID *guid, uint32_t code, const char *ssid, const Netw
         data.dwDataSize = sizeof(connection);
         data.pData = &connection;
     }
+    pthread_mutex_lock(&registrationLock);
     for (int i = 0; i < 16; i++)
     {
         if (registrations[i].callback != NULL && (registrations[i].sources & SOURCE_ACM) != 0)
@@ -401,6 +436,7 @@ static void Notify(const GUID *guid, uint32_t code, const char *ssid, const Netw
             registrations[i].callback(&data, registrations[i].context);
         }
     }
+    pthread_mutex_unlock(&registrationLock);
 }
 
 uint32_t WlanOpenHandle(uint32_t clientVersion, void *reserved, uint32_t *negotiatedVersion, void **handle)
@@ -421,6 +457,7 @@ uint32_t WlanOpenHandle(uint32_t clientVersion, void *reserved, uint32_t *negoti
 
 uint32_t WlanCloseHandle(void *handle, void *reserved)
 {
+    pthread_mutex_lock(&registrationLock);
     for (int i = 0; i < 16; i++)
     {
         if (registrations[i].handle == handle)
@@ -429,6 +466,7 @@ uint32_t WlanCloseHandle(void *handle, void *reserved)
             registrations[i].handle = NULL;
         }
     }
+    pthread_mutex_unlock(&registrationLock);
     free(handle);
     return ERROR_SUCCESS;
 }
@@ -441,7 +479,9 @@ void WlanFreeMemory(void *memory)
 uint32_t WlanRegisterNotification(void *handle, uint32_t sources, int32_t ignoreDuplicate, NotificationCallback callback,
                                   void *context, void *reserved, uint32_t *previousSources)
 {
-    for (int i = 0; i < 16; i++)
+    uint32_t result = ERROR_INVALID_PARAMETER;
+    pthread_mutex_lock(&registrationLock);
+    for (int i = 0; i < 16 && result != ERROR_SUCCESS; i++)
     {
         if (registrations[i].handle == handle || registrations[i].callback == NULL)
         {
@@ -449,10 +489,11 @@ uint32_t WlanRegisterNotification(void *handle, uint32_t sources, int32_t ignore
             registrations[i].sources = sources;
             registrations[i].callback = sources != 0 ? callback : NULL;
             registrations[i].context = context;
-            return ERROR_SUCCESS;
+            result = ERROR_SUCCESS;
         }
     }
-    return ERROR_INVALID_PARAMETER;
+    pthread_mutex_unlock(&registrationLock);
+    return result;
 }
 
 uint32_t WlanEnumInterfaces(void *handle, void *reserved, void **list)
@@ -520,9 +561,8 @@ uint32_t WlanQueryInterface(void *handle, const GUID *guid, uint32_t opcode, voi
         attributes->wlanAssociationAttributes.dot11PhyType = (uint32_t)network->phy;
         attributes->wlanAssociationAttributes.wlanSignalQuality = (uint32_t)network->signal;
         attributes->wlanSecurityAttributes.bSecurityEnabled = secured;
-        /* DOT11_AUTH_ALGO_RSNA_PSK 7 and DOT11_CIPHER_ALGO_CCMP 4, or open (1) without a cipher (0) */
-        attributes->wlanSecurityAttributes.dot11AuthAlgorithm = secured ? 7 : 1;
-        attributes->wlanSecurityAttributes.dot11CipherAlgorithm = secured ? 4 : 0;
+        attributes->wlanSecurityAttributes.dot11AuthAlgorithm = AuthAlgorithm(network->auth);
+        attributes->wlanSecurityAttributes.dot11CipherAlgorithm = CipherAlgorithm(network->cipher);
         *size = sizeof(WLAN_CONNECTION_ATTRIBUTES);
         *data = attributes;
         return ERROR_SUCCESS;
@@ -636,8 +676,8 @@ uint32_t WlanGetAvailableNetworkList(void *handle, const GUID *guid, uint32_t fl
         entry->dot11PhyTypes[0] = (uint32_t)network->phy;
         entry->wlanSignalQuality = (uint32_t)network->signal;
         entry->bSecurityEnabled = secured;
-        entry->dot11DefaultAuthAlgorithm = secured ? 7 : 1;
-        entry->dot11DefaultCipherAlgorithm = secured ? 4 : 0;
+        entry->dot11DefaultAuthAlgorithm = AuthAlgorithm(network->auth);
+        entry->dot11DefaultCipherAlgorithm = CipherAlgorithm(network->cipher);
     }
     header[0] = (uint32_t)count;
     *list = header;
@@ -695,6 +735,8 @@ uint32_t WlanSetProfile(void *handle, const GUID *guid, uint32_t flags, const WC
         return ERROR_NOT_ENOUGH_MEMORY;
     }
     XmlValue(xml, "keyMaterial", profile->key, sizeof(profile->key));
+    XmlValue(xml, "authentication", profile->auth, sizeof(profile->auth));
+    XmlValue(xml, "encryption", profile->cipher, sizeof(profile->cipher));
     Save(&store);
     pthread_mutex_unlock(&storeLock);
     *reasonCode = 0;
@@ -739,9 +781,14 @@ uint32_t WlanGetProfileList(void *handle, const GUID *guid, void *reserved, void
     return ERROR_SUCCESS;
 }
 
-/* Connects the interface to the network of that name with its saved profile's key. */
-static uint32_t ConnectProfile(const GUID *guid, const char *name)
+typedef struct { GUID guid; char name[33]; } Attempt;
+
+/* A connection attempt (see the top): the interface and the network of that name, with its saved profile. */
+static void *ConnectProfile(void *argument)
 {
+    Attempt *attempt = argument;
+    const GUID *guid = &attempt->guid;
+    const char *name = attempt->name;
     Store store;
     Interface *item;
     Network *network;
@@ -752,7 +799,8 @@ static uint32_t ConnectProfile(const GUID *guid, const char *name)
     if (!Load(&store) || (item = FindInterface(&store, guid)) == NULL)
     {
         pthread_mutex_unlock(&storeLock);
-        return ERROR_NOT_FOUND;
+        free(attempt);
+        return NULL;
     }
     network = FindNetwork(&store, name);
     profile = FindProfile(&store, name);
@@ -760,7 +808,7 @@ static uint32_t ConnectProfile(const GUID *guid, const char *name)
     {
         reason = REASON_NETWORK_NOT_AVAILABLE;
     }
-    else if (strcmp(network->key, profile->key) != 0)
+    else if (strcmp(network->key, profile->key) != 0 || strcmp(network->auth, profile->auth) != 0 || strcmp(network->cipher, profile->cipher) != 0)
     {
         reason = REASON_KEY_MISMATCH;
     }
@@ -771,19 +819,41 @@ static uint32_t ConnectProfile(const GUID *guid, const char *name)
     }
     pthread_mutex_unlock(&storeLock);
     Notify(guid, reason == 0 ? ACM_CONNECTION_COMPLETE : ACM_CONNECTION_ATTEMPT_FAIL, name, network, reason);
-    return ERROR_SUCCESS;
+    free(attempt);
+    return NULL;
 }
 
-/* Profile mode only (wlan_connection_mode_profile, 0), as the engine connects. */
+/* Profile mode only (wlan_connection_mode_profile, 0), as the engine connects: starts the attempt and returns. */
 uint32_t WlanConnect(void *handle, const GUID *guid, const WLAN_CONNECTION_PARAMETERS *parameters, void *reserved)
 {
-    char name[33];
-    if (parameters == NULL || parameters->wlanConnectionMode != 0 || parameters->strProfile == NULL)
+    Store store;
+    Attempt *attempt;
+    pthread_t thread;
+    if (guid == NULL || parameters == NULL || parameters->wlanConnectionMode != 0 || parameters->strProfile == NULL)
     {
         return ERROR_INVALID_PARAMETER;
     }
-    FromWide(name, sizeof(name), parameters->strProfile);
-    return ConnectProfile(guid, name);
+    if (!Load(&store))
+    {
+        return ERROR_SERVICE_NOT_ACTIVE;
+    }
+    if (FindInterface(&store, guid) == NULL)
+    {
+        return ERROR_NOT_FOUND;
+    }
+    if ((attempt = malloc(sizeof(Attempt))) == NULL)
+    {
+        return ERROR_NOT_ENOUGH_MEMORY;
+    }
+    attempt->guid = *guid;
+    FromWide(attempt->name, sizeof(attempt->name), parameters->strProfile);
+    if (pthread_create(&thread, NULL, ConnectProfile, attempt) != 0)
+    {
+        free(attempt);
+        return ERROR_NOT_ENOUGH_MEMORY;
+    }
+    pthread_detach(thread);
+    return ERROR_SUCCESS;
 }
 
 uint32_t WlanDisconnect(void *handle, const GUID *guid, void *reserved)
@@ -807,42 +877,6 @@ uint32_t WlanDisconnect(void *handle, const GUID *guid, void *reserved)
         Notify(guid, ACM_DISCONNECTED, ssid, NULL, 0);
     }
     return ERROR_SUCCESS;
-}
-
-/* WPS (see the top): pin NULL is the push-button method. */
-uint32_t WlanWpsConnect(void *handle, const GUID *guid, const WCHAR *ssid, const WCHAR *pin)
-{
-    Store store;
-    Network *network;
-    Profile *profile;
-    char name[33], code[16];
-    pthread_mutex_lock(&storeLock);
-    if (!Load(&store) || FindInterface(&store, guid) == NULL)
-    {
-        pthread_mutex_unlock(&storeLock);
-        return ERROR_NOT_FOUND;
-    }
-    FromWide(name, sizeof(name), ssid);
-    FromWide(code, sizeof(code), pin);
-    if ((network = FindNetwork(&store, name)) == NULL)
-    {
-        pthread_mutex_unlock(&storeLock);
-        return ERROR_NOT_FOUND;
-    }
-    if (pin == NULL ? !network->button : network->pin[0] == '\0' || strcmp(network->pin, code) != 0)
-    {
-        pthread_mutex_unlock(&storeLock);
-        return pin == NULL ? ERROR_TIMEOUT : ERROR_ACCESS_DENIED;
-    }
-    if ((profile = SavedProfile(&store, name)) == NULL)
-    {
-        pthread_mutex_unlock(&storeLock);
-        return ERROR_NOT_ENOUGH_MEMORY;
-    }
-    Copy(profile->key, sizeof(profile->key), network->key);
-    Save(&store);
-    pthread_mutex_unlock(&storeLock);
-    return ConnectProfile(guid, name);
 }
 
 /*
