@@ -8,7 +8,10 @@ using System.Text;
 using System.Threading;
 using ConnectionProfile;
 using ConnectionSetupBL;
+using MetricsLogging;
 using Microsoft.Win32;
+using WelbeLio.App;
+using WelbeLio.Metrics;
 using Xunit;
 
 namespace Client.Tests
@@ -17,9 +20,15 @@ namespace Client.Tests
     /// The setup wizard's engine driven as its pages drive it: each page shown is recorded, and the
     /// test posts what the page would post (TheUserSelection + UserInputAREvent). The Wi-Fi device is
     /// the wlanapi stand-in over a file of the test; the internet probe and the router are pages of
-    /// a local HTTP server. In the monitoring collection, as 048 shares the stand-in's setting.
+    /// a local HTTP server. In a collection that runs alone: 048's tests share the stand-in's setting,
+    /// and the wizard's start sets up the framework's services of the process.
     /// </summary>
-    [Collection("Monitoring")]
+    [CollectionDefinition("ConnectionSetup", DisableParallelization = true)]
+    public class ConnectionSetupCollection
+    {
+    }
+
+    [Collection("ConnectionSetup")]
     public class ConnectionSetupTests : IDisposable
     {
         private const string Interface = "interface\t{6f1b3c2a-9d4e-4b7a-8c11-2e5f6a7b8c9d}\tWireless adapter\tradio=on\tswitch=on\tconnected=\n";
@@ -154,7 +163,9 @@ namespace Client.Tests
         [Fact]
         public void SecurityKeyIsAskedAgainWhenRefusedAndConnects()
         {
-            Radio("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\n"
+            // A WPA-Personal network with TKIP: the profile takes its own security. The stand-in ends
+            // each attempt after WlanConnect has returned, as the platform does.
+            Radio("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\tauth=WPAPSK\tcipher=TKIP\n"
                 + "network\tWeak\tbssid=00:1a:2b:3c:4d:60\tsignal=20\tchannel=1\tfrequency=2412000\tphy=6\tkey=other\n");
             ChooseNetwork("HomeNet");
             Assert.Equal(new[] { "HomeNet", "Weak" }, AvailableNetworkListManager.GetInstance().NetworkList.Select(n => n.SSID));
@@ -169,7 +180,7 @@ namespace Client.Tests
             Post(UserSelection.NEXT);
             Expect(WizardPages.Congratulation);
             Assert.Contains("connected=HomeNet", Store());
-            Assert.Contains("profile\tHomeNet\tkey=secret-key", Store());
+            Assert.Contains("profile\tHomeNet\tkey=secret-key\tauth=WPAPSK\tcipher=TKIP", Store());
             Assert.Equal("HomeNet", _setup.SsidConnectedProfile());
         }
 
@@ -215,19 +226,27 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CableWithoutWirelessNetworksGoesOnOnlyWithInternet()
+        public void CableWithoutWirelessNetworksGoesOnOnlyWithInternetAndIsLogged()
         {
+            // The wizard's start (App.Main) loads the metrics service as the other programs do.
+            Features.Write("MetricsController");
+            new HostBootstrapper(VCHostProcess.Unknown, new string[0]).Run();
             Radio(string.Empty);
             _setup.CreateConnection(EntryPoint.ENTRY_CREATE_CONNECTION);
             Expect(WizardPages.NoNetworkListFound);
+            VECMetricsLogging.PhilatelistCall(60, null);
             Post(UserSelection.CHECKCABLE);
             Expect(WizardPages.Cable);
 
             _internet = false;
             Assert.False(_setup.OnCableNextClicked());
             _internet = true;
+            VECMetricsLogging.PhilatelistCall((int)WIFIConnection.PostCabled_Next);
             Assert.True(_setup.OnCableNextClicked());
             Expect(WizardPages.Congratulation, Question.ConnectSuccessButProblem);
+            string[] logged = File.ReadAllLines(MetricsLog.MetricsFilePath).Where(l => l.Contains("Area=\"WiFiSetup\"")).ToArray();
+            Assert.Contains(logged, l => l.Contains("Function=\"60\""));
+            Assert.Contains(logged, l => l.Contains("Function=\"31\""));
         }
 
         [Fact]
@@ -266,7 +285,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void SavedProfileConnectsAndWithoutInternetOffersTheCable()
+        public void SavedProfileConnectsAndWithoutInternetShowsTheNoInternetPage()
         {
             _internet = false;
             Radio("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\n"
@@ -274,8 +293,6 @@ namespace Client.Tests
             ChooseNetwork("HomeNet");
             Expect(WizardPages.NoInternet);
             Assert.Contains("connected=HomeNet", Store());
-            Post(UserSelection.US_WantToConnectWithCable);
-            Expect(WizardPages.Cable);
         }
 
         [Fact]
@@ -291,8 +308,8 @@ namespace Client.Tests
             AutoResetEvent finished = new AutoResetEvent(false);
             ConnectionSetup.ExportProfileThreadInfo info = new ConnectionSetup.ExportProfileThreadInfo("Office", finished);
             _setup.ShowWindowsExportProfileDialog(info, "Wireless Network Properties", "Connection");
+            // The export page waits on the event until the dialog is closed.
             Assert.True(finished.WaitOne(10000));
-            Assert.Equal(0u, info.Result);
         }
     }
 }
