@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using MiteVel.Utilities.VCUtilities;
+using SolveBL;
 using VCSystemTray.Wcf;
 using WelbeLio.App;
 using WelbeLio.Metrics;
@@ -40,6 +41,26 @@ namespace Client.Tests
             {
                 AppCore.HostProcess = host;
                 CrossModuleCommunication<CommandLineParametersXME>.Unsubscribe(onCommandLine);
+            }
+        }
+
+        [Fact]
+        public void CheckForUpdatesNowSentToTheTrayIsTakenByItsSelfUpdateCheck()
+        {
+            VCHostProcess host = AppCore.HostProcess;
+            try
+            {
+                // The tray's plug-ins loaded and initialized with its host value, as its WPF bootstrapper does.
+                Features.Write("Solve");
+                new HostBootstrapper(VCHostProcess.VCSystemTray, new string[0]).Run();
+                string[] args = { SelfHeal.CheckUpdateNowSwitch };
+                new CrossProcessCommunicationService().SendCommand(VCHostProcess.VCSystemTray, args);
+                // Taken by Solve's handler, which runs CheckSelfUpdate(false); its thread needs WPF (README).
+                Assert.Equal(string.Empty, args[0]);
+            }
+            finally
+            {
+                AppCore.HostProcess = host;
             }
         }
 

@@ -1,18 +1,13 @@
-using System;
 using System.ComponentModel.Composition;
-using System.ServiceModel;
-using System.Threading;
-using WelbeLio.App;
 using WelbeLio.CrossProcessCommunication;
-using WelbeLio.WcfHelper;
 
 namespace WelbeLio.APIs
 {
     /// <summary>
     /// The tray's notifications as a host without the tray icon gets them (HostBootstrapper
     /// registers it): each call is sent to the running tray over its command channel as
-    /// "-notification icon|tooltip|toast ...", which the tray's INotification carries out. Sent on
-    /// a worker thread; when no tray runs, nothing is shown.
+    /// "-notification icon|tooltip|toast ...", which the tray's INotification carries out; when no
+    /// tray runs, nothing is shown.
     /// </summary>
     [Export(typeof(INotification))]
     public class NotificationForwarder : INotification
@@ -42,23 +37,7 @@ namespace WelbeLio.APIs
             string[] args = new string[command.Length + 1];
             args[0] = Switch;
             command.CopyTo(args, 1);
-            ThreadPool.QueueUserWorkItem(state =>
-            {
-                ChannelFactory<ICrossProcessCommunicationContract> factory = null;
-                try
-                {
-                    factory = new ChannelFactory<ICrossProcessCommunicationContract>(new NetNamedPipeBinding(), AbstractWcfHost<object, ICrossProcessCommunicationContract>.EndpointAddress());
-                    factory.CreateChannel().SendCommand(VCHostProcess.VCSystemTray, args);
-                    factory.Close();
-                }
-                catch (Exception)
-                {
-                    if (factory != null)
-                    {
-                        factory.Abort();
-                    }
-                }
-            });
+            TrayCommandChannel.Send(args);
         }
     }
 }
