@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using WelbeLio.Configuration;
 using WelbeLio;
+using WelbeLio.Localization;
 using System.ComponentModel.Composition;
 using SolvePL.ViewModel;
 using SolveAPI;
@@ -21,12 +22,21 @@ namespace SolvePL.View
         #region [MEF Imports ]
         private SelfHealConfigViewModel _viewModel;
 
+        [Import]
+        private ILocalizationService _localizationService;
+
         #endregion
         #endregion
         #region [Constructor ]
         public SelfHealConfigView()
         {
             InitializeComponent();
+            Loaded += (sender, e) =>
+            {
+                cbEnableAutoUpdate.Content = _localizationService.GetLocalizedResource<string>(null, "AutoInstallUpdates");
+                cbEnablelOnlyCriticalUpdates.Content = _localizationService.GetLocalizedResource<string>(null, "AutoInstallOnlyCriticalUpdates");
+                btnCheckForUpdatesNow.Content = _localizationService.GetLocalizedResource<string>(null, "CheckForUpdatesNow");
+            };
         }
         #endregion
         #region [MEF Imports and Exports]

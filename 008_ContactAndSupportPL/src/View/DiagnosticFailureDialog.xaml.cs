@@ -1,5 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Windows;
+using WelbeLio.Localization;
 using WelbeLio.PubSub;
 
 namespace ContactAndSupportPL.View
@@ -11,9 +12,17 @@ namespace ContactAndSupportPL.View
     [PartCreationPolicy(CreationPolicy.NonShared)]
     public partial class DiagnosticFailureDialog : Window
     {
+        [Import]
+        private ILocalizationService _localizationService;
+
         public DiagnosticFailureDialog()
         {
             InitializeComponent();
+            Loaded += (sender, e) =>
+            {
+                contactSupport.Content = _localizationService.GetLocalizedResource<string>(Constant.PLUGIN_NAME, "06.20_PageTitle_C");
+                ok.Content = _localizationService.GetLocalizedResource<string>(Constant.PLUGIN_NAME, "ButtonOK");
+            };
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Windows;
+using WelbeLio.App;
+using WelbeLio.Localization;
 
 namespace AdvancedToolsPL.View
 {
@@ -13,6 +15,7 @@ namespace AdvancedToolsPL.View
         public DiagnosticMessageForCpuFD(string message, string url)
         {
             InitializeComponent();
+            ok.Content = AppCore.ApplicationService.GetInstanceOf<ILocalizationService>().GetLocalizedResource<string>("AdvancedTools", "ButtonOK");
             Owner = Application.Current.MainWindow;
             this.message.Text = message;
             _url = url;

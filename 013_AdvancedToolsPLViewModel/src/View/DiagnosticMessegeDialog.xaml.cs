@@ -1,4 +1,6 @@
 using System.Windows;
+using WelbeLio.App;
+using WelbeLio.Localization;
 
 namespace AdvancedToolsPL.View
 {
@@ -10,6 +12,7 @@ namespace AdvancedToolsPL.View
         public DiagnosticMessegeDialog()
         {
             InitializeComponent();
+            ok.Content = AppCore.ApplicationService.GetInstanceOf<ILocalizationService>().GetLocalizedResource<string>("AdvancedTools", "ButtonOK");
         }
 
         public string Messege

@@ -31,6 +31,7 @@ namespace AdvancedToolsPL.View
         public DiagnosticsView()
         {
             InitializeComponent();
+            Loaded += (sender, e) => cancel.Content = _localizationService.GetLocalizedResource<string>("AdvancedTools", "ButtonCancel");
         }
 
         [Import]

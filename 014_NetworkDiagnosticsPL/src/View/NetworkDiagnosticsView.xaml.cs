@@ -118,6 +118,7 @@ namespace NetworkDiagnosticsPL.View
             internet.Text = Text("MapInternet") + ": " + Text(online ? "MapComputerConnectState" : "MapComputerDisconnectState");
             recommendations.Text = Text("Recommendations");
             suggestion.Text = Text(online ? "AdvancedToolDescription" : "SuggestionOther");
+            repair.Content = Text("ButtonRepair");
             cancel.Content = Text("ButtonCancel");
         }
 

@@ -26,6 +26,10 @@ namespace NorlaLia.View
         public ConfigWindow(ExportProvider exports, ILocalizationService localizationService)
         {
             InitializeComponent();
+            Title = localizationService.GetLocalizedResource<string>(null, "SettingsTitle");
+            restoreButton.Content = localizationService.GetLocalizedResource<string>(null, "ButtonRestoreDefaults");
+            okButton.Content = localizationService.GetLocalizedResource<string>(null, "ButtonOK");
+            cancelButton.Content = localizationService.GetLocalizedResource<string>(null, "ButtonCancel");
             foreach (Lazy<IConfig, IDictionary<string, object>> config in exports.GetExports<IConfig, IDictionary<string, object>>()
                 .OrderBy(c => (string)c.Metadata["Group"]).ThenBy(c => (int)c.Metadata["Order"]))
             {

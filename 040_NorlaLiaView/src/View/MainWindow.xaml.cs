@@ -42,6 +42,9 @@ namespace NorlaLia.View
             _logger = logger;
             InitializeComponent();
             Title = Localized(null, "02.00_Logo_A");
+            settingsMenu.Header = Localized(null, "MenuSettings");
+            helpMenu.Header = Localized(null, "MenuHelp");
+            backButton.Content = Localized(null, "ButtonBack");
         }
 
         /// <summary>

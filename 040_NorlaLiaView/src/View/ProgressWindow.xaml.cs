@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
+using WelbeLio.App;
+using WelbeLio.Localization;
 
 namespace NorlaLia.View
 {
@@ -16,6 +18,7 @@ namespace NorlaLia.View
             _progressData = progressData;
             DataContext = progressData;
             InitializeComponent();
+            cancelButton.Content = AppCore.ApplicationService.GetInstanceOf<ILocalizationService>().GetLocalizedResource<string>(null, "ButtonCancel");
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)

@@ -17,6 +17,13 @@ namespace ContactAndSupportPL.View.Hub
         public ContactAndSupportHubView()
         {
             InitializeComponent();
+            // The buttons read the titles of the pages they open.
+            Loaded += (sender, e) =>
+            {
+                contactSony.Content = LocalizationService.GetLocalizedResource<string>(Constant.PLUGIN_NAME, "06.20_PageTitle_C");
+                onTheWeb.Content = LocalizationService.GetLocalizedResource<string>(Constant.PLUGIN_NAME, "06.30_PageTitle_C");
+                sonyPartners.Content = LocalizationService.GetLocalizedResource<string>(Constant.PLUGIN_NAME, "06.40_PageTitle_C");
+            };
         }
 
         protected override string TitleKey
