@@ -26,6 +26,7 @@ namespace Client.Tests
     public class OneClickCareTests
     {
         private const string FirewallKey = @"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\StandardProfile";
+        private const string InternetZoneKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3";
 
         public OneClickCareTests()
         {
@@ -115,6 +116,35 @@ namespace Client.Tests
             finally
             {
                 Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Services\SharedAccess", false);
+            }
+        }
+
+        /// <summary>
+        /// The Internet zone's logon setting (1A00) is poor only for automatic logon with the
+        /// current user name and password (0); anonymous logon and the default (no value) are good.
+        /// </summary>
+        [Fact]
+        public void InternetZoneIsPoorOnlyWithAutomaticLogonAsTheCurrentUser()
+        {
+            StartAdminHost();
+            WindowsSecurityCenter wsc = new WindowsSecurityCenter();
+            string name = string.Empty, description = string.Empty, command = string.Empty, arg = string.Empty;
+            try
+            {
+                Assert.Equal(CheckResultCode.GOOD, wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
+                foreach (int logon in new[] { 0, 0x30000 })
+                {
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InternetZoneKey))
+                    {
+                        key.SetValue("1A00", logon, RegistryValueKind.DWord);
+                    }
+                    Assert.Equal(logon == 0 ? CheckResultCode.POOR : CheckResultCode.GOOD,
+                        wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(InternetZoneKey, false);
             }
         }
 

@@ -28,7 +28,8 @@ namespace OneClickCareBL
         private const string AutoUpdateKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update";
         private const string PoliciesSystemKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System";
         private const string InternetZoneKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3";
-        // AUOptions 4: download and install automatically. Zone value 1A00 (logon) at most 0x20000.
+        // AUOptions 4: download and install automatically. Zone value 1A00 (logon) 0: automatic
+        // logon with the current user name and password.
         private const int AutoInstall = 4;
 
         private static readonly int[] Items = { FIREWALL, ANTIVIRUS, ANTISPYWARE, AUTOUPDATE, INTERNETSETTINGS, USERACCOUNTCONTROL, RESTOREPOINT };
@@ -121,7 +122,8 @@ namespace OneClickCareBL
                     break;
                 case INTERNETSETTINGS:
                     int logon = RegistryDword(InternetZoneKey, "1A00");
-                    result = logon < 0 || logon <= 0x20000 ? CheckResultCode.GOOD : CheckResultCode.POOR;
+                    // An absent value (-1) is the zone's default: no automatic logon to the Internet.
+                    result = logon == 0 ? CheckResultCode.POOR : CheckResultCode.GOOD;
                     testCommand = "inetcpl.cpl";
                     break;
                 case USERACCOUNTCONTROL:
