@@ -153,9 +153,13 @@ namespace Client.Tests
         {
             string wmi = Path.Combine(TestEnvironment.ProgramData, "wmi-battery");
             Directory.CreateDirectory(wmi);
-            File.WriteAllText(Path.Combine(wmi, "BatteryStaticData.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" DesignedCapacity=\"50000\" Capabilities=\"0\" /></instances>");
-            File.WriteAllText(Path.Combine(wmi, "BatteryFullChargedCapacity.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" FullChargedCapacity=\"45000\" /></instances>");
-            File.WriteAllText(Path.Combine(wmi, "BatteryStatus.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" RemainingCapacity=\"30000\" /></instances>");
+            // Two batteries: one at 94 % of its design capacity, one at 30 %.
+            File.WriteAllText(Path.Combine(wmi, "BatteryStaticData.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" DesignedCapacity=\"50000\" Capabilities=\"0\" />"
+                + "<instance InstanceName=\"BAT1\" DesignedCapacity=\"40000\" Capabilities=\"0\" /></instances>");
+            File.WriteAllText(Path.Combine(wmi, "BatteryFullChargedCapacity.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" FullChargedCapacity=\"47000\" />"
+                + "<instance InstanceName=\"BAT1\" FullChargedCapacity=\"12000\" /></instances>");
+            File.WriteAllText(Path.Combine(wmi, "BatteryStatus.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" RemainingCapacity=\"30000\" />"
+                + "<instance InstanceName=\"BAT1\" RemainingCapacity=\"10000\" /></instances>");
             string previous = Environment.GetEnvironmentVariable("WMI_INSTANCES");
             Environment.SetEnvironmentVariable("WMI_INSTANCES", wmi);
             try
@@ -168,8 +172,15 @@ namespace Client.Tests
                 int number = NewestReportNumber();
                 Assert.Equal(before + 1, number);
                 XmlDocument report = ReadReport(number);
-                Assert.NotNull(report.SelectSingleNode("rootNode/VC"));
                 Assert.Null(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='Firewall']"));
+                // Each battery's entry tells its own state.
+                XmlElement[] batteries = report.SelectNodes("rootNode/VC/*[@HelpTopic='BatteryHealth']").Cast<XmlElement>().ToArray();
+                Assert.Equal(2, batteries.Length);
+                foreach (string attribute in new[] { "BatteryLife", "Description" })
+                {
+                    Assert.All(batteries, battery => Assert.NotEqual(string.Empty, battery.GetAttribute(attribute).Trim()));
+                    Assert.NotEqual(batteries[0].GetAttribute(attribute), batteries[1].GetAttribute(attribute));
+                }
             }
             finally
             {

@@ -9,6 +9,7 @@ using WelbeLio.App;
 using WelbeLio.Localization;
 using WelbeLio.Plugins;
 using System.Collections.Generic;
+using System.Resources;
 using System.Threading;
 using OneClickCareAPI;
 
@@ -94,9 +95,16 @@ namespace OneClickCareBL
             AppCore.WcfHosts.RegisterHost("OCC", agentHost);
         }
 
+        /// <summary>
+        /// The plug-in's strings, under its BL name and under its plug-in name (OCC), the two names
+        /// it looks them up by.
+        /// </summary>
         public void ConfigureLocalization()
         {
-
+            ILocalizationService localizationService = AppCore.ApplicationService.GetInstanceOf<ILocalizationService>();
+            ResourceManager strings = new ResourceManager("OneClickCareBL.Properties.Resources", typeof(OccModuleInit).Assembly);
+            localizationService.AssignResourcesForPlugin(OneClickCareBL.CURRENT_BLNAME, strings);
+            localizationService.AssignResourcesForPlugin(Constants.PLUGIN_NAME, strings);
         }
 
         public bool IsInitialized

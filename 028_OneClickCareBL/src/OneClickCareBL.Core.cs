@@ -98,11 +98,12 @@ namespace OneClickCareBL
         private string _currentCultureName;
         private string _langPath;
 
-        // The Windows Security Center items (WindowsSecurityCenter ids) and the progress text of each.
+        // The Windows Security Center items (WindowsSecurityCenter ids) and the progress text of
+        // each: the item's name.
         private int[] _SecurityItem = { WindowsSecurityCenter.FIREWALL, WindowsSecurityCenter.ANTIVIRUS, WindowsSecurityCenter.ANTISPYWARE };
-        private string[] _SecurityItemCheckID = { "05.00_Status_10c2", "05.00_Status_10c3", "05.00_Status_10c6" };
+        private string[] _SecurityItemCheckID = { SecurityItems.FIREWALL, SecurityItems.ANTIVIRUS, SecurityItems.ANTISPYWARE };
         private int[] _SystemSettingItem = { WindowsSecurityCenter.AUTOUPDATE, WindowsSecurityCenter.INTERNETSETTINGS, WindowsSecurityCenter.USERACCOUNTCONTROL, WindowsSecurityCenter.RESTOREPOINT };
-        private string[] _SystemSettingItemCheckID = { "05.00_Status_10c7", "05.00_Status_10c8", "05.00_Status_10c9", "05.00_Status_10c10" };
+        private string[] _SystemSettingItemCheckID = { SystemSettingsItems.WINDOWSAUTOMATICUPDATESETTINGS, SystemSettingsItems.INTERNETSECURITYSETTINGS, SystemSettingsItems.USERACCOUNTCONTROLSETTINGS, SystemSettingsItems.WINDOWSRESTOREPOINT };
 
         // The third-party repairs: the report ids before them, the ones that run, and the room one
         // record takes in the report.
@@ -424,7 +425,10 @@ namespace OneClickCareBL
                     }
                     catch (Exception)
                     {
+                        // The drive's details cannot be read (off Windows the drives have no
+                        // letters): the record counts the fragmented files, as the recheck's does.
                         title = _localize.GetLocalizedResource<string>(CURRENT_BLNAME, "05.00_Tiles_6_diskdefrag");
+                        figure = node.Attributes["fragmented_files_count"] != null ? node.Attributes["fragmented_files_count"].Value : "0";
                     }
                     break;
                 case "3":
@@ -442,7 +446,7 @@ namespace OneClickCareBL
             }
             int issues;
             int.TryParse(figure, out issues);
-            if (anomaly != 1)
+            if (anomaly != 1 || string.IsNullOrEmpty(description))
             {
                 description = title + ": " + figure + " " + _localize.GetLocalizedResource<string>(CURRENT_BLNAME, "5.27_ioloitems_des");
                 iconStatus = DeterminePremimumToolIcon(issues > PerformanceRange);

@@ -164,15 +164,14 @@ namespace OneClickCareBL
             return GetWSCForNormal(testItem, ref testName, ref testDescription, ref testCommand, ref testArg);
         }
 
+        /// <summary>
+        /// The description of the item's state: the localized text of its key and result.
+        /// </summary>
         private string GetDescription(int testItem, int result)
         {
             string key = GetWSCKey(testItem) + "_" + result;
             string text = _localize == null ? null : _localize.GetLocalizedResource<string>(OneClickCareBL.CURRENT_BLNAME, key);
-            if (!string.IsNullOrEmpty(text))
-            {
-                return text;
-            }
-            return result == CheckResultCode.GOOD ? "On" : result == CheckResultCode.POOR ? "Off" : "Not monitored";
+            return text ?? string.Empty;
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
+using System.Resources;
 using System.Threading;
 using WelbeLio.APIs;
+using WelbeLio.Localization;
 
 namespace WelbeLio.App
 {
@@ -28,10 +30,16 @@ namespace WelbeLio.App
             aggregateCatalog.Catalogs.Add(new TypeCatalog(typeof(NotificationForwarder)));
         }
 
+        /// <summary>
+        /// The host's strings (those the plug-ins look up without a plug-in name) are those of the
+        /// hosts without a window.
+        /// </summary>
         protected override void ConfigureHost()
         {
             AppCore.HostProcess = this.hostProcess;
             this.Logger.SetLogName(this.hostProcess + ".log");
+            AppCore.ApplicationService.GetInstanceOf<ILocalizationService>().AssignResourcesForPlugin(null,
+                new ResourceManager("WelbeLio.Properties.HostResources", typeof(HostBootstrapper).Assembly));
         }
 
         /// <summary>
