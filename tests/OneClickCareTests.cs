@@ -12,6 +12,7 @@ using MiteVel.Utilities.KeyUtilities;
 using MiteVel.Utilities.VCUtilities;
 using OneClickCareAPI;
 using OneClickCareBL;
+using OneClickCareBL.IoloWcf;
 using OneClickCareBL.VCWcf;
 using WelbeLio.App;
 using WelbeLio.Localization;
@@ -19,6 +20,7 @@ using WelbeLio.Metrics;
 using WelbeLio.PubSub;
 using WelbeLio.StateManager;
 using Xunit;
+using ZalsaLia;
 
 namespace Client.Tests
 {
@@ -117,6 +119,22 @@ namespace Client.Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Services\SharedAccess", false);
             }
+        }
+
+        /// <summary>
+        /// The tune-up service of the administrator host, which has no progress window, runs a
+        /// disk cleanup to its end and reports it: the metric of the clean and the run's result.
+        /// </summary>
+        [Fact]
+        public void AdminHostTuneUpServiceRunsACleanAndReportsIt()
+        {
+            StartAdminHost();
+            new Iolo().StartClean(ZalsaLiaTypes.DC, "SystemTuneup");
+
+            Assert.Contains("Area=\"SystemTuneUp\" Function=\"DiskClean\"", File.ReadAllText(MetricsLog.MetricsFilePath));
+            XmlDocument info = new XmlDocument();
+            info.Load(Directory.GetFiles(TestEnvironment.ProgramData, "SystemTuneupInfo.xml", SearchOption.AllDirectories).Single());
+            Assert.Equal("Success", info.SelectSingleNode("RootNode/SystemTuneup/Info/@Result").Value);
         }
 
         /// <summary>

@@ -31,6 +31,8 @@ namespace OneClickCareBL.IoloWcf
         private const string PUBLISHER_FIXALL = "FixAll";
         private const string PUBLISHER_SYSTEMTUNEUP = "SystemTuneup";
         private const string CURRENT_BLNAME = "OneClickCare";
+        // A host without the shell's progress window (the window-less VCAdmin) has none: then
+        // the clean runs and nothing is shown, as in OCCProgressBar.
         private IProgressData _progress = AppCore.ApplicationService.GetInstanceOf<IProgressData>();
         private ILocalizationService _localize = AppCore.ApplicationService.GetInstanceOf<ILocalizationService>();
         private INotification _notification = AppCore.ApplicationService.GetInstanceOf<INotification>();
@@ -177,7 +179,7 @@ namespace OneClickCareBL.IoloWcf
                     }
 
                     // Bring the progress window to front if it is hidden
-                    if (!_progress.IsVisible)
+                    if (_progress != null && !_progress.IsVisible)
                     {
                         _progress.IsVisible = true;
                         
@@ -449,7 +451,8 @@ namespace OneClickCareBL.IoloWcf
         /// </summary>
         private void Recheck_IoloScanFinishEvent(string result)
         {
-            _progress.Progress = 100;
+            if (_progress != null)
+                _progress.Progress = 100;
             _bReCheckFinish = true;
             _commonFunc.DisableScreenSaver(false);
             _commonFunc.DisableStandbyHibernate(false);
@@ -750,7 +753,7 @@ namespace OneClickCareBL.IoloWcf
 
             // After a cancel, the cancelling text set in CancelSystemTuneup is kept rather than
             // overwritten by tool names.
-            if(!_isCancelTuneup)
+            if(!_isCancelTuneup && _progress != null)
                 _progress.Description = dispStr;
         }
 
@@ -781,7 +784,7 @@ namespace OneClickCareBL.IoloWcf
                     if (!(66 == _ioloInOCCPercent && 33 == exceptDiskCleanProgress))
                         _ioloInOCCPercent = exceptDiskCleanProgress + 66;
                 }
-                if (!_isCancelTuneup)
+                if (!_isCancelTuneup && _progress != null)
                 {
                     _progress.Progress = _ioloInOCCPercent;
                 }
@@ -800,7 +803,7 @@ namespace OneClickCareBL.IoloWcf
                 }
                 lock (_cleanLocker)
                 {
-                    if (!_isCancelTuneup)
+                    if (!_isCancelTuneup && _progress != null)
                     {
                         _progress.Progress = _ioloProgress;
                     }
@@ -815,6 +818,8 @@ namespace OneClickCareBL.IoloWcf
         #endregion // Iolo Result //
         public void StartProgressBar(string title, string desc, string toolBranding = null)
         {
+            if (_progress == null)
+                return;
             // Removing first keeps a single OnCancel subscription across repeated runs.
             _progress.CancelRequested -= OnCancel;
             _progress.CancelRequested += OnCancel;
@@ -826,6 +831,8 @@ namespace OneClickCareBL.IoloWcf
         }
         public void EndProgressBar()
         {
+            if (_progress == null)
+                return;
             _progress.CancelRequested -= OnCancel;
             _progress.ToolBranding = String.Empty;
             _progress.IsVisible = false;
@@ -855,7 +862,8 @@ namespace OneClickCareBL.IoloWcf
                 _notification.SetSystemTrayTooltipAsync(tooltipText);
             }
 
-            _progress.Description = _localize.GetLocalizedResource<string>(CURRENT_BLNAME, "5.20_Text_4");
+            if (_progress != null)
+                _progress.Description = _localize.GetLocalizedResource<string>(CURRENT_BLNAME, "5.20_Text_4");
             // Stopping the engine runs on a background thread so the cancel request returns at
             // once. The progress bar closes only after the one-second wait.
             new Thread(delegate()
