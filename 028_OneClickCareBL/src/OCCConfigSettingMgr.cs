@@ -824,7 +824,8 @@ namespace OneClickCareBL
 
         /// <summary>
         /// The task definitions ship in the language folder; the data folder's copy, which the
-        /// schedule is written into, is made from it on first use.
+        /// schedule is written into, is made from it on first use. The shipped definition names
+        /// VCAdmin.exe alone: the copy names it in the program folder and runs it there.
         /// </summary>
         private void CopyTaskFile(string taskFile)
         {
@@ -836,7 +837,13 @@ namespace OneClickCareBL
             if (File.Exists(shipped))
             {
                 Directory.CreateDirectory(taskFile.Substring(0, taskFile.LastIndexOf("\\")));
-                File.Copy(shipped, taskFile);
+                XmlDocument definition = new XmlDocument();
+                definition.Load(shipped);
+                XmlNode exec = definition.GetElementsByTagName("Exec")[0];
+                GetChildWithTag("Command", exec).InnerText = VCPathManager.VCProgramFilesPath + "VCAdmin.exe";
+                XmlNode folder = GetChildWithTag("WorkingDirectory", exec) ?? exec.AppendChild(definition.CreateElement("WorkingDirectory", definition.DocumentElement.NamespaceURI));
+                folder.InnerText = VCPathManager.VCProgramFilesPath;
+                definition.Save(taskFile);
             }
         }
 
