@@ -28,9 +28,14 @@ namespace VCSystemTray.View
         private NotifyIcon notifyIcon;
         private string toastArguments = string.Empty;
 
+        /// <summary>
+        /// Made at the tray's start: its icon is in the notification area from then on, in the
+        /// normal state.
+        /// </summary>
         public TrayNotification()
         {
             CrossModuleCommunication<CommandLineParametersXME>.Subscribe(this.OnCommandLine, DispatchThread.UIThread);
+            this.OnUIThread(() => this.Icon.Icon = IconOf(SystemStateIcon.Normal));
         }
 
         public void SetSystemTrayIconAsync(SystemStateIcon icon)
@@ -44,12 +49,20 @@ namespace VCSystemTray.View
             this.OnUIThread(() => this.Icon.Text = text.Length > MaxTooltip ? text.Substring(0, MaxTooltip) : text);
         }
 
+        /// <summary>
+        /// A toast without text shows nothing: the notification area takes none (ShowBalloonTip
+        /// throws on an empty text).
+        /// </summary>
         public void NotifyUserAsync(bool isError, string message, string arguments, NotificationType type = NotificationType.Information, ToastDuration duration = ToastDuration.Short)
         {
+            if (string.IsNullOrEmpty(message))
+            {
+                return;
+            }
             this.OnUIThread(() =>
             {
                 this.toastArguments = arguments ?? string.Empty;
-                this.Icon.ShowBalloonTip(duration == ToastDuration.Long ? LongToast : ShortToast, this.Icon.Text, message ?? string.Empty, isError ? ToolTipIcon.Error : ToolTipIcon.Info);
+                this.Icon.ShowBalloonTip(duration == ToastDuration.Long ? LongToast : ShortToast, this.Icon.Text, message, isError ? ToolTipIcon.Error : ToolTipIcon.Info);
             });
         }
 
