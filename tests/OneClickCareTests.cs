@@ -12,6 +12,7 @@ using MiteVel.Utilities.KeyUtilities;
 using MiteVel.Utilities.VCUtilities;
 using OneClickCareAPI;
 using OneClickCareBL;
+using OneClickCareBL.IoloWcf;
 using OneClickCareBL.VCWcf;
 using WelbeLio.App;
 using WelbeLio.Localization;
@@ -19,6 +20,7 @@ using WelbeLio.Metrics;
 using WelbeLio.PubSub;
 using WelbeLio.StateManager;
 using Xunit;
+using ZalsaLia;
 
 namespace Client.Tests
 {
@@ -26,6 +28,7 @@ namespace Client.Tests
     public class OneClickCareTests
     {
         private const string FirewallKey = @"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\StandardProfile";
+        private const string InternetZoneKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3";
 
         public OneClickCareTests()
         {
@@ -118,14 +121,63 @@ namespace Client.Tests
             }
         }
 
+        /// <summary>
+        /// The tune-up service of the administrator host, which has no progress window, runs a
+        /// disk cleanup to its end and reports it: the metric of the clean and the run's result.
+        /// </summary>
+        [Fact]
+        public void AdminHostTuneUpServiceRunsACleanAndReportsIt()
+        {
+            StartAdminHost();
+            new Iolo().StartClean(ZalsaLiaTypes.DC, "SystemTuneup");
+
+            Assert.Contains("Area=\"SystemTuneUp\" Function=\"DiskClean\"", File.ReadAllText(MetricsLog.MetricsFilePath));
+            XmlDocument info = new XmlDocument();
+            info.Load(Directory.GetFiles(TestEnvironment.ProgramData, "SystemTuneupInfo.xml", SearchOption.AllDirectories).Single());
+            Assert.Equal("Success", info.SelectSingleNode("RootNode/SystemTuneup/Info/@Result").Value);
+        }
+
+        /// <summary>
+        /// The Internet zone's logon setting (1A00) is poor only for automatic logon with the
+        /// current user name and password (0); anonymous logon and the default (no value) are good.
+        /// </summary>
+        [Fact]
+        public void InternetZoneIsPoorOnlyWithAutomaticLogonAsTheCurrentUser()
+        {
+            StartAdminHost();
+            WindowsSecurityCenter wsc = new WindowsSecurityCenter();
+            string name = string.Empty, description = string.Empty, command = string.Empty, arg = string.Empty;
+            try
+            {
+                Assert.Equal(CheckResultCode.GOOD, wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
+                foreach (int logon in new[] { 0, 0x30000 })
+                {
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InternetZoneKey))
+                    {
+                        key.SetValue("1A00", logon, RegistryValueKind.DWord);
+                    }
+                    Assert.Equal(logon == 0 ? CheckResultCode.POOR : CheckResultCode.GOOD,
+                        wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(InternetZoneKey, false);
+            }
+        }
+
         [Fact]
         public void AutoCheckLogsTheBatteryAndRunsTheBatteryCheck()
         {
             string wmi = Path.Combine(TestEnvironment.ProgramData, "wmi-battery");
             Directory.CreateDirectory(wmi);
-            File.WriteAllText(Path.Combine(wmi, "BatteryStaticData.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" DesignedCapacity=\"50000\" Capabilities=\"0\" /></instances>");
-            File.WriteAllText(Path.Combine(wmi, "BatteryFullChargedCapacity.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" FullChargedCapacity=\"45000\" /></instances>");
-            File.WriteAllText(Path.Combine(wmi, "BatteryStatus.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" RemainingCapacity=\"30000\" /></instances>");
+            // Two batteries: one at 94 % of its design capacity, one at 30 %.
+            File.WriteAllText(Path.Combine(wmi, "BatteryStaticData.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" DesignedCapacity=\"50000\" Capabilities=\"0\" />"
+                + "<instance InstanceName=\"BAT1\" DesignedCapacity=\"40000\" Capabilities=\"0\" /></instances>");
+            File.WriteAllText(Path.Combine(wmi, "BatteryFullChargedCapacity.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" FullChargedCapacity=\"47000\" />"
+                + "<instance InstanceName=\"BAT1\" FullChargedCapacity=\"12000\" /></instances>");
+            File.WriteAllText(Path.Combine(wmi, "BatteryStatus.xml"), "<instances namespace=\"root\\WMI\"><instance InstanceName=\"BAT0\" RemainingCapacity=\"30000\" />"
+                + "<instance InstanceName=\"BAT1\" RemainingCapacity=\"10000\" /></instances>");
             string previous = Environment.GetEnvironmentVariable("WMI_INSTANCES");
             Environment.SetEnvironmentVariable("WMI_INSTANCES", wmi);
             try
@@ -138,8 +190,15 @@ namespace Client.Tests
                 int number = NewestReportNumber();
                 Assert.Equal(before + 1, number);
                 XmlDocument report = ReadReport(number);
-                Assert.NotNull(report.SelectSingleNode("rootNode/VC"));
                 Assert.Null(report.SelectSingleNode("rootNode/VC/check[@HelpTopic='Firewall']"));
+                // Each battery's entry tells its own state.
+                XmlElement[] batteries = report.SelectNodes("rootNode/VC/*[@HelpTopic='BatteryHealth']").Cast<XmlElement>().ToArray();
+                Assert.Equal(2, batteries.Length);
+                foreach (string attribute in new[] { "BatteryLife", "Description" })
+                {
+                    Assert.All(batteries, battery => Assert.NotEqual(string.Empty, battery.GetAttribute(attribute).Trim()));
+                    Assert.NotEqual(batteries[0].GetAttribute(attribute), batteries[1].GetAttribute(attribute));
+                }
             }
             finally
             {
