@@ -53,9 +53,16 @@ namespace Client.Tests
             return new HardwareDiagnostic(new LocalizationService(), new HDDConfigSettingManager());
         }
 
-        [Fact]
-        public void DetectedToolsFillTheNormalAndAdvancedLists()
+        private static void WriteHDDSetting(bool enableAdvance)
         {
+            File.WriteAllText(HDDConfigSettingManager.ConfigFilePath, "<Settings><HDDSetting><EnableAdvance value=\"" + (enableAdvance ? "true" : "false") + "\" /></HDDSetting></Settings>");
+        }
+
+        [Fact]
+        public void DetectedToolsFillTheNormalAndAdvancedListsAsTheTraysSettingAsks()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(HDDConfigSettingManager.ConfigFilePath));
+            WriteHDDSetting(true);
             Environment.SetEnvironmentVariable("DISKTEST_DEVICE", WriteFile("disk.img", "data"));
             HardwareDiagnostic machine = Machine("CPU", "Speaker", "CPUFD=" + Path.Combine(work, "fan.txt"), "HD=" + Path.Combine(work, "disk.img"));
             ObservableCollection<Diagnostics> normal = new ObservableCollection<Diagnostics>();
@@ -68,6 +75,19 @@ namespace Client.Tests
             Assert.Equal(new[] { "Speaker", "CPU", "HD" }, normal.Select(d => d.Parameters));
             Assert.Equal(new[] { true, false, false }, normal.Select(d => d.IsNeWDiag));
             Assert.Equal(new[] { "CPUFD", "HD_ADVANCE_QUICK", "HD_ADVANCE_EXTENSIVE" }, advanced.Select(d => d.Parameters));
+
+            // The tray turns the advanced disk tests off: the page hears of the change and no
+            // longer lists them.
+            ManualResetEvent changed = new ManualResetEvent(false);
+            HDDConfigSettingManager settings = new HDDConfigSettingManager();
+            settings.OnConfigChanged += () => changed.Set();
+            WriteHDDSetting(false);
+            Assert.True(changed.WaitOne(10000));
+            normal.Clear();
+            advanced.Clear();
+            detected = new HardwareDiagnostic(new LocalizationService(), settings).GetHardwareDiagnosticTools(ref normal, ref advanced);
+            Assert.DoesNotContain(HWDiagName.HD_ADVANCE, detected);
+            Assert.Equal(new[] { "CPUFD" }, advanced.Select(d => d.Parameters));
         }
 
         [Fact]
@@ -96,7 +116,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void DiskTestChecksItsSpaceAndExportsItsReport()
+        public void DiskTestRunsAndExportsItsReport()
         {
             Environment.SetEnvironmentVariable("DISKTEST_DEVICE", WriteFile("disk.img", new string('x', 3 << 20)));
             HardwareDiagnostic machine = Machine();
@@ -104,17 +124,8 @@ namespace Client.Tests
             string report = null;
             ManualResetEvent finished = new ManualResetEvent(false);
             machine.SeagateFinishEvent += (s, fileRef) => { status = s; report = fileRef; finished.Set(); };
-            Directory.CreateDirectory(Path.GetDirectoryName(HDDConfigSettingManager.ConfigFilePath));
 
-            File.WriteAllText(HDDConfigSettingManager.ConfigFilePath, "<HDDDiagSetting RequiredFreeSpaceMB=\"1000000000000\" />");
-            Assert.False(machine.IsEnoughSpace());
-            machine.StartSeagateHDDDiag(true);
-            Assert.True(finished.WaitOne(10000));
-            Assert.Equal(FinishStatus.HDDSPACE_NOT_ENOUGH, status);
-
-            File.WriteAllText(HDDConfigSettingManager.ConfigFilePath, "<HDDDiagSetting RequiredFreeSpaceMB=\"1\" />");
             Assert.True(machine.IsEnoughSpace());
-            finished.Reset();
             machine.StartSeagateHDDDiag(false);
             Assert.True(finished.WaitOne(30000));
             Assert.Equal(FinishStatus.SUCCESS, status);

@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 using AdvancedToolsAPI;
@@ -9,18 +8,21 @@ using WelbeLio.App;
 namespace AdvancedToolsBL
 {
     /// <summary>
-    /// The disk test's settings, in &lt;data folder&gt;Config\HDDDiagSetting.config
-    /// (&lt;HDDDiagSetting RequiredFreeSpaceMB="100"/&gt;): the free space the test needs for its
-    /// work and report files. OnConfigChanged is raised when the file changes.
+    /// The disk test's settings, in &lt;data folder&gt;Config\HDDSetting.config, where the tray
+    /// writes them (&lt;Settings&gt;&lt;HDDSetting&gt;&lt;EnableAdvance value="true"/&gt;): whether the
+    /// advanced disk tests are offered. OnConfigChanged is raised when the file changes.
     /// </summary>
     [Export(typeof(IHDDConfigSettingManager))]
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class HDDConfigSettingManager : IHDDConfigSettingManager
     {
-        public const long DefaultRequiredFreeSpaceMB = 100;
+        /// <summary>
+        /// The free space the disk test needs for its work and report files, in MB.
+        /// </summary>
+        public const long RequiredFreeSpaceMB = 100;
 
-        private const string ConfigFileName = "HDDDiagSetting.config";
+        private const string ConfigFileName = "HDDSetting.config";
 
         private readonly FileSystemWatcher watcher;
 
@@ -44,9 +46,10 @@ namespace AdvancedToolsBL
         }
 
         /// <summary>
-        /// The free space the disk test needs, in MB; the default when the file does not say.
+        /// Whether the advanced disk tests are offered; false, the template's default, when the
+        /// file does not say.
         /// </summary>
-        public long RequiredFreeSpaceMB
+        public bool EnableAdvance
         {
             get
             {
@@ -54,11 +57,11 @@ namespace AdvancedToolsBL
                 {
                     XmlDocument document = new XmlDocument();
                     document.Load(ConfigFilePath);
-                    return long.Parse(document.DocumentElement.GetAttribute("RequiredFreeSpaceMB"), CultureInfo.InvariantCulture);
+                    return bool.Parse(((XmlElement)document.SelectSingleNode("/Settings/HDDSetting/EnableAdvance")).GetAttribute("value"));
                 }
                 catch (System.Exception)
                 {
-                    return DefaultRequiredFreeSpaceMB;
+                    return false;
                 }
             }
         }

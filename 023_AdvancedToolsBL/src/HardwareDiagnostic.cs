@@ -83,7 +83,7 @@ namespace AdvancedToolsBL
         /// Asks the tools again which tests the machine has. Tests the tools list under a name of
         /// their own come first in the normal list, then the known ones; the fan, optical-drive and
         /// disk tests go to the advanced list. The disk test (HD_ADVANCE) is there when the
-        /// disk-test library has a disk.
+        /// disk-test library has a disk and the settings enable the advanced disk tests.
         /// </summary>
         public List<HWDiagName> GetHardwareDiagnosticTools(ref ObservableCollection<Diagnostics> normalDiagnostics, ref ObservableCollection<Diagnostics> advancedDiagnostics)
         {
@@ -98,7 +98,7 @@ namespace AdvancedToolsBL
                 detected.Add(test.Key);
                 (Advanced.Contains(test.Key) ? advancedDiagnostics : normalDiagnostics).Add(this.Item(test.Value[0], test.Value[1]));
             }
-            if (DiskTest.HasDevice)
+            if (DiskTest.HasDevice && this.config.EnableAdvance)
             {
                 detected.Add(HWDiagName.HD_ADVANCE);
                 advancedDiagnostics.Add(this.Item("HD_ADVANCE_QUICK", "08.10_Label_3a"));
@@ -119,12 +119,12 @@ namespace AdvancedToolsBL
         }
 
         /// <summary>
-        /// Whether the drive of the disk test's report folder has the free space its settings ask for.
+        /// Whether the drive of the disk test's report folder has the free space the test needs.
         /// </summary>
         public bool IsEnoughSpace()
         {
             string root = Path.GetPathRoot(Path.GetFullPath(VCPathManager.VCProgramDataPath));
-            return new DriveInfo(root).AvailableFreeSpace >= this.config.RequiredFreeSpaceMB * 1024 * 1024;
+            return new DriveInfo(root).AvailableFreeSpace >= HDDConfigSettingManager.RequiredFreeSpaceMB * 1024 * 1024;
         }
 
         public void StartSeagateHDDDiag(bool isShortTest)
