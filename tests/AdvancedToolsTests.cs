@@ -19,7 +19,8 @@ namespace Client.Tests
 {
     /// <summary>
     /// The Diagnostics page's tests over the hardware test and disk-test stand-ins, whose devices
-    /// these tests give them (HWDIAG_DEVICES, DISKTEST_DEVICE), and the network page's auto-fix run.
+    /// these tests give them (HWDIAG_DEVICES, DISKTEST_DEVICE). The network page's auto-fix run is
+    /// tested with the wizard (ConnectionSetupTests), over the same Wi-Fi stand-in and probe.
     /// </summary>
     [Collection("Framework")]
     public class AdvancedToolsTests : IDisposable
@@ -174,17 +175,6 @@ namespace Client.Tests
                 Thread.CurrentThread.CurrentUICulture = culture;
                 File.Delete(contacts);
                 File.Delete(VCPathManager.ContactsXSDFilePath);
-            }
-        }
-
-        [Fact]
-        public void AutoFixRunEndsCompleted()
-        {
-            using (AutoFixBackgroundWorkers autoFix = new AutoFixBackgroundWorkers())
-            {
-                autoFix.StartAutoFix();
-                SpinWait.SpinUntil(() => autoFix.CurrentStatus != Status.InProgress, 10000);
-                Assert.Equal(Status.Completed, autoFix.CurrentStatus);
             }
         }
     }

@@ -10,6 +10,8 @@ using ConnectionProfile;
 using ConnectionSetupBL;
 using MetricsLogging;
 using Microsoft.Win32;
+using NetworkDiagnosticsPL;
+using NetworkDiagnosticsPL.ViewModel;
 using WelbeLio.App;
 using WelbeLio.Metrics;
 using Xunit;
@@ -21,7 +23,8 @@ namespace Client.Tests
     /// test posts what the page would post (TheUserSelection + UserInputAREvent). The Wi-Fi device is
     /// the wlanapi stand-in over a file of the test; the internet probe and the router are pages of
     /// a local HTTP server. In a collection that runs alone: 048's tests share the stand-in's setting,
-    /// and the wizard's start sets up the framework's services of the process.
+    /// and the wizard's start sets up the framework's services of the process. Network diagnostics'
+    /// repair (014) runs over the same Wi-Fi device and probe.
     /// </summary>
     [CollectionDefinition("ConnectionSetup", DisableParallelization = true)]
     public class ConnectionSetupCollection
@@ -293,6 +296,53 @@ namespace Client.Tests
             ChooseNetwork("HomeNet");
             Expect(WizardPages.NoInternet);
             Assert.Contains("connected=HomeNet", Store());
+        }
+
+        /// <summary>
+        /// Network diagnostics' repair, as its page runs it: each step it reports, and whether it
+        /// found the connectivity restored. The platform's ipconfig is the stand-in's, in windir.
+        /// </summary>
+        private bool Repair()
+        {
+            string windir = Path.Combine(TestEnvironment.ProgramData, "windir");
+            Directory.CreateDirectory(Path.Combine(windir, "System32"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ipconfig.exe"), Path.Combine(windir, "System32", "ipconfig.exe"), true);
+            string previous = Environment.GetEnvironmentVariable("windir");
+            Environment.SetEnvironmentVariable("windir", windir);
+            ConcurrentQueue<string> steps = new ConcurrentQueue<string>();
+            try
+            {
+                using (AutoFixBackgroundWorkers repair = new AutoFixBackgroundWorkers())
+                {
+                    repair.ProgressChanged += (sender, e) => steps.Enqueue((string)e.UserState);
+                    repair.StartAutoFix();
+                    Assert.True(SpinWait.SpinUntil(() => repair.CurrentStatus != Status.InProgress && steps.Count == 4, 60000));
+                    Assert.Equal(Status.Completed, repair.CurrentStatus);
+                    // Reported from the pool, as the test host has no UI thread, so in any order.
+                    Assert.Equal(new[] { "autoFixStep1", "autoFixStep2", "autoFixStep3", "autoFixStep4" }, steps.OrderBy(step => step));
+                    return repair.Restored;
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("windir", previous);
+            }
+        }
+
+        [Fact]
+        public void NetworkRepairReconnectsTheSavedNetworkOrFindsNoResolution()
+        {
+            File.WriteAllText(_data, Interface.Replace("radio=on", "radio=off")
+                + "network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\n"
+                + "profile\tHomeNet\tkey=secret-key\n");
+            Assert.True(Repair());
+            Assert.Contains("radio=on\tswitch=on\tconnected=HomeNet", Store());
+
+            // The network out of range, and no other way out.
+            _internet = false;
+            Radio("profile\tHomeNet\tkey=secret-key\n");
+            Assert.False(Repair());
+            Assert.Contains("connected=\n", Store());
         }
 
         [Fact]

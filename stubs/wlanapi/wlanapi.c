@@ -1,7 +1,7 @@
 /*
  * Stand-in, off Windows, for the platform's WLAN service and its Wi-Fi device as wlanapi.dll
- * gives them: the calls of 048 ElneNia (NativeWiFiAPI.cs) and of the setup wizard's engine
- * (ConnectionSetupBL). Built as libwlanapi.so, which Mono loads for DllImport("wlanapi.dll")
+ * gives them: the calls of 048 ElneNia (NativeWiFiAPI.cs), of the setup wizard's engine
+ * (ConnectionSetupBL) and of network diagnostics' repair (014, through Jalvonex.Utilities). Built as libwlanapi.so, which Mono loads for DllImport("wlanapi.dll")
  * (and "wlanui.dll") through each assembly's .dll.config.
  *
  * It answers from the file the environment variable WLANAPI_DATA names, read at each call, one
@@ -15,8 +15,9 @@
  * Authentication and encryption are named as in a profile's XML (open, shared, WPA, WPAPSK,
  * WPA2, WPA2PSK; none, WEP, TKIP, AES); without them a network or profile with a key is
  * WPA2PSK with AES, one without a key open. Every interface sees every network while its
- * radio and switch are on. Connecting, disconnecting and saving a profile write the file back,
- * so each program that names the same file sees the result.
+ * radio and switch are on. Connecting, disconnecting, switching the radio (WlanSetInterface)
+ * and saving a profile write the file back, so each program that names the same file sees the
+ * result.
  * WlanConnect returns as the attempt starts; the attempt then ends on a thread of its own with
  * connection_complete when the network is in range and the profile's key, authentication and
  * encryption are the network's, else with connection_attempt_fail. Notifications go to the
@@ -877,6 +878,40 @@ uint32_t WlanDisconnect(void *handle, const GUID *guid, void *reserved)
         Notify(guid, ACM_DISCONNECTED, ssid, NULL, 0);
     }
     return ERROR_SUCCESS;
+}
+
+/*
+ * radio_state (4): switches the software radio of the interface's PHY (WLAN_PHY_RADIO_STATE:
+ * PHY index, software and hardware state, 1 on, 2 off). The hardware switch is the user's and
+ * stays as it is; a radio switched off ends the connection.
+ */
+uint32_t WlanSetInterface(void *handle, const GUID *guid, uint32_t opcode, uint32_t size, const uint32_t *data, void *reserved)
+{
+    Store store;
+    Interface *item;
+    char ssid[33] = "";
+    if (opcode != 4 || size < 12 || data == NULL)
+    {
+        return ERROR_INVALID_PARAMETER;
+    }
+    pthread_mutex_lock(&storeLock);
+    uint32_t result = LoadInterface(&store, guid, &item);
+    if (result == ERROR_SUCCESS)
+    {
+        item->radio = data[1] == 1;
+        if (!item->radio)
+        {
+            Copy(ssid, sizeof(ssid), item->connected);
+            item->connected[0] = '\0';
+        }
+        Save(&store);
+    }
+    pthread_mutex_unlock(&storeLock);
+    if (ssid[0] != '\0')
+    {
+        Notify(guid, ACM_DISCONNECTED, ssid, NULL, 0);
+    }
+    return result;
 }
 
 /*

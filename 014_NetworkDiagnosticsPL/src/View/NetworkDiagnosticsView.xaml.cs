@@ -17,7 +17,8 @@ namespace NetworkDiagnosticsPL.View
 {
     /// <summary>
     /// The Network Diagnostics and Troubleshooting page: this device's connection (name, address,
-    /// connected or not, internet or not), a recommendation, and the auto-fix run with its status.
+    /// connected or not, internet or not), a recommendation, and the auto-fix run with its steps
+    /// and the result it found.
     /// </summary>
     [PluginExport("NetworkDiagnostics", "NDTitle", "NDTitle", PluginType.Page, "", 20, "ADVANCED_TOOLS", "AdvancedTools", "")]
     [Export]
@@ -124,6 +125,7 @@ namespace NetworkDiagnosticsPL.View
         private void OnRepair(object sender, RoutedEventArgs e)
         {
             _autoFix = new AutoFixBackgroundWorkers();
+            _autoFix.ProgressChanged += (s, args) => autoFixStatus.Text = Text((string)args.UserState) + " " + Text("autoFixCancel");
             _autoFix.StartAutoFix();
             autoFixStatus.Text = Text("autoFixStatus0") + " " + Text("autoFixCancel");
             repair.IsEnabled = false;
@@ -150,7 +152,7 @@ namespace NetworkDiagnosticsPL.View
             repair.IsEnabled = true;
             cancel.IsEnabled = false;
             ShowConnection();
-            autoFixStatus.Text = Text(status == Status.Completed && SystemInformationWrapper.IsInternertConnected() ? "autoFixStatus2" : "autoFixStatus1");
+            autoFixStatus.Text = Text(status == Status.Completed && _autoFix.Restored ? "autoFixStatus2" : "autoFixStatus1");
         }
     }
 }

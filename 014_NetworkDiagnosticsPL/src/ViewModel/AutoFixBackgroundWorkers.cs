@@ -1,13 +1,26 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.Threading;
+using Jalvonex.Utilities;
+using ZalvaTec.KnownPath;
 
 namespace NetworkDiagnosticsPL.ViewModel
 {
     /// <summary>
-    /// thread to run auto fix
+    /// thread to run auto fix: the Wi-Fi radio on, the adapters' addresses renewed, the Wi-Fi
+    /// network reconnected, then the internet checked; each step is reported by its string key
+    /// (autoFixStep1-4) through ProgressChanged.
     /// </summary>
     public class AutoFixBackgroundWorkers : IDisposable
     {
+        /// <summary>
+        /// How often the internet is probed after the reconnect, as the new connection's address
+        /// may come a little after it.
+        /// </summary>
+        private const int InternetChecks = 3;
+
+
         /// <summary>
         /// thread to run auto fix
         /// </summary>
@@ -24,6 +37,16 @@ namespace NetworkDiagnosticsPL.ViewModel
         {
             get { return status; }
         }
+
+        /// <summary>
+        /// Whether the completed run found the internet: the connectivity is restored.
+        /// </summary>
+        public bool Restored { get; private set; }
+
+        /// <summary>
+        /// A step begins: its string key is the UserState.
+        /// </summary>
+        public event ProgressChangedEventHandler ProgressChanged;
 
         /// <summary>
         /// dispose BackgroundWorker
@@ -47,6 +70,7 @@ namespace NetworkDiagnosticsPL.ViewModel
             // The status is reset first so that an exception during creation shows up as Error,
             // not as the result of a previous run.
             this.status = Status.Undefined;
+            Restored = false;
             try
             {
                 // A new worker is created on every start and the old one is dropped without
@@ -93,6 +117,68 @@ namespace NetworkDiagnosticsPL.ViewModel
         /// <param name="e"></param>
         private void bw_DoWork(object sender, DoWorkEventArgs e)
         {
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            if (this.Step(worker, e, 1))
+            {
+                return;
+            }
+            foreach (Guid wlan in WlanApi.Interfaces())
+            {
+                WlanApi.SetRadioState(wlan, true);
+            }
+
+            if (this.Step(worker, e, 2))
+            {
+                return;
+            }
+            ProcessStartInfo renew = new ProcessStartInfo(new KnownPathManager().GetSystem32Path() + "\\ipconfig.exe", "/renew") { UseShellExecute = false, CreateNoWindow = true };
+            using (Process ipconfig = Process.Start(renew))
+            {
+                ipconfig.WaitForExit();
+            }
+
+            if (this.Step(worker, e, 3))
+            {
+                return;
+            }
+            foreach (Guid wlan in WlanApi.Interfaces())
+            {
+                // The network of the current connection, else the saved profiles in their order.
+                WlanNetwork current = WlanApi.CurrentConnection(wlan);
+                foreach (string profile in current != null ? new[] { current.ProfileName } : WlanApi.ProfileNames(wlan).ToArray())
+                {
+                    if (WlanApi.Connect(wlan, profile) == WlanApi.ERROR_SUCCESS)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            if (this.Step(worker, e, 4))
+            {
+                return;
+            }
+            bool online = BravafenMiscUtils.Connection();
+            for (int check = 1; !online && check < InternetChecks && !worker.CancellationPending; check++)
+            {
+                Thread.Sleep(2000);
+                online = BravafenMiscUtils.Connection();
+            }
+            e.Result = online;
+        }
+
+        /// <summary>
+        /// Reports the step, unless the run is to stop: then it is marked cancelled and true returned.
+        /// </summary>
+        private bool Step(BackgroundWorker worker, DoWorkEventArgs e, int step)
+        {
+            if (worker.CancellationPending)
+            {
+                e.Cancel = true;
+                return true;
+            }
+            worker.ReportProgress((step - 1) * 25, "autoFixStep" + step);
+            return false;
         }
 
         /// <summary>
@@ -102,6 +188,11 @@ namespace NetworkDiagnosticsPL.ViewModel
         /// <param name="e"></param>
         private void bw_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            ProgressChangedEventHandler changed = ProgressChanged;
+            if (changed != null)
+            {
+                changed(this, e);
+            }
         }
 
         /// <summary>
@@ -125,6 +216,7 @@ namespace NetworkDiagnosticsPL.ViewModel
                 return;
             }
             // This is reached only when the run was neither cancelled nor failed.
+            Restored = (bool)e.Result;
             status = Status.Completed;
         }
 
