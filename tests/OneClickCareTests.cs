@@ -131,9 +131,22 @@ namespace Client.Tests
             StartAdminHost();
             new Iolo().StartClean(ZalsaLiaTypes.DC, "SystemTuneup");
 
-            Assert.Contains("Area=\"SystemTuneUp\" Function=\"DiskClean\"", File.ReadAllText(MetricsLog.MetricsFilePath));
+            // StartClean returns once the clean-finish handler has begun; the handler then logs
+            // the clean and keeps its result.
             XmlDocument info = new XmlDocument();
-            info.Load(Directory.GetFiles(TestEnvironment.ProgramData, "SystemTuneupInfo.xml", SearchOption.AllDirectories).Single());
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                try
+                {
+                    info.Load(Directory.GetFiles(TestEnvironment.ProgramData, "SystemTuneupInfo.xml", SearchOption.AllDirectories).Single());
+                    return File.ReadAllText(MetricsLog.MetricsFilePath).Contains("Area=\"SystemTuneUp\" Function=\"DiskClean\"")
+                        && info.SelectSingleNode("RootNode/SystemTuneup/Info/@Result") != null;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }, 10000));
             Assert.Equal("Success", info.SelectSingleNode("RootNode/SystemTuneup/Info/@Result").Value);
         }
 
