@@ -300,10 +300,14 @@ namespace Client.Tests
 
         /// <summary>
         /// Network diagnostics' repair, as its page runs it: each step it reports, and whether it
-        /// found the connectivity restored. The platform's ipconfig is the stand-in's, in windir.
+        /// found the connectivity restored. The high-privilege service runs in process, as in the
+        /// administrator host; the platform's ipconfig is the stand-in's, in windir.
         /// </summary>
         private bool Repair()
         {
+            VCHostProcess host = AppCore.HostProcess;
+            Features.Write("CommonPlugin");
+            new HostBootstrapper(VCHostProcess.VCAdmin, new string[0]).Run();
             string windir = Path.Combine(TestEnvironment.ProgramData, "windir");
             Directory.CreateDirectory(Path.Combine(windir, "System32"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ipconfig.exe"), Path.Combine(windir, "System32", "ipconfig.exe"), true);
@@ -326,6 +330,7 @@ namespace Client.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("windir", previous);
+                AppCore.HostProcess = host;
             }
         }
 

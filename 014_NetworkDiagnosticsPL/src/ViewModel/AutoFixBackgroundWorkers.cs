@@ -1,8 +1,9 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Threading;
 using Jalvonex.Utilities;
+using WelbeLio.App;
+using WelbeLio.HighPrivilegeCommonFunc;
 using ZalvaTec.KnownPath;
 
 namespace NetworkDiagnosticsPL.ViewModel
@@ -131,11 +132,9 @@ namespace NetworkDiagnosticsPL.ViewModel
             {
                 return;
             }
-            ProcessStartInfo renew = new ProcessStartInfo(new KnownPathManager().GetSystem32Path() + "\\ipconfig.exe", "/renew") { UseShellExecute = false, CreateNoWindow = true };
-            using (Process ipconfig = Process.Start(renew))
-            {
-                ipconfig.WaitForExit();
-            }
+            // Renewing the addresses takes the administrator's rights: the high-privilege service runs ipconfig.
+            string system32 = new KnownPathManager().GetSystem32Path();
+            AppCore.ApplicationService.GetInstanceOf<IHighPrivilegeCommonFunc>().CreateProcessInConsoleSession(system32 + "\\ipconfig.exe", "/renew", system32, true);
 
             if (this.Step(worker, e, 3))
             {
