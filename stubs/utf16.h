@@ -1,5 +1,5 @@
 /*
- * Part of the native stand-ins (stubs/shell32, stubs/netapi32, stubs/TaskScheduler): the platform
+ * Part of the native stand-ins (stubs/shell32, stubs/netapi32, stubs/TaskScheduler, stubs/wlanapi): the platform
  * answers text in UTF-16, this machine's text is UTF-8. Included by each stand-in's source.
  */
 #include <stddef.h>
@@ -30,4 +30,35 @@ static size_t AppendUtf16(unsigned short *out, size_t length, const unsigned cha
         }
     }
     return length;
+}
+
+/*
+ * Appends the character of the UTF-16 unit (with the next unit, where the two are a surrogate
+ * pair) to out as UTF-8, when it fits before the terminator in size bytes; returns the new length.
+ */
+static size_t AppendUtf8(char *out, size_t length, size_t size, unsigned long unit, unsigned long next)
+{
+    static const unsigned char lead[] = { 0, 0, 0xC0, 0xE0, 0xF0 };
+    unsigned long code = unit;
+    int count = code < 0x80 ? 1 : code < 0x800 ? 2 : 3;
+    if (unit >= 0xD800 && unit < 0xDC00 && next >= 0xDC00 && next < 0xE000)
+    {
+        code = 0x10000 + ((unit - 0xD800) << 10) + (next - 0xDC00);
+        count = 4;
+    }
+    if (length + count >= size)
+    {
+        return length;
+    }
+    if (count == 1)
+    {
+        out[length] = (char)code;
+        return length + 1;
+    }
+    out[length] = (char)(lead[count] | (code >> (6 * (count - 1))));
+    for (int i = 1; i < count; i++)
+    {
+        out[length + i] = (char)(0x80 | ((code >> (6 * (count - 1 - i))) & 0x3F));
+    }
+    return length + count;
 }

@@ -343,8 +343,12 @@ namespace Client.Tests
             Assert.True(Repair());
             Assert.Contains("radio=on\tswitch=on\tconnected=HomeNet", Store());
 
-            // The network out of range, and no other way out.
+            // Connected, without internet: the network is reconnected with its own profile.
             _internet = false;
+            Assert.False(Repair());
+            Assert.Contains("connected=HomeNet", Store());
+
+            // The network out of range, and no other way out.
             Radio("profile\tHomeNet\tkey=secret-key\n");
             Assert.False(Repair());
             Assert.Contains("connected=\n", Store());

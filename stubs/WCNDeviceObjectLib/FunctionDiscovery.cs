@@ -3,11 +3,16 @@
 // stand-in of the WCN device's type library (WCNDevice.cs). The devices are the access points of
 // the networks in range that support WPS (a "network" line with a pin= in the file WLANAPI_DATA
 // names, as the wlanapi stand-in reads it), while a wireless interface's radio and switch are on.
+// WCN is an asynchronous provider: GetInstanceCollection answers E_PENDING for its category, and a
+// query's Execute answers E_PENDING and hands the instances to its notification on a thread of its
+// own, then the search-complete event. An instance's SSID property is the SSID's bytes in hexadecimal.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
 
 namespace WCNDeviceObjectLib
 {
@@ -47,19 +52,90 @@ namespace WCNDeviceObjectLib
         void Item(uint dwIndex, out IFunctionInstance ppFunctionInstance);
     }
 
+    public enum QueryUpdateAction
+    {
+        QUA_ADD = 0,
+        QUA_REMOVE = 1,
+        QUA_CHANGE = 2
+    }
+
+    public interface IFunctionDiscoveryNotification
+    {
+        void OnUpdate(QueryUpdateAction enumQueryUpdateAction, ulong fdqcQueryContext, IFunctionInstance pIFunctionInstance);
+
+        void OnError(int hr, ulong fdqcQueryContext, string pszProvider);
+
+        void OnEvent(uint dwEventID, ulong fdqcQueryContext, string pszProvider);
+    }
+
+    public interface IFunctionInstanceCollectionQuery
+    {
+        [PreserveSig]
+        int Execute(out IFunctionInstanceCollection ppIFunctionInstanceCollection);
+    }
+
     public interface IFunctionDiscovery
     {
         void GetInstanceCollection(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, out IFunctionInstanceCollection ppIFunctionInstanceCollection);
+
+        void CreateInstanceCollectionQuery(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, IFunctionDiscoveryNotification pIFunctionDiscoveryNotification,
+            ref ulong pfdqcQueryContext, out IFunctionInstanceCollectionQuery ppIFunctionInstanceCollectionQuery);
     }
 
     /// <summary>The function instances of the category; only the WCN provider's category has any here.</summary>
     public class FunctionDiscovery : IFunctionDiscovery
     {
+        internal const string CategoryWcn = @"Provider\Microsoft.Networking.WCN";
+        internal const int E_PENDING = unchecked((int)0x8000000A);
+
+        /// <summary>Synchronous providers only: the WCN provider's instances come through a query.</summary>
         public void GetInstanceCollection(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, out IFunctionInstanceCollection ppIFunctionInstanceCollection)
         {
-            ppIFunctionInstanceCollection = new InstanceCollection(pszCategory == @"Provider\Microsoft.Networking.WCN"
-                ? WlanData.Networks().Where(n => WlanData.Value(n, "pin").Length > 0).Select(n => new WcnInstance(n["ssid"])).ToList()
-                : new List<WcnInstance>());
+            if (pszCategory == CategoryWcn)
+            {
+                throw new COMException("Pending", E_PENDING);
+            }
+            ppIFunctionInstanceCollection = new InstanceCollection(new List<WcnInstance>());
+        }
+
+        public void CreateInstanceCollectionQuery(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, IFunctionDiscoveryNotification pIFunctionDiscoveryNotification,
+            ref ulong pfdqcQueryContext, out IFunctionInstanceCollectionQuery ppIFunctionInstanceCollectionQuery)
+        {
+            ppIFunctionInstanceCollectionQuery = new InstanceCollectionQuery(pszCategory, pIFunctionDiscoveryNotification, pfdqcQueryContext);
+        }
+    }
+
+    /// <summary>A query: the WCN category answers through the notification, any other at once with no instances.</summary>
+    internal class InstanceCollectionQuery : IFunctionInstanceCollectionQuery
+    {
+        private const uint FD_EVENTID_SEARCHCOMPLETE = 1001;
+        private readonly string _category;
+        private readonly IFunctionDiscoveryNotification _notification;
+        private readonly ulong _context;
+
+        public InstanceCollectionQuery(string category, IFunctionDiscoveryNotification notification, ulong context)
+        {
+            _category = category;
+            _notification = notification;
+            _context = context;
+        }
+
+        public int Execute(out IFunctionInstanceCollection ppIFunctionInstanceCollection)
+        {
+            ppIFunctionInstanceCollection = new InstanceCollection(new List<WcnInstance>());
+            if (_category != FunctionDiscovery.CategoryWcn)
+            {
+                return 0;
+            }
+            new Thread(() =>
+            {
+                foreach (Dictionary<string, string> network in WlanData.Networks().Where(n => WlanData.Value(n, "pin").Length > 0))
+                {
+                    _notification.OnUpdate(QueryUpdateAction.QUA_ADD, _context, new WcnInstance(network["ssid"]));
+                }
+                _notification.OnEvent(FD_EVENTID_SEARCHCOMPLETE, _context, "Microsoft.Networking.WCN");
+            }) { IsBackground = true }.Start();
+            return FunctionDiscovery.E_PENDING;
         }
     }
 
@@ -105,14 +181,14 @@ namespace WCNDeviceObjectLib
             ppIPropertyStore = this;
         }
 
-        /// <summary>The SSID as a string the caller frees; any other property is empty.</summary>
+        /// <summary>The SSID's bytes as hexadecimal digits, a string the caller frees; any other property is empty.</summary>
         public void GetValue(ref PROPERTYKEY key, out PROPVARIANT pv)
         {
             pv = new PROPVARIANT();
             if (key.fmtid == PKEY_WCN_SSID.fmtid && key.pid == PKEY_WCN_SSID.pid)
             {
                 pv.vt = VT_LPWSTR;
-                pv.p = Marshal.StringToCoTaskMemUni(_ssid);
+                pv.p = Marshal.StringToCoTaskMemUni(BitConverter.ToString(Encoding.UTF8.GetBytes(_ssid)).Replace("-", string.Empty));
             }
         }
 

@@ -5,7 +5,8 @@
 // to the caller's IWCNConnectNotify. With a PIN it succeeds when the PIN is the network's; with the
 // push button when the network's button is pressed (button=pressed) within the walk time of 120 s,
 // reading the file again each second. On success the device hands over the network's profile:
-// its name, key, authentication and encryption (default WPA2PSK with AES, as the wlanapi stand-in).
+// its name, key, authentication and encryption (default WPA2PSK with AES, as the wlanapi stand-in),
+// into a buffer of at most WCN_API_MAX_BUFFER_SIZE (2096) characters.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -42,6 +43,7 @@ namespace WCNDeviceObjectLib
     public class WCNDeviceObject : IWCNDevice
     {
         private const int WalkTimeSeconds = 120;
+        private const int WCN_API_MAX_BUFFER_SIZE = 2096;
         private const int E_ACCESSDENIED = unchecked((int)0x80070005);
         private const int E_NOTFOUND = unchecked((int)0x80070490);
         private const int E_TIMEOUT = unchecked((int)0x800705B4);
@@ -92,6 +94,10 @@ namespace WCNDeviceObjectLib
         /// <summary>The profile the access point handed over (WLAN profile XML); only after a connection.</summary>
         public void GetNetworkProfile(uint cchMaxStringLength, StringBuilder wszProfile)
         {
+            if (cchMaxStringLength > WCN_API_MAX_BUFFER_SIZE)
+            {
+                throw new COMException("Invalid argument", unchecked((int)0x80070057));
+            }
             if (_network == null)
             {
                 throw new COMException("Not connected", unchecked((int)0x8000FFFF));

@@ -13,12 +13,14 @@
  *              (a network with a PIN supports WPS: its BSS entry carries the WPS element)
  *   profile    <name>  key=<key>  auth=<authentication>  cipher=<encryption>
  * Authentication and encryption are named as in a profile's XML (open, shared, WPA, WPAPSK,
- * WPA2, WPA2PSK; none, WEP, TKIP, AES); without them a network or profile with a key is
+ * WPA2, WPA2PSK, WPA3SAE; none, WEP, TKIP, AES); without them a network or profile with a key is
  * WPA2PSK with AES, one without a key open. Every interface sees every network while its
  * radio and switch are on. Connecting, disconnecting, switching the radio (WlanSetInterface)
  * and saving a profile write the file back, so each program that names the same file sees the
  * result.
- * WlanConnect returns as the attempt starts; the attempt then ends on a thread of its own with
+ * Names are UTF-8 in the file and UTF-16 in the calls.
+ * WlanConnect returns as the attempt starts; the attempt, which first ends the interface's current
+ * connection, then ends on a thread of its own with
  * connection_complete when the network is in range and the profile's key, authentication and
  * encryption are the network's, else with connection_attempt_fail. Notifications go to the
  * callbacks registered in this process. Without the setting (or its file) the service is not
@@ -31,6 +33,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include "../utf16.h"
 
 #define ERROR_SUCCESS 0
 #define ERROR_INVALID_PARAMETER 87
@@ -191,8 +194,8 @@ static void Security(char **fields, int count, const char *key, char *auth, char
 /* The DOT11_AUTH_ALGORITHM and DOT11_CIPHER_ALGORITHM values of a profile's names. */
 static uint32_t AuthAlgorithm(const char *name)
 {
-    static const char *names[] = { "open", "shared", "WPA", "WPAPSK", "", "WPA2", "WPA2PSK" };
-    for (uint32_t i = 0; i < 7; i++)
+    static const char *names[] = { "open", "shared", "WPA", "WPAPSK", "", "WPA2", "WPA2PSK", "", "WPA3SAE" };
+    for (uint32_t i = 0; i < 9; i++)
     {
         if (strcmp(names[i], name) == 0)
         {
@@ -384,24 +387,21 @@ static int RadioOn(const Interface *item)
     return item->radio && item->hwSwitch;
 }
 
+/* Names here are at most 32 bytes of UTF-8, so their UTF-16 fits any target (256 units). */
 static void ToWide(WCHAR *target, size_t count, const char *text)
 {
-    size_t i = 0;
-    for (; text[i] != '\0' && i + 1 < count; i++)
-    {
-        target[i] = (unsigned char)text[i];
-    }
-    target[i] = 0;
+    target[AppendUtf16(target, 0, (const unsigned char *)text, (const unsigned char *)text + strlen(text))] = 0;
 }
 
 static void FromWide(char *target, size_t size, const WCHAR *text)
 {
-    size_t i = 0;
-    for (; text != NULL && text[i] != 0 && i + 1 < size; i++)
+    size_t length = 0;
+    for (size_t i = 0; text != NULL && text[i] != 0; i++)
     {
-        target[i] = (char)text[i];
+        length = AppendUtf8(target, length, size, text[i], text[i + 1]);
+        i += text[i] >= 0xD800 && text[i] < 0xDC00 && text[i + 1] >= 0xDC00 && text[i + 1] < 0xE000;
     }
-    target[i] = '\0';
+    target[length] = '\0';
 }
 
 static void SetSsid(DOT11_SSID *target, const char *ssid)
@@ -795,6 +795,7 @@ static void *ConnectProfile(void *argument)
     Network *network;
     Profile *profile;
     uint32_t reason = 0;
+    char previous[33];
     Notify(guid, ACM_CONNECTION_START, name, NULL, 0);
     pthread_mutex_lock(&storeLock);
     if (!Load(&store) || (item = FindInterface(&store, guid)) == NULL)
@@ -803,6 +804,9 @@ static void *ConnectProfile(void *argument)
         free(attempt);
         return NULL;
     }
+    /* The current connection ends first, whatever becomes of the attempt. */
+    Copy(previous, sizeof(previous), item->connected);
+    item->connected[0] = '\0';
     network = FindNetwork(&store, name);
     profile = FindProfile(&store, name);
     if (network == NULL || profile == NULL || !RadioOn(item))
@@ -816,9 +820,13 @@ static void *ConnectProfile(void *argument)
     else
     {
         Copy(item->connected, sizeof(item->connected), name);
-        Save(&store);
     }
+    Save(&store);
     pthread_mutex_unlock(&storeLock);
+    if (previous[0] != '\0')
+    {
+        Notify(guid, ACM_DISCONNECTED, previous, NULL, 0);
+    }
     Notify(guid, reason == 0 ? ACM_CONNECTION_COMPLETE : ACM_CONNECTION_ATTEMPT_FAIL, name, network, reason);
     free(attempt);
     return NULL;
