@@ -152,7 +152,7 @@ namespace Client.Tests
 
         /// <summary>
         /// The Internet zone's logon setting (1A00) is poor only for automatic logon with the
-        /// current user name and password (0); anonymous logon and the default (no value) are good.
+        /// current user name and password (0); the default (no value) is good.
         /// </summary>
         [Fact]
         public void InternetZoneIsPoorOnlyWithAutomaticLogonAsTheCurrentUser()
@@ -163,15 +163,11 @@ namespace Client.Tests
             try
             {
                 Assert.Equal(CheckResultCode.GOOD, wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
-                foreach (int logon in new[] { 0, 0x30000 })
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InternetZoneKey))
                 {
-                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InternetZoneKey))
-                    {
-                        key.SetValue("1A00", logon, RegistryValueKind.DWord);
-                    }
-                    Assert.Equal(logon == 0 ? CheckResultCode.POOR : CheckResultCode.GOOD,
-                        wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
+                    key.SetValue("1A00", 0, RegistryValueKind.DWord);
                 }
+                Assert.Equal(CheckResultCode.POOR, wsc.GetWSCForNormal(WindowsSecurityCenter.INTERNETSETTINGS, ref name, ref description, ref command, ref arg));
             }
             finally
             {

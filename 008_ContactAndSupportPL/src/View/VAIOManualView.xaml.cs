@@ -8,7 +8,7 @@ namespace ContactAndSupportPL.View
     /// <summary>
     /// The manual, a web page or an HTML file, shown in the shell.
     /// </summary>
-    [PluginExport(Constant.PLUGIN_NAME_MANUAL, "", "", PluginType.Page, "", 40, Constant.CONTACT_AND_SUPPORT, Constant.PLUGIN_NAME, "")]
+    [PluginExport(Constant.PLUGIN_NAME_MANUAL, "06.50_PageTitle_C", "06.50_PageTitle_C", PluginType.Page, "", 40, Constant.CONTACT_AND_SUPPORT, Constant.PLUGIN_NAME, "")]
     [Export(typeof(VAIOManualView))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class VAIOManualView : ContactAndSupportPage
@@ -34,6 +34,11 @@ namespace ContactAndSupportPL.View
                     _browser.Navigate(new Uri(value, UriKind.Absolute));
                 }
             }
+        }
+
+        protected override string TitleKey
+        {
+            get { return "06.50_PageTitle_C"; }
         }
 
         public override ShellState RequestedSize
