@@ -3,6 +3,7 @@
  * answers text in UTF-16, this machine's text is UTF-8. Included by each stand-in's source.
  */
 #include <stddef.h>
+#include <string.h>
 
 /* Appends the UTF-8 text [text, end) to out as UTF-16; returns the new length. */
 static size_t AppendUtf16(unsigned short *out, size_t length, const unsigned char *text, const unsigned char *end)
@@ -29,6 +30,14 @@ static size_t AppendUtf16(unsigned short *out, size_t length, const unsigned cha
             out[length++] = (unsigned short)code;
         }
     }
+    return length;
+}
+
+/* The UTF-8 text as UTF-16 at out; returns the number of units written, with the terminator. */
+static size_t ToUtf16(const char *text, unsigned short *out)
+{
+    size_t length = AppendUtf16(out, 0, (const unsigned char *)text, (const unsigned char *)text + strlen(text));
+    out[length++] = 0;
     return length;
 }
 

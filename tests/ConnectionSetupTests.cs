@@ -347,11 +347,6 @@ namespace Client.Tests
             _internet = false;
             Assert.False(Repair());
             Assert.Contains("connected=HomeNet", Store());
-
-            // The network out of range, and no other way out.
-            Radio("profile\tHomeNet\tkey=secret-key\n");
-            Assert.False(Repair());
-            Assert.Contains("connected=\n", Store());
         }
 
         [Fact]

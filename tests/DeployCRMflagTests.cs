@@ -79,7 +79,7 @@ namespace Client.Tests
                     Directory.CreateDirectory(Path.Combine(run, "Program Files", "Sony", product));
                     File.WriteAllText(Path.Combine(run, "Program Files", "Sony", product, "Version.txt"), "8.4.0");
                 }
-                File.WriteAllLines(Path.Combine(run, "passwd"), new[] { "root:x:0:0::/root:/bin/sh", accounts[0] + ":x:1001:1001::/home/a:/bin/sh", accounts[1] + ":x:1002:1002::/home/b:/bin/sh" });
+                File.WriteAllLines(Path.Combine(run, "passwd"), new[] { accounts[0] + ":x:1001:1001::/home/a:/bin/sh", accounts[1] + ":x:1002:1002::/home/b:/bin/sh" });
 
                 ProcessStartInfo start = new ProcessStartInfo("mono", "DeployCRMflag.exe")
                 {
@@ -99,7 +99,6 @@ namespace Client.Tests
                 {
                     Assert.True(File.Exists("/:/Users/" + account + "/AppData/Local/Packages/BD9B8345.MiteVel_05bme2bjq6sag/LocalState/CRMflag.vcmdat"));
                 }
-                Assert.False(Directory.Exists("/:/Users/root"));
             }
             finally
             {

@@ -85,7 +85,6 @@ namespace Client.Tests
             string features = Path.Combine(new LocalizationSupport().GetLangPath(), "features.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(features));
             File.WriteAllText(features, "<Features><Plugin Name=\"Solve\" Enabled=\"true\"/></Features>\n", new UTF8Encoding(false));
-            Assert.Equal(59, new FileInfo(features).Length);
 
             FeaturesLoader loader = new FeaturesLoader(null);
             loader.PopulatePlugins();

@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using AdvancedToolsAPI;
 using MiteVel.Utilities.VCUtilities;
-using WelbeLio.App;
 
 namespace AdvancedToolsBL
 {
@@ -20,7 +19,7 @@ namespace AdvancedToolsBL
         /// <summary>
         /// The free space the disk test needs for its work and report files, in MB.
         /// </summary>
-        public const long RequiredFreeSpaceMB = 100;
+        public const ulong RequiredFreeSpaceMB = 100;
 
         private const string ConfigFileName = "HDDSetting.config";
 
@@ -72,22 +71,7 @@ namespace AdvancedToolsBL
         /// </summary>
         private void RaiseConfigChanged()
         {
-            System.Action raise = () =>
-            {
-                EventHandler changed = this.OnConfigChanged;
-                if (changed != null)
-                {
-                    changed();
-                }
-            };
-            if (AppCore.UIDispatcher != null)
-            {
-                AppCore.UIDispatcher.BeginInvoke(raise);
-            }
-            else
-            {
-                raise();
-            }
+            HardwareDiagnostic.Raise(() => this.OnConfigChanged, changed => changed());
         }
     }
 }

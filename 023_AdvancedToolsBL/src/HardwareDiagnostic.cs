@@ -9,6 +9,7 @@ using AdvancedToolsAPI;
 using HardwareTests;
 using MiteVel.Utilities.VCUtilities;
 using WelbeLio.App;
+using WelbeLio.HighPrivilegeCommonFunc;
 using WelbeLio.Localization;
 
 namespace AdvancedToolsBL
@@ -55,12 +56,12 @@ namespace AdvancedToolsBL
         private readonly DiskTest diskTest;
 
         [ImportingConstructor]
-        public HardwareDiagnostic([Import(AllowDefault = true)] ILocalizationService localizationService, HDDConfigSettingManager config)
+        public HardwareDiagnostic(ILocalizationService localizationService, HDDConfigSettingManager config)
         {
             this.localizationService = localizationService;
             this.config = config;
             this.diskTest = new DiskTest(ReportFolder);
-            this.diskTest.Progress += percent => this.Raise(() => this.SetProgressbarEvent, h => h(percent));
+            this.diskTest.Progress += percent => Raise(() => this.SetProgressbarEvent, h => h(percent));
             this.diskTest.Finished += (status, reportNumber) => this.RaiseSeagateFinish(ToFinishStatus(status), reportNumber == 0 ? string.Empty : this.diskTest.ReportPath(reportNumber));
         }
 
@@ -123,8 +124,7 @@ namespace AdvancedToolsBL
         /// </summary>
         public bool IsEnoughSpace()
         {
-            string root = Path.GetPathRoot(Path.GetFullPath(VCPathManager.VCProgramDataPath));
-            return new DriveInfo(root).AvailableFreeSpace >= HDDConfigSettingManager.RequiredFreeSpaceMB * 1024 * 1024;
+            return AppCore.ApplicationService.GetInstanceOf<IHighPrivilegeCommonFunc>().CheckFreeDiskSpace(HDDConfigSettingManager.RequiredFreeSpaceMB * 1024);
         }
 
         public void StartSeagateHDDDiag(bool isShortTest)
@@ -149,7 +149,7 @@ namespace AdvancedToolsBL
 
         private Diagnostics Item(string parameter, string titleKey)
         {
-            string title = this.localizationService == null ? null : this.localizationService.GetLocalizedResource<string>("AdvancedTools", titleKey);
+            string title = this.localizationService.GetLocalizedResource<string>("AdvancedTools", titleKey);
             return new Diagnostics { Name = title ?? parameter, Description = string.Empty, IsNeWDiag = false, Parameters = parameter };
         }
 
@@ -173,19 +173,19 @@ namespace AdvancedToolsBL
                         result = HWDiagTestResult.Fail;
                         break;
                 }
-                this.Raise(() => this.HWDiagFinishEvent, h => h(result));
+                Raise(() => this.HWDiagFinishEvent, h => h(result));
             });
         }
 
         private void RaiseSeagateFinish(FinishStatus status, string fileRef)
         {
-            this.Raise(() => this.SeagateFinishEvent, h => h(status, fileRef));
+            Raise(() => this.SeagateFinishEvent, h => h(status, fileRef));
         }
 
         /// <summary>
         /// Calls the handlers of an event on the UI thread where the host has one.
         /// </summary>
-        private void Raise<T>(Func<T> handlers, Action<T> call) where T : class
+        internal static void Raise<T>(Func<T> handlers, Action<T> call) where T : class
         {
             Action raise = () =>
             {

@@ -302,11 +302,7 @@ namespace OneClickCareBL
         /// </summary>
         private void CheckForSecurityCenterState(bool hasIssue)
         {
-            if (_notification != null)
-            {
-                _notification.SetSystemTrayIconAsync(hasIssue ? SystemStateIcon.OCC_Security : SystemStateIcon.Normal);
-                _notification.SetSystemTrayTooltipAsync(_localize.GetLocalizedResource<string>(CURRENT_BLNAME, "01.3.3_Heading_2"));
-            }
+            AnimateSystemTrayIcons(hasIssue ? SystemStateIcon.OCC_Security : SystemStateIcon.Normal, "01.3.3_Heading_2");
         }
 
         private void CheckSecurity(bool fixFlg)
@@ -488,11 +484,7 @@ namespace OneClickCareBL
             {
                 if (AppCore.HostProcess == VCHostProcess.NorlaLia)
                 {
-                    IOneClickCarePresentation presentation = AppCore.ApplicationService.GetInstanceOf<IOneClickCarePresentation>();
-                    if (presentation != null)
-                    {
-                        presentation.UpdateCompletedOperation(checkResult, operation, type);
-                    }
+                    new OneClickCareCallBack().UpdateFixAllResult(checkResult, operation, type);
                 }
                 else
                 {
@@ -563,11 +555,7 @@ namespace OneClickCareBL
 
         private void RestoreSystemTrayIcon()
         {
-            if (_notification != null)
-            {
-                _notification.SetSystemTrayIconAsync(SystemStateIcon.Idle);
-                _notification.SetSystemTrayTooltipAsync(_localize.GetLocalizedResource<string>(CURRENT_BLNAME, "01.3.3_Heading_2"));
-            }
+            AnimateSystemTrayIcons(SystemStateIcon.Idle, "01.3.3_Heading_2");
         }
 
         #endregion

@@ -18,7 +18,7 @@ namespace OneClickCareBL
         // The items are the security center's provider bits; the restore point is an item of its own.
         public const int FIREWALL = 1;
         public const int AUTOUPDATE = 2;
-        public const int ANTIVIRUS = 4;
+        public const int ANTIVIRUS = Constants.WSC_SECURITY_PROVIDER_ANTIVIRUS;
         public const int ANTISPYWARE = 8;
         public const int INTERNETSETTINGS = 16;
         public const int USERACCOUNTCONTROL = 32;
@@ -127,7 +127,7 @@ namespace OneClickCareBL
                     testCommand = "inetcpl.cpl";
                     break;
                 case USERACCOUNTCONTROL:
-                    result = RegistryDword(PoliciesSystemKey, "EnableLUA") == 0 ? CheckResultCode.POOR : CheckResultCode.GOOD;
+                    result = new WelbeLio.UserAccessControl.UserAccessControl().IsUACDisabled() ? CheckResultCode.POOR : CheckResultCode.GOOD;
                     testCommand = "UserAccountControlSettings.exe";
                     break;
                 case RESTOREPOINT:

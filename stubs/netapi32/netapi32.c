@@ -24,14 +24,6 @@ typedef struct
     unsigned short *usri0_name;
 } USER_INFO_0;
 
-/* The UTF-8 name as UTF-16 at out; returns the number of units written, with the terminator. */
-static size_t ToUtf16(const char *name, unsigned short *out)
-{
-    size_t length = AppendUtf16(out, 0, (const unsigned char *)name, (const unsigned char *)name + strlen(name));
-    out[length++] = 0;
-    return length;
-}
-
 int NetUserEnum(const void *servername, unsigned int level, unsigned int filter, void **bufptr,
     unsigned int prefmaxlen, unsigned int *entriesread, unsigned int *totalentries, unsigned int *resume_handle)
 {

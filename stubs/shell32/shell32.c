@@ -76,7 +76,6 @@ static int Folder(const GUID *id, char *buffer, size_t size)
 int SHGetKnownFolderPath(const GUID *rfid, unsigned int flags, void *token, unsigned short **path)
 {
     char folder[4096];
-    size_t length = 0;
 
     (void)flags;
     (void)token;
@@ -86,7 +85,6 @@ int SHGetKnownFolderPath(const GUID *rfid, unsigned int flags, void *token, unsi
     *path = malloc((strlen(folder) + 1) * sizeof(unsigned short));
     if (*path == NULL)
         return E_FAIL;
-    length = AppendUtf16(*path, 0, (const unsigned char *)folder, (const unsigned char *)folder + strlen(folder));
-    (*path)[length] = 0;
+    ToUtf16(folder, *path);
     return 0;
 }

@@ -387,12 +387,6 @@ static int RadioOn(const Interface *item)
     return item->radio && item->hwSwitch;
 }
 
-/* Names here are at most 32 bytes of UTF-8, so their UTF-16 fits any target (256 units). */
-static void ToWide(WCHAR *target, size_t count, const char *text)
-{
-    target[AppendUtf16(target, 0, (const unsigned char *)text, (const unsigned char *)text + strlen(text))] = 0;
-}
-
 static void FromWide(char *target, size_t size, const WCHAR *text)
 {
     size_t length = 0;
@@ -421,7 +415,7 @@ static void Notify(const GUID *guid, uint32_t code, const char *ssid, const Netw
     data.interfaceGuid = *guid;
     if (ssid != NULL)
     {
-        ToWide(connection.strProfileName, 256, ssid);
+        ToUtf16(ssid, connection.strProfileName);
         SetSsid(&connection.dot11Ssid, ssid);
         connection.dot11BssType = 1;
         connection.bSecurityEnabled = network != NULL && network->key[0] != '\0';
@@ -511,7 +505,7 @@ uint32_t WlanEnumInterfaces(void *handle, void *reserved, void **list)
     {
         Interface *item = &store.interfaces[i];
         ParseGuid(item->guid, &items[i].InterfaceGuid);
-        ToWide(items[i].strInterfaceDescription, 256, item->description);
+        ToUtf16(item->description, items[i].strInterfaceDescription);
         /* wlan_interface_state_not_ready 0, connected 1, disconnected 4 */
         items[i].isState = !RadioOn(item) ? 0 : item->connected[0] != '\0' ? 1 : 4;
     }
@@ -555,7 +549,7 @@ uint32_t WlanQueryInterface(void *handle, const GUID *guid, uint32_t opcode, voi
         WLAN_CONNECTION_ATTRIBUTES *attributes = calloc(1, sizeof(WLAN_CONNECTION_ATTRIBUTES));
         int secured = network->key[0] != '\0';
         attributes->isState = 1;
-        ToWide(attributes->strProfileName, 256, network->ssid);
+        ToUtf16(network->ssid, attributes->strProfileName);
         SetSsid(&attributes->wlanAssociationAttributes.dot11Ssid, network->ssid);
         attributes->wlanAssociationAttributes.dot11BssType = 1;
         memcpy(attributes->wlanAssociationAttributes.dot11Bssid, network->bssid, 6);
@@ -662,7 +656,7 @@ uint32_t WlanGetAvailableNetworkList(void *handle, const GUID *guid, uint32_t fl
         int secured = network->key[0] != '\0';
         if (FindProfile(&store, network->ssid) != NULL)
         {
-            ToWide(entry->strProfileName, 256, network->ssid);
+            ToUtf16(network->ssid, entry->strProfileName);
             entry->dwFlags |= 2; /* WLAN_AVAILABLE_NETWORK_HAS_PROFILE */
         }
         if (strcmp(item->connected, network->ssid) == 0)
@@ -776,7 +770,7 @@ uint32_t WlanGetProfileList(void *handle, const GUID *guid, void *reserved, void
     header[0] = (uint32_t)store.profileCount;
     for (int i = 0; i < store.profileCount; i++)
     {
-        ToWide(items[i].strProfileName, 256, store.profiles[i].name);
+        ToUtf16(store.profiles[i].name, items[i].strProfileName);
     }
     *list = header;
     return ERROR_SUCCESS;

@@ -1,8 +1,8 @@
 using System;
-using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Windows;
 using WelbeLio.App;
+using WelbeLio.BaseClasses;
 using WelbeLio.ProgressBar;
 
 namespace NorlaLia.View
@@ -13,7 +13,7 @@ namespace NorlaLia.View
     /// </summary>
     [Export(typeof(IProgressData))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class ProgressData : IProgressData, INotifyPropertyChanged
+    public class ProgressData : BaseViewModel, IProgressData
     {
         private int _progress;
         private string _title;
@@ -23,38 +23,36 @@ namespace NorlaLia.View
         private bool _isIndeterminateProgress;
         private ProgressWindow _window;
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         public event EventHandler CancelRequested;
 
         public int Progress
         {
             get { return _progress; }
-            set { _progress = value; Changed("Progress"); }
+            set { _progress = value; OnPropertyChanged("Progress"); }
         }
 
         public string Title
         {
             get { return _title; }
-            set { _title = value; Changed("Title"); }
+            set { _title = value; OnPropertyChanged("Title"); }
         }
 
         public string Description
         {
             get { return _description; }
-            set { _description = value; Changed("Description"); }
+            set { _description = value; OnPropertyChanged("Description"); }
         }
 
         public string ToolBranding
         {
             get { return _toolBranding; }
-            set { _toolBranding = value; Changed("ToolBranding"); }
+            set { _toolBranding = value; OnPropertyChanged("ToolBranding"); }
         }
 
         public bool IsIndeterminateProgress
         {
             get { return _isIndeterminateProgress; }
-            set { _isIndeterminateProgress = value; Changed("IsIndeterminateProgress"); }
+            set { _isIndeterminateProgress = value; OnPropertyChanged("IsIndeterminateProgress"); }
         }
 
         public bool IsVisible
@@ -63,7 +61,7 @@ namespace NorlaLia.View
             set
             {
                 _isVisible = value;
-                Changed("IsVisible");
+                OnPropertyChanged("IsVisible");
                 AppCore.UIDispatcher.BeginInvoke(new Action(ShowOrHide));
             }
         }
@@ -95,15 +93,6 @@ namespace NorlaLia.View
             {
                 _window.Close();
                 _window = null;
-            }
-        }
-
-        private void Changed(string property)
-        {
-            PropertyChangedEventHandler changed = PropertyChanged;
-            if (changed != null)
-            {
-                changed(this, new PropertyChangedEventArgs(property));
             }
         }
     }

@@ -1,6 +1,6 @@
-using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Windows;
+using WelbeLio.BaseClasses;
 using WelbeLio.Configuration;
 
 namespace NorlaLia.ViewModel
@@ -9,11 +9,9 @@ namespace NorlaLia.ViewModel
     /// The settings window's detail page: the view of the settings page chosen in the window.
     /// </summary>
     [Export]
-    public class ConfigDetailViewModel : INotifyPropertyChanged
+    public class ConfigDetailViewModel : BaseViewModel
     {
         private IConfigNavigationManager _navigationManager;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The chosen page's GetConfigView(); null while none is chosen.
@@ -39,11 +37,7 @@ namespace NorlaLia.ViewModel
 
         private void OnCurrentConfigChanged(object sender, System.EventArgs e)
         {
-            PropertyChangedEventHandler changed = PropertyChanged;
-            if (changed != null)
-            {
-                changed(this, new PropertyChangedEventArgs("ConfigView"));
-            }
+            OnPropertyChanged("ConfigView");
         }
     }
 }
