@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -270,6 +273,55 @@ namespace Client.Tests
                 Environment.SetEnvironmentVariable("windir", oldWindir);
                 Environment.SetEnvironmentVariable("TASK_STORE", oldStore);
             }
+        }
+
+        /// <summary>
+        /// The main window's host, whose page is told when a one-click care step ends.
+        /// </summary>
+        private class MainWindowHost : HostBootstrapper
+        {
+            public MainWindowHost()
+                : base(VCHostProcess.NorlaLia, new string[0])
+            {
+            }
+
+            protected override void ConfigureHostCatalogs(AggregateCatalog aggregateCatalog)
+            {
+                base.ConfigureHostCatalogs(aggregateCatalog);
+                aggregateCatalog.Catalogs.Add(new TypeCatalog(typeof(RecordingPresentation)));
+            }
+        }
+
+        [Export(typeof(IOneClickCarePresentation)), PartCreationPolicy(CreationPolicy.Shared)]
+        private class RecordingPresentation : IOneClickCarePresentation
+        {
+            public readonly List<string> Completed = new List<string>();
+
+            public void ShowMessage(object owner, Action show)
+            {
+            }
+
+            public void UpdateCompletedOperation(int result, OCCOperation operation, FixType type)
+            {
+                Completed.Add(operation + " " + type);
+            }
+        }
+
+        /// <summary>
+        /// The performance fix hands the tune-up on; with no administrator service to run it (the
+        /// test's folder holds no VCAdmin.exe to start),
+        /// the fix lock is given back and the page is asked to check again.
+        /// </summary>
+        [Fact]
+        public void PerformanceFixReachesTheTuneUpWhichAsksForACheckWithoutTheService()
+        {
+            Features.Write("OneClickCare");
+            new MainWindowHost().Run();
+            AppCore.ApplicationService.GetInstanceOf<IOneClickCare>().BeginFixAll(FixType.Performance);
+
+            RecordingPresentation page = (RecordingPresentation)AppCore.ApplicationService.GetInstanceOf<IOneClickCarePresentation>();
+            Assert.Contains("DoOccCheck IoloSystemSearch", page.Completed);
+            Assert.False(AppCore.StateManager.IsLocked(LockType.FixInProgress));
         }
 
         [Fact]

@@ -31,6 +31,8 @@ namespace OneClickCareBL
             CrossModuleCommunication<CommandLineParametersXME>.Subscribe(ParseCommandLine, DispatchThread.Publisher);
             // IntelMonitor asks this plug-in whether the performance monitor runs ("RunIntelMonitor").
             CrossModuleCommunication<QueryConfigSettingXME>.SubscribeForQuery("OneClickCare", AnswerConfigQuery);
+            // The performance fixes publish the tune-up; its dialogs are shown over the main window.
+            CrossModuleCommunication<SystemTuneupXME>.Subscribe(RunSystemTuneup, DispatchThread.UIThread);
             
             // Exactly one branch runs per host process; each opens its endpoints on a background
             // thread so Initialize does not block on opening them, and the thread will not keep
@@ -124,6 +126,14 @@ namespace OneClickCareBL
                 return null;
             }
             return new OCCConfigSettingMgr().ParseConfigurationFile().EnablePerfMonitor;
+        }
+
+        /// <summary>
+        /// Runs the tune-up a performance fix asks for, with its tools and its publisher.
+        /// </summary>
+        private void RunSystemTuneup(SystemTuneupXME xme)
+        {
+            AppCore.ApplicationService.GetInstanceOf<OneClickCareBL>().BeginSystemTuneup(xme.Options, xme.EventPublisher);
         }
 
         /// <summary>
