@@ -3,9 +3,9 @@
 // stand-in of the WCN device's type library (WCNDevice.cs). The devices are the access points of
 // the networks in range that support WPS (a "network" line with a pin= in the file WLANAPI_DATA
 // names, as the wlanapi stand-in reads it), while a wireless interface's radio and switch are on.
-// WCN is an asynchronous provider: GetInstanceCollection answers E_PENDING for its category, and a
-// query's Execute answers E_PENDING and hands the instances to its notification on a thread of its
-// own, then the search-complete event. An instance's SSID property is the SSID's bytes in hexadecimal.
+// WCN is an asynchronous provider: a query's Execute answers E_PENDING and hands the instances to
+// its notification on a thread of its own, then the search-complete event. An instance's SSID
+// property is the SSID's bytes in hexadecimal.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,27 +76,15 @@ namespace WCNDeviceObjectLib
 
     public interface IFunctionDiscovery
     {
-        void GetInstanceCollection(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, out IFunctionInstanceCollection ppIFunctionInstanceCollection);
-
         void CreateInstanceCollectionQuery(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, IFunctionDiscoveryNotification pIFunctionDiscoveryNotification,
             ref ulong pfdqcQueryContext, out IFunctionInstanceCollectionQuery ppIFunctionInstanceCollectionQuery);
     }
 
-    /// <summary>The function instances of the category; only the WCN provider's category has any here.</summary>
+    /// <summary>The queries for function instances; only the WCN provider's category has any here.</summary>
     public class FunctionDiscovery : IFunctionDiscovery
     {
         internal const string CategoryWcn = @"Provider\Microsoft.Networking.WCN";
         internal const int E_PENDING = unchecked((int)0x8000000A);
-
-        /// <summary>Synchronous providers only: the WCN provider's instances come through a query.</summary>
-        public void GetInstanceCollection(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, out IFunctionInstanceCollection ppIFunctionInstanceCollection)
-        {
-            if (pszCategory == CategoryWcn)
-            {
-                throw new COMException("Pending", E_PENDING);
-            }
-            ppIFunctionInstanceCollection = new InstanceCollection(new List<WcnInstance>());
-        }
 
         public void CreateInstanceCollectionQuery(string pszCategory, string pszSubCategory, int fIncludeAllSubCategories, IFunctionDiscoveryNotification pIFunctionDiscoveryNotification,
             ref ulong pfdqcQueryContext, out IFunctionInstanceCollectionQuery ppIFunctionInstanceCollectionQuery)

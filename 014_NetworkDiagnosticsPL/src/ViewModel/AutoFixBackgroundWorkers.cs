@@ -21,7 +21,6 @@ namespace NetworkDiagnosticsPL.ViewModel
         /// </summary>
         private const int InternetChecks = 3;
 
-
         /// <summary>
         /// thread to run auto fix
         /// </summary>
