@@ -49,6 +49,7 @@ namespace Client.Tests
         {
             VCCommonFunc.DeleteRegistryValue("LastRecordNumber");
             File.Delete(_timeRemain);
+            File.Delete(MetricsLog.MetricsFilePath);
             Directory.Delete(_root, true);
         }
 
@@ -80,6 +81,26 @@ namespace Client.Tests
             Assert.Equal(new[] { "AwakeTime", "SleepTime", "ConnectedStandBy", "TotalLength", "FastStartUpTime", "HibernateTime" },
                 logged.Select(l => XElement.Parse(l).Attribute("Action").Value));
             Assert.All(logged, l => Assert.Contains("Area=\"8.4.1.0\"", l));
+        }
+
+        [Fact]
+        public void EachStoredPeriodIsUploadedUntilTheNextNewerStart()
+        {
+            // Newest first, as each collection stores its period.
+            Directory.CreateDirectory(Path.GetDirectoryName(_timeRemain));
+            File.WriteAllText(_timeRemain, "<TimeNode version=\"1.0\"><TimeInfo>" + Period("2024/03/05 08:00:00") + Period("2024/03/01 08:00:00") + "</TimeInfo></TimeNode>");
+
+            RunHost("-uploaddata", () => !File.Exists(_timeRemain));
+            XElement[] logged = File.ReadAllLines(MetricsLog.MetricsFilePath).Select(XElement.Parse).Where(l => (string)l.Attribute("Action") == "TotalLength").ToArray();
+            Assert.Equal(2, logged.Length);
+            Assert.Equal(new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc).Ticks, (long)logged[1].Attribute("StartTicks"));
+            Assert.Equal(new DateTime(2024, 3, 5, 8, 0, 0, DateTimeKind.Utc).Ticks, (long)logged[1].Attribute("EndTicks"));
+        }
+
+        private static string Period(string startUpDate)
+        {
+            return "<TimeLength StartUpDate=\"" + startUpDate + "\"><PowerOnTime AwakeTime=\"08:00:00\" SleepTime=\"02:00:00\" ConnectedStandBy=\"00:00:00\" TotalLength=\"10:00:00\" />"
+                + "<PowerOffTime FastStartUpTime=\"00:00:00\" HibernateTime=\"00:00:00\" /></TimeLength>";
         }
 
         /// <summary>

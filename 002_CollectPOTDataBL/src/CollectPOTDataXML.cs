@@ -179,9 +179,9 @@ namespace CollectPOTDataBL
         }
         
         /// <summary>
-        /// Each TimeLength child spans from its own StartUpDate to the next sibling's StartUpDate,
-        /// or to now for the last child. Six metrics are logged for that span, one per stored
-        /// duration.
+        /// Each TimeLength child spans from its own StartUpDate to the previous (newer) sibling's
+        /// StartUpDate, or to now for the first child. Six metrics are logged for that span, one
+        /// per stored duration.
         /// </summary>
         private void UploadList(System.Xml.XmlNode node)
         {
@@ -213,9 +213,9 @@ namespace CollectPOTDataBL
                                 preTime.Minute, preTime.Second, DateTimeKind.Utc);
                         }
 
-                        if (!((i + 1) < count))
+                        if (i == 0)
                         {
-                            // For the last record curTime is left alone and only curUTCTime moves
+                            // For the newest record curTime is left alone and only curUTCTime moves
                             // to now. The order check below then compares against whatever curTime
                             // held before.
                             curUTCTime = DateTime.UtcNow;
@@ -223,7 +223,7 @@ namespace CollectPOTDataBL
                         else
                         {
                             
-                            System.Xml.XmlNode nextNode = node.ChildNodes[i + 1];
+                            System.Xml.XmlNode nextNode = node.ChildNodes[i - 1];
                             if (nextNode.Attributes.Count != 0)
                             {
                                 curStartUpDate = nextNode.Attributes["StartUpDate"].Value;
@@ -233,9 +233,9 @@ namespace CollectPOTDataBL
                             }
                         }
                
-                        // The file is newest first, so the next sibling is normally older. In that
-                        // usual case curTime is less than preTime and the loop stops after the
-                        // first record. Only a later next sibling lets the loop go on.
+                        // The file is newest first, so the previous sibling is normally newer. Only
+                        // an out-of-order record, whose span end is earlier than its start, stops
+                        // the loop.
                         if (curTime < preTime)
                         {
                             break;
