@@ -292,7 +292,7 @@ namespace ConnectionSetupUI
                 FooterButton3IsEnabled = true;
                 // Non-numeric text shows InvalidWPSPin. Eight digits with a wrong check digit show
                 // IncorrectWPSPin. Shorter or empty input shows nothing.
-                if (WPSPin.Length == 0)
+                if (string.IsNullOrEmpty(WPSPin))
                 {
                     eMsgPanel.Visibility = Visibility.Hidden;
                 }
