@@ -51,9 +51,9 @@ namespace SelfHealBL
                     {
                         //Get PELVOVAN Update availability.
                         //Check whether VU is disabled
-                        if (PELVOVANUpdateCheckMgr.PELVOVANUpdateIsEnbale())
+                        if (!PELVOVANUpdateCheckMgr.PELVOVANUpdateIsEnbale())
                         {
-                            // A true result from this check ends the whole check here; the finally
+                            // A false result from this check ends the whole check here; the finally
                             // block still releases the lock.
                             return;
                         }

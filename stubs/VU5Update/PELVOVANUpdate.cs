@@ -1,8 +1,8 @@
 // Stand-in for the update agent's update component (VU5Update), which the update agent, another
 // program, installs. It answers from the update agent's state as the VUAgentLib stand-in keeps it,
 // the "Tag=value" lines of VUAgentLib.MiteVelObject.SettingsFile: the component is there when that
-// file is; EnableSelfUpdate (the setting the tray hands to the agent) says that the agent updates
-// this product itself; SoftwareUpdateStatus and NeedRestart are the agent's answer to its last
+// file is; EnableSelfUpdate (the setting the tray hands to the agent) says whether this product's
+// own update is enabled; SoftwareUpdateStatus and NeedRestart are the agent's answer to its last
 // update check (5 checked, 7 or 8 no connection, any other value a failed check).
 using System;
 using System.Collections.Generic;
@@ -54,7 +54,7 @@ namespace VU5Update
     public static class PELVOVANUpdateCheckMgr
     {
         /// <summary>
-        /// Whether the update agent updates this product itself (its EnableSelfUpdate setting).
+        /// Whether this product's own update is enabled (the agent's EnableSelfUpdate setting).
         /// </summary>
         public static bool PELVOVANUpdateIsEnbale()
         {
