@@ -1167,6 +1167,7 @@ namespace AdvancedToolsPL.ViewModel
             string loginfo = string.Format("[Diag] Starting diag: {0}", diag.Name);
             _logger.Log(loginfo, WelbeLio.Logger.Category.Default, Priority.High);
             
+            _isCPUFDTest = false;
             CurrentTestName = diag.Name;
             IsDiagsEnabled = false;
             _HWDiagnostics.ExecuteHardwareDiagnosticTool(diag);
