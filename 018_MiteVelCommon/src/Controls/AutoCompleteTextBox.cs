@@ -515,7 +515,8 @@ namespace MiteVel.Common.Controls
                 if (!string.IsNullOrEmpty(TextMemberPath))
                 {
                     PropertyInfo pi = SelectedValue.GetType().GetProperty(TextMemberPath);
-                    _InputTextBox.Text = pi.GetValue(SelectedValue, null).ToString();
+                    object objText = pi != null ? pi.GetValue(SelectedValue, null) : SelectedValue;
+                    _InputTextBox.Text = objText != null ? objText.ToString() : "";
                 }
                 else
                 {
@@ -553,6 +554,10 @@ namespace MiteVel.Common.Controls
                     return;
                 }
 
+                //assigning Text - so we're able to bind the actual input value - since the textbox by default only
+                //updates the source once the control loses focus
+                Text = _InputTextBox.Text;
+
                 // Text that is empty or only spaces closes the list and drops the selection
                 // instead of matching every row.
                 if (ItemsSource == null || (bFilterSuggestionList && string.IsNullOrEmpty(_InputTextBox.Text.Trim())))
@@ -561,10 +566,6 @@ namespace MiteVel.Common.Controls
                     SelectedValue = null;
                     return;
                 }
-
-                //assigning Text - so we're able to bind the actual input value - since the textbox by default only
-                //updates the source once the control loses focus
-                Text = _InputTextBox.Text;
 
                 //get the PropertyInfo of the property (if set) to use for retrieving the text to populate our textbox
                 PropertyInfo TextReflectionProperty = null;
