@@ -21,7 +21,7 @@ namespace MiteVel.Common.Controls
         TextBlock _EmptySearchTextBlock;
         Image _SearchImage;
 
-        private static EventHandler canExecuteChangedHandler;
+        private EventHandler canExecuteChangedHandler;
 
         #endregion // Private Variables
 
@@ -253,8 +253,7 @@ namespace MiteVel.Common.Controls
         private void AddCommand(ICommand oldCommand, ICommand newCommand)
         {
             EventHandler handler = new EventHandler(CanExecuteChanged);
-            // Kept in a static field, so it only ever holds the handler created last by any
-            // SearchBox.
+            // Kept in an instance field, so each SearchBox holds its own handler strongly.
             canExecuteChangedHandler = handler;
             if (newCommand != null)
             {
