@@ -93,7 +93,7 @@ namespace MiteVel.Common.Controls
 
         #region Dependency Properties
 
-        public static readonly DependencyProperty MyTextProperty = DependencyProperty.Register("Content", typeof(object), typeof(SonyContentControl), new UIPropertyMetadata());
+        public static readonly DependencyProperty MyTextProperty = DependencyProperty.Register("Content", typeof(object), typeof(SonyContentControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty ShadowPaddingProperty = DependencyProperty.Register("ShadowPadding", typeof(object), typeof(SonyContentControl), new UIPropertyMetadata());
         public static readonly DependencyProperty TopShadowHeightProperty = DependencyProperty.Register("TopShadowHeight", typeof(object), typeof(SonyContentControl), new UIPropertyMetadata());
         public static readonly DependencyProperty SonyShadowPositionProperty = DependencyProperty.Register("SonyShadowPosition", typeof(string), typeof(SonyContentControl), new UIPropertyMetadata());
@@ -198,9 +198,13 @@ namespace MiteVel.Common.Controls
                         }
                     }
                 }
-            // Runs after the side list and overrides the top row height; a value whose text is not
-            // a number throws FormatException.
-            if (this.TopShadowHeight != null)
+            // Runs after the side list and overrides the top row height; a non-GridLength value whose
+            // text is not a number throws FormatException.
+            if (this.TopShadowHeight is GridLength)
+            {
+                this._area1.RowDefinitions[0].Height = (GridLength)this.TopShadowHeight;
+            }
+            else if (this.TopShadowHeight != null)
             {
                 this._area1.RowDefinitions[0].Height = new GridLength(double.Parse(this.TopShadowHeight.ToString()));
             }
