@@ -59,12 +59,13 @@ namespace MiteVel.Common.Controls
         /// </summary>
         protected override void OnRender(DrawingContext drawingContext)
         {
+            FileStream fileStream = null;
             try
             {
 
                 // Opened read-only and shared for reading, so other readers are allowed while the
                 // file is open.
-                FileStream fileStream = File.Open(Source, FileMode.Open, FileAccess.Read, FileShare.Read);
+                fileStream = File.Open(Source, FileMode.Open, FileAccess.Read, FileShare.Read);
 
 
                 FlowDocument flowDocument = new FlowDocument();
@@ -162,6 +163,11 @@ namespace MiteVel.Common.Controls
             }
             catch
             { }
+            finally
+            {
+                if (fileStream != null)
+                    fileStream.Dispose();
+            }
         }
     }
 }
