@@ -28,7 +28,7 @@ namespace MiteVel.Common.Converters
                     // Save leaves the stream at its end, so it must be rewound before WPF decodes
                     // it.
                     ms.Seek(0, System.IO.SeekOrigin.Begin);
-                    objReturn = BitmapFrame.Create(ms);
+                    objReturn = BitmapFrame.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 
                 }
             }
@@ -40,17 +40,17 @@ namespace MiteVel.Common.Converters
                     // Bitmaps and other images are re-encoded as PNG; icons keep their own format.
                     objImg.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                     ms.Seek(0, System.IO.SeekOrigin.Begin);
-                    objReturn = BitmapFrame.Create(ms);
+                    objReturn = BitmapFrame.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 }
             }
-            else
+            else if (value != null)
             {
                 using (MemoryStream ms = new MemoryStream())
                 {
                     System.Drawing.Image objImg = (System.Drawing.Image)value;
                     objImg.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                     ms.Seek(0, System.IO.SeekOrigin.Begin);
-                    objReturn = BitmapFrame.Create(ms);
+                    objReturn = BitmapFrame.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 }
             }
 
