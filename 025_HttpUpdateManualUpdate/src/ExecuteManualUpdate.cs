@@ -219,6 +219,11 @@ namespace HttpUpdate.ManualUpdate
         {
             if (disposing)
             {
+                if (dm != null)
+                {
+                    this.dm.DownLoadCompleted -= this.DownLoadComplete_EventHandler;
+                }
+
                 downloadSycnEvent.Close();
             }
         }
