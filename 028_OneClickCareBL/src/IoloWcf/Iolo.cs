@@ -90,6 +90,7 @@ namespace OneClickCareBL.IoloWcf
             // Reset all per-run flags before any engine event can fire. The wait loop below would
             // otherwise exit at once on values left over from the previous run.
             _ioloProgress = 0;
+            _ioloInOCCPercent = 0;
             _bScanFinish = false;
             _isCancelTuneup = false;
             _bCleanFinish = false;
