@@ -366,6 +366,9 @@ namespace Client.Tests
             {
                 Assert.True((bool)isShown.Invoke(occ, new object[] { CheckResult.Dead }));
                 Assert.False((bool)isShown.Invoke(occ, new object[] { CheckResult.Alarm }));
+                // No language's Contacts.xml passes the schema: no link.
+                File.WriteAllText(contacts, "<Other />");
+                Assert.False((bool)isShown.Invoke(occ, new object[] { CheckResult.Dead }));
             }
             finally
             {

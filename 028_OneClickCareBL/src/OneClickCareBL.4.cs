@@ -693,38 +693,20 @@ namespace OneClickCareBL
             string contactPath = string.Empty;
             try
             {
-                string langRegionPath = string.Empty;
-
-                // Everything from the last "langregion" onward, whatever the case, is kept as the
-                // relative part. With no match, the part is empty and Contacts.xml sits directly
-                // under Contact.
-                int s = path.LastIndexOf("langregion", StringComparison.CurrentCultureIgnoreCase);
-                if (s != -1)
-                {
-                    langRegionPath = path.Substring(s);
-                }
-
-                StringBuilder contactFile = new StringBuilder(VCPathManager.VCProgramDataPath);
-                contactFile.Append("Contact\\");
-                contactFile.Append(langRegionPath);
-                contactFile.Append("\\Contacts.xml");
-
-                contactPath = contactFile.ToString();
+                contactPath = BuildContactPath(path);
 
                 //to use Xsd schema validation
                 var validation = new XsdValidation(contactPath, VCPathManager.ContactsXSDFilePath);
                 // If schema validation fails, the current region's default language is tried next,
-                // then the default language. Each of those calls runs the same fallback itself, so
-                // a broken default file makes the calls nest again and again. That recursion ends
-                // only when an exception is caught. The result is empty when even the last file
+                // then the default language. The result is empty when even the last file
                 // does not validate.
                 if (!validation.Result)
                 {
-                    contactPath = GetContactPath(VCCommonFunc.Instance.CurRegionDefLangPath);
+                    contactPath = BuildContactPath(VCCommonFunc.Instance.CurRegionDefLangPath);
                     validation = new XsdValidation(contactPath, VCPathManager.ContactsXSDFilePath);
                     if (!validation.Result)
                     {
-                        contactPath = GetContactPath(VCCommonFunc.Instance.DefaultLangPath);
+                        contactPath = BuildContactPath(VCCommonFunc.Instance.DefaultLangPath);
                         validation = new XsdValidation(contactPath, VCPathManager.ContactsXSDFilePath);
                     }
                 }
@@ -739,6 +721,29 @@ namespace OneClickCareBL
 
             return contactPath;
         }
+
+        /// <summary>Builds the Contacts.xml path for a language path without validating it.</summary>
+        private string BuildContactPath(string path)
+        {
+            string langRegionPath = string.Empty;
+
+            // Everything from the last "langregion" onward, whatever the case, is kept as the
+            // relative part. With no match, the part is empty and Contacts.xml sits directly
+            // under Contact.
+            int s = path.LastIndexOf("langregion", StringComparison.CurrentCultureIgnoreCase);
+            if (s != -1)
+            {
+                langRegionPath = path.Substring(s);
+            }
+
+            StringBuilder contactFile = new StringBuilder(VCPathManager.VCProgramDataPath);
+            contactFile.Append("Contact\\");
+            contactFile.Append(langRegionPath);
+            contactFile.Append("\\Contacts.xml");
+
+            return contactFile.ToString();
+        }
+
         private XmlNode LoadLandingPageNode()
         {
             XmlNode node = null;
