@@ -30,7 +30,7 @@ namespace OneClickCareBL
             else
             {
                 // Legacy Vaio7 xml has no Version specification in their Root
-                foreach (XmlElement node in doc.DocumentElement.ChildNodes)
+                foreach (XmlElement node in doc.DocumentElement.ChildNodes.OfType<XmlElement>())
                 {
                     if (node.Name == "VC")
                     {
@@ -44,7 +44,7 @@ namespace OneClickCareBL
         private static double GetVersion(XmlElement node)
         {
             double version = 0;
-            foreach (XmlElement checkNode in node.ChildNodes)
+            foreach (XmlElement checkNode in node.ChildNodes.OfType<XmlElement>())
             {
                 if (checkNode.Name == "check")
                 {
@@ -74,7 +74,7 @@ namespace OneClickCareBL
         private static void InjectSortIndecies(XmlElement node)
         {
             if (node.HasChildNodes)
-                foreach (XmlElement childNode in node.ChildNodes)
+                foreach (XmlElement childNode in node.ChildNodes.OfType<XmlElement>())
                     InjectSortIndecies(childNode);
 
             switch (node.Name.ToLowerInvariant())
