@@ -51,6 +51,7 @@ namespace SolveBL
         public void StartProgressBar(string title, string desc, SolveMgr solveMgr)
         {
             _solveMgr = solveMgr;
+            _bIsCancel = false;
             if (_progressData != null)
             {
                 _progressData.Progress = 0;
@@ -83,8 +84,8 @@ namespace SolveBL
         /// </summary>
         public void OnCancel(object sender, EventArgs eventArgs)
         {
-            // Set before DoCancel so IsCancel already reads true if DoCancel fails. Nothing in
-            // this class clears it, so it stays true after a later start.
+            // Set before DoCancel so IsCancel already reads true if DoCancel fails.
+            // StartProgressBar clears it for the next run.
             _bIsCancel = true;
             _solveMgr.DoCancel();
         }
