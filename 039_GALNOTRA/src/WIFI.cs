@@ -436,9 +436,9 @@ namespace GALNOTRA
                 // first line names column n of the second, for example "nrSamples, average,1,2"
                 // over "2,150,240,60".
                 String firstLine = "nrSamples, average";
-                // double.ToString() and int.ToString() use the current culture, so the decimal
-                // separator in this line depends on machine settings.
-                String secondLine = nrSamples.ToString() + "," + averge.ToString();
+                // The average is formatted with the invariant culture, so its decimal separator
+                // never adds a column to this comma-joined line.
+                String secondLine = nrSamples.ToString() + "," + averge.ToString( CultureInfo.InvariantCulture );
                 for( int i = 0; i < aggrDataList.Count(); i++ )
                 {
                     firstLine = firstLine + "," + aggrDataList[i].state.ToString();
