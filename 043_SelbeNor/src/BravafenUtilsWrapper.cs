@@ -569,6 +569,7 @@ namespace SelbeNor
                 {
                     // This is the only place the initialised flag is set, so it implies every
                     // delegate is bound.
+                    m_SuInitialize(SU_INIT_SUGETMACHINEID);
                     m_bIntialed = true;
                 }
             }
