@@ -876,9 +876,15 @@ namespace CalvoTra
 
             if (searcher != null)
             {
-                foreach (ManagementObject queryObj in searcher.Get())
+                try
                 {
-                    outEntiry.Add(queryObj);
+                    foreach (ManagementObject queryObj in searcher.Get())
+                    {
+                        outEntiry.Add(queryObj);
+                    }
+                }
+                catch
+                {
                 }
             }
 
