@@ -160,6 +160,7 @@ namespace ElneNia
 
                         if (0 != NativeWiFiAPI.WlanQueryInterface(_wlanHandle, ref iface.InterfaceGuid, NativeWiFiAPI.WLAN_INTF_OPCODE.wlan_intf_opcode_current_connection, IntPtr.Zero, out dataSize, ref attribEntryPtr, IntPtr.Zero))
                         {
+                            NativeWiFiAPI.WlanFreeMemory(ifListPtr);
                             return false;
                         }
                         _wlanAttributes = new NativeWiFiAPI.WLAN_CONNECTION_ATTRIBUTES(attribEntryPtr);
@@ -524,7 +525,12 @@ namespace ElneNia
                     sb.Append("timeStamp\tstate\treasonCode\thashedBssid\r\n");
                 }
 
-                foreach (ErrorInfo info in _errorList)
+                List<ErrorInfo> written;
+                lock (_lockError)
+                {
+                    written = new List<ErrorInfo>(_errorList);
+                }
+                foreach (ErrorInfo info in written)
                 {
                     string tempData;
                     sb.Append(info.TimeStamp.ToString()).Append("\t");
@@ -549,8 +555,8 @@ namespace ElneNia
 
                 lock (_lockError)
                 {
-                    // The queue is cleared only after the write and pruning calls have returned.
-                    _errorList.Clear();
+                    // Written entries are removed only after the write and pruning calls have returned.
+                    _errorList.RemoveAll(written.Contains);
                 }
             }
         }
@@ -583,7 +589,12 @@ namespace ElneNia
                     sb.Append("timeStamp\tstate\thashedBssid\tsecurityEnabled\tauthentication\tcipher\tsignal\r\n");
                 }
 
-                foreach (WIFIInfoE info in _WIFIInfoListE)
+                List<WIFIInfoE> written;
+                lock (_lockInfoE)
+                {
+                    written = new List<WIFIInfoE>(_WIFIInfoListE);
+                }
+                foreach (WIFIInfoE info in written)
                 {
                     string tempData;
                     sb.Append(info.TimeStamp.ToString()).Append("\t");
@@ -606,7 +617,7 @@ namespace ElneNia
 
                 lock (_lockInfoE)
                 {
-                    _WIFIInfoListE.Clear();
+                    _WIFIInfoListE.RemoveAll(written.Contains);
                 }
             }
         }
@@ -639,7 +650,12 @@ namespace ElneNia
                     sb.Append("timeStamp\tradioType\tchannel\tchannelFrequencies\tsecurityEnabled\tauthentication\tcipher\tsignal\r\n");
                 }
 
-                foreach (WIFIInfoP info in _WIFIInfoListP)
+                List<WIFIInfoP> written;
+                lock (_lockInfoP)
+                {
+                    written = new List<WIFIInfoP>(_WIFIInfoListP);
+                }
+                foreach (WIFIInfoP info in written)
                 {
                     sb.Append(info.TimeStamp.ToString()).Append("\t");
                     sb.Append(info.RadioType).Append("\t");
@@ -661,7 +677,7 @@ namespace ElneNia
 
                 lock (_lockInfoP)
                 {
-                    _WIFIInfoListP.Clear();
+                    _WIFIInfoListP.RemoveAll(written.Contains);
                 }
             }
         }
