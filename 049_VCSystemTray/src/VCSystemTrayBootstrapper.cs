@@ -693,7 +693,7 @@ namespace VCSystemTray
                     }
                 }
             })
-            { Priority = ThreadPriority.Normal }.Start();
+            { Priority = ThreadPriority.Normal, IsBackground = true }.Start();
         }
 
         /// <summary>
