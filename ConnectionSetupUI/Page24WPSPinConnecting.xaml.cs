@@ -304,7 +304,7 @@ namespace ConnectionSetupUI
                     errorMsg.Visibility = Visibility.Visible;
                     errorMsg.Text = Localization.Properties.Resources.InvalidWPSPin;
                 }
-                else if(WPSPin.Length != 0 && WPSPin.Length == 8 && !Validation.GetHasError(textBoxWpsPin) && !ValidateChecksum(textBoxWpsPin.Text.ToString()))
+                else if(WPSPin.Length != 0 && WPSPin.Length == 8 && !Validation.GetHasError(textBoxWpsPin) && !ValidateChecksum(textBoxWpsPin.Text))
                 {
                     eMsgPanel.Visibility = Visibility.Visible;
                     routerErrorMsg.Visibility = Visibility.Hidden;

@@ -275,7 +275,7 @@ namespace ElneNia
                 DateTime basedt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 // This is whole seconds since the Unix epoch in UTC. A tick is 100 ns, so dividing
                 // by 10,000,000 gives seconds, and 15,000,000,000 ticks becomes 1500 seconds.
-                wifiInfo.TimeStamp = (long)((DateTime.UtcNow - basedt).Ticks / 10000000);
+                wifiInfo.TimeStamp = (DateTime.UtcNow - basedt).Ticks / TimeSpan.TicksPerSecond;
                 wifiInfo.State = (int)state;
                 string bssid = string.Empty;
                 // The six BSSID bytes become lowercase hex pairs joined by colons, and no colon
@@ -325,7 +325,7 @@ namespace ElneNia
             WIFIInfoP wifiInfo = new WIFIInfoP();
             DateTime basedt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-            wifiInfo.TimeStamp = (long)((DateTime.UtcNow - basedt).Ticks / 10000000);
+            wifiInfo.TimeStamp = (DateTime.UtcNow - basedt).Ticks / TimeSpan.TicksPerSecond;
             switch (_phyType)
             {
                 case NativeWiFiAPI.DOT11_PHY_TYPE.dot11_phy_type_dsss:
@@ -708,7 +708,7 @@ namespace ElneNia
                 info.Bssid = bssid;
 
                 DateTime basedt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                info.TimeStamp = (long)((DateTime.UtcNow - basedt).Ticks / 10000000);
+                info.TimeStamp = (DateTime.UtcNow - basedt).Ticks / TimeSpan.TicksPerSecond;
                 // The reason code is stored as the decimal text of the value from the API.
                 info.ReasonCode = reasonCode;
                 info.State = (int)wlanState;
@@ -729,7 +729,7 @@ namespace ElneNia
         {
             DateTime now = DateTime.UtcNow;
             DateTime basedt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            var cmpTimeStamp = (long)((now - basedt).Ticks / 10000000);
+            var cmpTimeStamp = (now - basedt).Ticks / TimeSpan.TicksPerSecond;
 
             lock (_lockInfoE)
             {

@@ -271,7 +271,7 @@ namespace SelfHealBL
             {
                 //launch MiteVelUpdate.exe with '/s+' or '/manual+' option
                 string regionFolder = _localizationSupport.GetRegionFolder();
-                string workPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                string workPath = AppDomain.CurrentDomain.BaseDirectory;
                 string longStrMiteVelUpdateSilence = string.Empty;
                 if (silence)
                 {

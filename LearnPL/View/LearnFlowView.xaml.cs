@@ -142,7 +142,7 @@ namespace LearnPL.View
         private void PlayMedia(object sender, RoutedEventArgs e)
         {
 
-            media.Volume = ViewModel.UnmutedVisibility == Visibility.Visible ? 0.0 : (double)volumeControl.Value;
+            media.Volume = ViewModel.UnmutedVisibility == Visibility.Visible ? 0.0 : volumeControl.Value;
             media.Play();
             ViewModel.PauseBtnVisibility = Visibility.Visible;
             ViewModel.PlayBtnVisibility = Visibility.Hidden;

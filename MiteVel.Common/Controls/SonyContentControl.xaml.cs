@@ -20,7 +20,7 @@ namespace MiteVel.Common.Controls
         #region Public Properties
         public new object Content
         {
-            get { return (object)GetValue(MyTextProperty); }
+            get { return GetValue(MyTextProperty); }
             set { SetValue(MyTextProperty, value); }
         }
 
