@@ -519,14 +519,14 @@ namespace SelbeNor
         {
             try
             {
-                RegistryKey machineType = Registry.LocalMachine.OpenSubKey(@"Software\Sony Corporation\Shared Info\Shared Dlls");
+                RegistryKey machineType = Registry.LocalMachine.OpenSubKey(SUDLL_DIR);
                 if (null == machineType)
                 {
                     goto _EXIT;
                 }
 
                 // The registry value holds the module path handed to LoadLibrary.
-                string machineKey = machineType.GetValue("BravafenUtils.dll").ToString();
+                string machineKey = machineType.GetValue(SUDLL_NAME).ToString();
                 machineType.Close();
 
                 if(null == machineKey)
