@@ -670,8 +670,7 @@ namespace CalvoTra
                         continue;
                     }
 
-                    List<CounterEntity> entities = diskEntity.Value;
-                    foreach (CounterEntity item in entities)
+                    foreach (CounterEntity item in diskEntity.Value)
                     {
                         try
                         {
@@ -688,12 +687,10 @@ namespace CalvoTra
                                 case AVG_DISK_BYTES_PER_READ:
                                     // Byte counters use NextSample().RawValue, the raw cumulative
                                     // reading, not a computed average; deltas are derived later.
-                                    CounterSample smplRead = item.Counter.NextSample();
-                                    toAdd.CumDiskBytesRead = smplRead.RawValue;
+                                    toAdd.CumDiskBytesRead = item.Counter.NextSample().RawValue;
                                     break;
                                 case AVG_DISK_BYTES_PER_WRITE:
-                                    CounterSample smplWirte = item.Counter.NextSample();
-                                    toAdd.CumDiskBytesWrite = smplWirte.RawValue;
+                                    toAdd.CumDiskBytesWrite = item.Counter.NextSample().RawValue;
                                     break;
                                 case DISK_TIME:
                                     toAdd.PercentDiskTime = item.Counter.NextValue();

@@ -141,8 +141,7 @@ namespace ContactAndSupportBL
 
         private static Contact[] ReadContacts(XmlDocument document, string page)
         {
-            XmlNodeList nodes = document.DocumentElement.SelectNodes(page + "/Contact");
-            return nodes.OfType<XmlElement>().Select(e => new Contact
+            return document.DocumentElement.SelectNodes(page + "/Contact").OfType<XmlElement>().Select(e => new Contact
             {
                 ContactId = e.HasAttribute("Id") ? (ContactId)Enum.Parse(typeof(ContactId), e.GetAttribute("Id")) : ContactId.OtherInfo,
                 Title = Text(e, "Title"),

@@ -460,14 +460,12 @@ namespace ElneNia
                 // Among MSM notifications, only code 3 is recorded, as authenticating.
                 if (wlanNotifData.notificationCode == 3) //wlan_notification_msm_authenticating
                 {
-                    NativeWiFiAPI.WlanState target = NativeWiFiAPI.WlanState.wlan_state_authenticating;
-                    SaveWlanDataE(target);
+                    SaveWlanDataE(NativeWiFiAPI.WlanState.wlan_state_authenticating);
                 }
             }
             else if (wlanNotifData.notificationSource == NativeWiFiAPI.WLAN_NOTIFICATION_SOURCE.WLAN_NOTIFICATION_SOURCE_NONE)
             {
-                NativeWiFiAPI.WlanState target = NativeWiFiAPI.WlanState.wlan_state_unknown;
-                SaveWlanDataE(target);
+                SaveWlanDataE(NativeWiFiAPI.WlanState.wlan_state_unknown);
             }
         }
 
@@ -532,14 +530,12 @@ namespace ElneNia
                 }
                 foreach (ErrorInfo info in written)
                 {
-                    string tempData;
                     sb.Append(info.TimeStamp.ToString()).Append("\t");
                     sb.Append(info.State.ToString()).Append("\t");
                     sb.Append(info.ReasonCode).Append("\t");
                     // The BSSID is hashed before it is written, so the raw access-point address
                     // never appears in the log file.
-                    tempData = Utilities.HashSrl.GetHashedSerial(info.Bssid, null);
-                    sb.Append(tempData);
+                    sb.Append(Utilities.HashSrl.GetHashedSerial(info.Bssid, null));
                     sb.Append("\r\n");
                 }
 
@@ -596,11 +592,9 @@ namespace ElneNia
                 }
                 foreach (WIFIInfoE info in written)
                 {
-                    string tempData;
                     sb.Append(info.TimeStamp.ToString()).Append("\t");
                     sb.Append(info.State.ToString()).Append("\t");
-                    tempData = Utilities.HashSrl.GetHashedSerial(info.BSSID, null);
-                    sb.Append(tempData).Append("\t");
+                    sb.Append(Utilities.HashSrl.GetHashedSerial(info.BSSID, null)).Append("\t");
                     sb.Append(info.SecurityEnabled).Append("\t");
                     sb.Append(info.Authentication.ToString()).Append("\t");
                     sb.Append(info.Cipher.ToString()).Append("\t");

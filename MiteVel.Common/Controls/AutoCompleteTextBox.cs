@@ -209,8 +209,7 @@ namespace MiteVel.Common.Controls
                 throw new MissingMemberException("AutoCompleteTextBox template is missing member PART_InputTextBox");
             }
 
-            string sTmp = InitialText;
-            if (!string.IsNullOrEmpty(sTmp))
+            if (!string.IsNullOrEmpty(InitialText))
             {
                 _InputTextBox.Text = InitialText;
                 _bClearInitialText = true;

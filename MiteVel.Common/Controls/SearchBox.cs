@@ -168,8 +168,7 @@ namespace MiteVel.Common.Controls
         {
             if (_TextBox.Text.Length > 0)
             {
-                RoutedEventArgs newEventArgs = new RoutedEventArgs(SearchBox.DoSearchEvent);
-                RaiseEvent(newEventArgs);
+                RaiseEvent(new RoutedEventArgs(SearchBox.DoSearchEvent));
             }
         }
 
@@ -246,15 +245,13 @@ namespace MiteVel.Common.Controls
         /// </summary>
         private void RemoveCommand(ICommand oldCommand, ICommand newCommand)
         {
-            EventHandler handler = CanExecuteChanged;
-            oldCommand.CanExecuteChanged -= handler;
+            oldCommand.CanExecuteChanged -= CanExecuteChanged;
         }
 
         private void AddCommand(ICommand oldCommand, ICommand newCommand)
         {
-            EventHandler handler = new EventHandler(CanExecuteChanged);
             // Kept in an instance field, so each SearchBox holds its own handler strongly.
-            canExecuteChangedHandler = handler;
+            canExecuteChangedHandler = new EventHandler(CanExecuteChanged);
             if (newCommand != null)
             {
                 newCommand.CanExecuteChanged += canExecuteChangedHandler;
