@@ -126,7 +126,7 @@ namespace Client.Tests
             }
         }
 
-        private void Radio(string networksAndProfiles)
+        private void WriteWlanData(string networksAndProfiles)
         {
             File.WriteAllText(_data, Interface + networksAndProfiles);
         }
@@ -168,7 +168,7 @@ namespace Client.Tests
         {
             // A WPA-Personal network with TKIP: the profile takes its own security. The stand-in ends
             // each attempt after WlanConnect has returned, as the platform does.
-            Radio("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\tauth=WPAPSK\tcipher=TKIP\n"
+            WriteWlanData("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\tauth=WPAPSK\tcipher=TKIP\n"
                 + "network\tWeak\tbssid=00:1a:2b:3c:4d:60\tsignal=20\tchannel=1\tfrequency=2412000\tphy=6\tkey=other\n");
             ChooseNetwork("HomeNet");
             Assert.Equal(new[] { "HomeNet", "Weak" }, AvailableNetworkListManager.GetInstance().NetworkList.Select(n => n.SSID));
@@ -190,7 +190,7 @@ namespace Client.Tests
         [Fact]
         public void WpsPushButtonConnectsWhenTheRoutersButtonIsPressed()
         {
-            Radio("network\tRouterNet\tbssid=00:1a:2b:3c:4d:70\tsignal=70\tchannel=11\tfrequency=2462000\tphy=7\tkey=wps-key\tpin=49226874\tbutton=pressed\n");
+            WriteWlanData("network\tRouterNet\tbssid=00:1a:2b:3c:4d:70\tsignal=70\tchannel=11\tfrequency=2462000\tphy=7\tkey=wps-key\tpin=49226874\tbutton=pressed\n");
             ChooseNetwork("RouterNet");
             Expect(WizardPages.WPSPinConnecting);
             Post(UserSelection.GOTO_PUSH_BUTTON);
@@ -213,7 +213,7 @@ namespace Client.Tests
         [Fact]
         public void WpsPinIsRefusedWhenWrongAndConnectsWhenRight()
         {
-            Radio("network\tRouterNet\tbssid=00:1a:2b:3c:4d:70\tsignal=70\tchannel=11\tfrequency=2462000\tphy=7\tkey=wps-key\tpin=49226874\n");
+            WriteWlanData("network\tRouterNet\tbssid=00:1a:2b:3c:4d:70\tsignal=70\tchannel=11\tfrequency=2462000\tphy=7\tkey=wps-key\tpin=49226874\n");
             ChooseNetwork("RouterNet");
             Expect(WizardPages.WPSPinConnecting);
 
@@ -234,7 +234,7 @@ namespace Client.Tests
             // The wizard's start (App.Main) loads the metrics service as the other programs do.
             Features.Write("MetricsController");
             new HostBootstrapper(VCHostProcess.Unknown, new string[0]).Run();
-            Radio(string.Empty);
+            WriteWlanData(string.Empty);
             _setup.CreateConnection(EntryPoint.ENTRY_CREATE_CONNECTION);
             Expect(WizardPages.NoNetworkListFound);
             VECMetricsLogging.PhilatelistCall(60, null);
@@ -255,7 +255,7 @@ namespace Client.Tests
         [Fact]
         public void RouterIsSetUpThroughItsLoginAfterAWrongPassword()
         {
-            Radio("network\tCafe\tbssid=00:1a:2b:3c:4d:80\tsignal=60\tchannel=1\tfrequency=2412000\tphy=7\n");
+            WriteWlanData("network\tCafe\tbssid=00:1a:2b:3c:4d:80\tsignal=60\tchannel=1\tfrequency=2412000\tphy=7\n");
             ChooseNetwork("Cafe");
             Expect(WizardPages.SecurityOptions);
             Post(UserSelection.ButtonUpgradeSecurity);
@@ -291,7 +291,7 @@ namespace Client.Tests
         public void SavedProfileConnectsAndWithoutInternetShowsTheNoInternetPage()
         {
             _internet = false;
-            Radio("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\n"
+            WriteWlanData("network\tHomeNet\tbssid=00:1a:2b:3c:4d:5e\tsignal=80\tchannel=6\tfrequency=2437000\tphy=7\tkey=secret-key\n"
                 + "profile\tHomeNet\tkey=secret-key\n");
             ChooseNetwork("HomeNet");
             Expect(WizardPages.NoInternet);
@@ -352,10 +352,10 @@ namespace Client.Tests
         [Fact]
         public void SavedProfilesAreListedAndExportedThroughTheProfileDialog()
         {
-            Radio(string.Empty);
+            WriteWlanData(string.Empty);
             Assert.False(SavedProfileManager.GetInstance().RefreshList());
 
-            Radio("profile\tHomeNet\tkey=secret-key\nprofile\tOffice\tkey=office-key\n");
+            WriteWlanData("profile\tHomeNet\tkey=secret-key\nprofile\tOffice\tkey=office-key\n");
             Assert.True(SavedProfileManager.GetInstance().RefreshList());
             Assert.Equal(new[] { "HomeNet", "Office" }, SavedProfileManager.GetInstance().ProfileList.Select(p => p.SSID));
 
