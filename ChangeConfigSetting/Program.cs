@@ -97,17 +97,8 @@ namespace ChangeConfigSetting
         {
             try
             {
-                //Delete Features.xml in folder "C:\ProgramData\Sony Corporation\PELVOVAN Care"
                 KnownPathManager pathMgr = new KnownPathManager();
-                // The installed copy is deleted first because File.Copy without overwrite throws
-                // when the target exists. If the region check below fails, the installed copy
-                // stays deleted and nothing replaces it.
                 String pathExist = pathMgr.GetProgramDataPath() + @"\Sony Corporation\PELVOVAN Care\features.xml";
-
-                if (File.Exists(pathExist))
-                {
-                    File.Delete(pathExist);
-                }
 
                 //Copy Features.xml to folder "C:\ProgramData\Sony Corporation\PELVOVAN Care"
                 ILocalizationSupport langSupport = new LocalizationSupport();
@@ -120,6 +111,14 @@ namespace ChangeConfigSetting
                 // run.
                 if (File.Exists(filePathRegion) && IsCorrectFeaturesPath(filePathRegion, ref fileDefault))
                 {
+                    //Delete Features.xml in folder "C:\ProgramData\Sony Corporation\PELVOVAN Care"
+                    // The installed copy is deleted only when a region file replaces it, because
+                    // File.Copy without overwrite throws when the target exists.
+                    if (File.Exists(pathExist))
+                    {
+                        File.Delete(pathExist);
+                    }
+
                     File.Copy(fileDefault, pathExist);
                 }
             }

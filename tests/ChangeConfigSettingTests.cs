@@ -156,6 +156,16 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void VuDisableKeepsTheProgramDataCopyWhenNoLanguageFolderHasOne()
+        {
+            File.WriteAllText(Path.Combine(_dataFolder, "features.xml"), "old");
+
+            Run("/vudisable", "de_DE.UTF-8");
+
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_dataFolder, "features.xml")));
+        }
+
+        [Fact]
         public void SecurityEncryptsPlainReportsAndMessageOnce()
         {
             string report = Path.Combine(_dataFolder, "report", "Report00001.xml");
