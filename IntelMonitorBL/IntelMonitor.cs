@@ -342,13 +342,15 @@ namespace IntelMonitorBL
 
                 if (constructForMetrics)
                 {
-                    // IntenseProcesses is enumerated a second time here for metrics;
-                    // process.MainModule is not null-checked, so a null module ends up in the
-                    // catch below.
+                    // IntenseProcesses is enumerated a second time here for metrics; a process
+                    // without a main module is not logged.
                     foreach (var process in _intervalsecond.IntenseProcesses())
                     {
-                        MetricsController.LogItem("MiteVel", "FrequentlyUsedApps", process.MainModule.Name,
-                            process.nInvocations.ToString(), Math.Round(process.Runtime.TotalMinutes).ToString());
+                        if (process.MainModule != null)
+                        {
+                            MetricsController.LogItem("MiteVel", "FrequentlyUsedApps", process.MainModule.Name,
+                                process.nInvocations.ToString(), Math.Round(process.Runtime.TotalMinutes).ToString());
+                        }
                     }
                 }
             }
@@ -634,6 +636,7 @@ namespace IntelMonitorBL
         {
             if (isEnableIntel)
             {
+                var collectorIsRunning = false;
                 // check if file exist or not
                 try
                 {
@@ -651,7 +654,7 @@ namespace IntelMonitorBL
                     }
                     else if (Convert.ToDateTime(checkDate, _culture).AddDays(7) <= _currentDateTime)
                     {
-                        var collectorIsRunning = false;
+                        collectorIsRunning = false;
                         // The collector is paused while the interval is summarized and its data
                         // files are deleted, and restarted afterwards only if it was running.
                         if (global::IntelMonitor.IntelMonitor.IsCollectorRunning())
@@ -695,6 +698,12 @@ namespace IntelMonitorBL
                                              currentdate.Day, currentdate.Hour,
                                              currentdate.Minute, currentdate.Second);
                     VCCommonFunc.SetRegistryValue("summarizeDate", date);
+
+                    // A failed summary still restarts the collector it paused.
+                    if (collectorIsRunning)
+                    {
+                        global::IntelMonitor.IntelMonitor.ToggleCollector(true);
+                    }
                 }
             }
         }
@@ -1157,7 +1166,7 @@ namespace IntelMonitorBL
                 {
                     name = process.ProcessDescription;
                 }
-                else if (!string.IsNullOrEmpty(process.MainModule.Name))
+                else if (process.MainModule != null && !string.IsNullOrEmpty(process.MainModule.Name))
                 {
                     name = process.MainModule.Name;
                 }
@@ -1768,8 +1777,9 @@ namespace IntelMonitorBL
                 if (AppCore.HostProcess == VCHostProcess.VCAgentServer)
                 {
                     // The given time replaces the one captured at construction, so all windows and
-                    // stored dates below use it; the cached formatted date keeps its first value.
+                    // stored dates below use it, the formatted date too.
                     _currentDateTime = currentDateTime;
+                    _formattedDateTime = null;
                     this.Initialize();
                     // Order matters: weekly packaging runs before the summary deletes .dat and
                     // .xml files, and the monthly report runs last.

@@ -77,7 +77,8 @@ namespace Client.Tests
 
         /// <summary>
         /// The collector's samples: each day of the last 60 an hour of system use, the network
-        /// moving 1000 bytes a second 30-60 days ago and 1500 since.
+        /// moving 1000 bytes a second 30-60 days ago and 1500 since, and a started program the
+        /// collector could not name.
         /// </summary>
         private static void WriteSamples()
         {
@@ -93,6 +94,7 @@ namespace Client.Tests
                 lines.Add("S\t" + time + "\t3600\t0.2\t" + (3600L * 2000000) + "\t" + (3600 * (day < 30 ? 1500 : 1000)));
                 lines.Add("P\t" + time + "\tupdater.exe\tUpdater\t5000\t3600\t0\t0");
                 lines.Add("P\t" + time + "\teditor.exe\t\t100\t600\t1\t2");
+                lines.Add("P\t" + time + "\t\t\t0\t60\t1\t1");
             }
             File.WriteAllLines(Path.Combine(DataFolder, "samples.dat"), lines);
         }
@@ -123,6 +125,39 @@ namespace Client.Tests
             Assert.Contains(metrics, l => l.Contains("Function=\"UnresolvedIssues\"") && l.Contains("Result=\"b12\""));
             Assert.DoesNotContain(metrics, l => l.Contains("Result=\"b45\""));
             Assert.Equal(MetricsUtility.FormatDate(Now), VCCommonFunc.GetRegistryValue("IntelDataLastCollected"));
+
+            // One monitor called again a week later stores that day, not the first one.
+            IntelMonitorBL.IntelMonitor monitor = new IntelMonitorBL.IntelMonitor();
+            VCCommonFunc.SetRegistryValue("IntelPerfLastCollected", MetricsUtility.FormatDate(Now.AddDays(-8)));
+            monitor.PrepareIntelData(Now);
+            monitor.PrepareIntelData(Now.AddDays(8));
+            Assert.Equal(MetricsUtility.FormatDate(Now.AddDays(8)), VCCommonFunc.GetRegistryValue("IntelPerfLastCollected"));
+        }
+
+        [Fact]
+        public void SummaryThatFailsRestartsTheCollectorItPaused()
+        {
+            string samples = Path.Combine(TestEnvironment.ProgramData, "collector");
+            Environment.SetEnvironmentVariable("INTELMONITOR_DATA", samples);
+            VCCommonFunc.SetRegistryValue("summarizeDate", Now.AddDays(-8).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
+            if (Directory.Exists(DataFolder))
+            {
+                Directory.Delete(DataFolder, true);
+            }
+            // A file where the summary is saved.
+            File.WriteAllText(DataFolder, string.Empty);
+            try
+            {
+                Assert.True(global::IntelMonitor.IntelMonitor.ToggleCollector(true));
+                new IntelMonitorBL.IntelMonitor().Summarize(true);
+                Assert.True(global::IntelMonitor.IntelMonitor.IsCollectorRunning());
+            }
+            finally
+            {
+                global::IntelMonitor.IntelMonitor.ToggleCollector(false);
+                File.Delete(DataFolder);
+                Environment.SetEnvironmentVariable("INTELMONITOR_DATA", null);
+            }
         }
 
         [Fact]
@@ -143,6 +178,7 @@ namespace Client.Tests
             Assert.Equal(new[] { "2", "1", "1" }, new[] { "crashNow", "crashBefore", "crashDiff" }.Select(crashes.GetAttrValue));
             Assert.Equal("1", Rows(report).Single(r => r.GetAttrValue("HelpTopic") == "WindowsFailures").GetAttrValue("crashNow"));
             Assert.Equal("Updater", Rows(report).First(r => r.GetAttrValue("HelpTopic") == "MostCPUIntensivePrograms").GetAttrValue("Name"));
+            Assert.Equal("editor.exe", Rows(report).First(r => r.GetAttrValue("HelpTopic") == "MostFrequentlyUsedApplications").GetAttrValue("Name"));
         }
 
         private static IEnumerable<XMLWrapper> Rows(XMLWrapper report)
