@@ -44,8 +44,8 @@ namespace CollectPOTDataBL
                 //For other country condition, Jaja and Chinese is not support.
                 CultureInfo cul = new CultureInfo("en-US");
                 // The time string comes from InsertMark in ISO form such as
-                // "2014-03-05T08:00:00.000000Z". Parsing with en-US keeps it independent of the
-                // user's culture.
+                // "2014-03-05T08:00:00.0000000+08:00". Parsing with en-US keeps it independent of
+                // the user's culture.
                 DateTime time = DateTime.Parse(createTime, cul);
                                               
                 item.CurRecordNumber = recordNum;
@@ -162,16 +162,16 @@ namespace CollectPOTDataBL
             try
             {
                 // Each insert shifts later positions, so this order is required. It turns WMI text
-                // like "20140305080000.000000+480" into "2014-03-05T08:00:00.000000Z", dropping
-                // the offset and tagging the local clock time as Z. A string too short makes it
-                // stop midway and leaves the text partly converted.
+                // like "20140305080000.000000+480" into "2014-03-05T08:00:00.0000000+08:00": the
+                // clock time is the offset's, given in minutes. A string too short makes it stop
+                // midway and leaves the text partly converted.
                 source = source.Insert(4, "-");
                 source = source.Insert(7, "-");
                 source = source.Insert(10, "T");
                 source = source.Insert(13, ":");
                 source = source.Insert(16, ":");
-                source = source.Insert(26, "0Z");
-                source = source.Remove(28, 4);//time format +480to 0Z//insert "0z" after the 27th char, then remove character after 28.
+                int offset = int.Parse(source.Substring(26), CultureInfo.InvariantCulture);
+                source = source.Substring(0, 26) + "0" + (offset < 0 ? "-" : "+") + TimeSpan.FromMinutes(Math.Abs(offset)).ToString(@"hh\:mm");
             }
             catch
             { }
@@ -392,10 +392,14 @@ namespace CollectPOTDataBL
                     if (eventCode == "42")
                     {
                         object strCollection = eventLogInfo.GetPropertyValue("InsertionStrings");
-                        // This array is replaced by the cast, so its size has no effect. A shorter
-                        // array, or a null one, throws and ends the whole query loop.
+                        // This array is replaced by the cast, so its size has no effect. An event
+                        // without insertion strings, as one of another source, is skipped.
                         string[] strArr = new string[5];
                         strArr = (string[])(strCollection);
+                        if (strArr == null || strArr.Length < 1)
+                        {
+                            continue;
+                        }
                         string details = strArr[0];
 
                         if (details.Equals("4") || details.Equals("5") || details.Equals("6"))
@@ -408,6 +412,10 @@ namespace CollectPOTDataBL
                         object strCollection = eventLogInfo.GetPropertyValue("InsertionStrings");
                         string[] strArr = new string[20];
                         strArr = (string[])(strCollection);
+                        if (strArr == null || strArr.Length < 13)
+                        {
+                            continue;
+                        }
 
                         string sleepReason = strArr[10];
                         string sleepReason2 = strArr[12];

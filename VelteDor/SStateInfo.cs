@@ -693,7 +693,7 @@ namespace VelteDor
                     string tempTimeWritten = mgrObj.GetPropertyValue("TimeWritten").ToString();
                     //2017 01 28 15 06 02442919
                     this.InsertMark(ref tempTimeWritten);
-                    //2017-01-28T15:06:02.0000002Z
+                    //2017-01-28T15:06:02.0000002+00:00
 
                     eventInfo.TimeWritten = tempTimeWritten;
 
@@ -915,7 +915,7 @@ namespace VelteDor
         }
 
         /// <summary>
-        /// Time format conversion(2017 01 28 15 06 02442919->2017-01-28T15:06:02.0000002Z)
+        /// Time format conversion(2017 01 28 15 06 02442919->2017-01-28T15:06:02.0000002+00:00)
         /// </summary>
         /// <param name="source"></param>
         private void InsertMark(ref string source)
@@ -923,15 +923,16 @@ namespace VelteDor
             try
             {
                 // Positions count the marks already inserted: year-month-day, then T,
-                // hour:minute:second. The fraction is cut to seven digits plus Z, and the offset
-                // is removed, as in the summary example.
+                // hour:minute:second. The fraction gets seven digits, and the offset in minutes
+                // becomes hours and minutes ("+480" to "+08:00"), as the clock time is the
+                // offset's.
                 source = source.Insert(4, "-");
                 source = source.Insert(7, "-");
                 source = source.Insert(10, "T");
                 source = source.Insert(13, ":");
                 source = source.Insert(16, ":");
-                source = source.Insert(26, "0Z");
-                source = source.Remove(28, 4);
+                int offset = int.Parse(source.Substring(26), CultureInfo.InvariantCulture);
+                source = source.Substring(0, 26) + "0" + (offset < 0 ? "-" : "+") + TimeSpan.FromMinutes(Math.Abs(offset)).ToString(@"hh\:mm");
             }
             catch (Exception)
             {

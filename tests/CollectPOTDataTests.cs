@@ -56,15 +56,18 @@ namespace Client.Tests
         [Fact]
         public void ServiceHostCollectsThePowerOnPeriodsAfterTheLastRecordAndUploadsThem()
         {
-            // Newest first, as the event log answers: a day from 08:00 to 18:00 with two hours of
-            // sleep, and an earlier start at or before the record the last run stopped at (998: record
-            // numbers compare as numbers, also across a change of their digit count).
+            // Newest first, as the event log answers, on the clock of a zone an hour east of UTC: a
+            // day from 08:00 to 18:00 UTC with two hours of sleep (and a 42 of another source,
+            // without insertion strings), and an earlier start at or before the record the last
+            // run stopped at (998: record numbers compare as numbers, also across a change of
+            // their digit count).
             File.WriteAllText(Path.Combine(_wmi, "Win32_NTLogEvent.xml"), "<instances>"
-                + Event(13, "Kernel-General", "20240305180000", 1005, null)
-                + Event(1, "Power-Troubleshooter", "20240305140000", 1004, new[] { "", "", "", "", "", "", "", "", "", "", "4", "", "0" })
-                + Event(42, "Kernel-Power", "20240305120000", 1003, new[] { "4" })
-                + Event(12, "Kernel-General", "20240305080000", 1001, null)
-                + Event(12, "Kernel-General", "20240301080000", 990, null)
+                + Event(13, "Kernel-General", "20240305190000.000000+060", 1006, null)
+                + Event(42, "Other", "20240305160000.000000+060", 1005, null)
+                + Event(1, "Power-Troubleshooter", "20240305150000.000000+060", 1004, new[] { "", "", "", "", "", "", "", "", "", "", "4", "", "0" })
+                + Event(42, "Kernel-Power", "20240305130000.000000+060", 1003, new[] { "4" })
+                + Event(12, "Kernel-General", "20240305090000.000000+060", 1001, null)
+                + Event(12, "Kernel-General", "20240301090000.000000+060", 990, null)
                 + "</instances>");
             VCCommonFunc.SetRegistryValue("LastRecordNumber", "998");
 
@@ -145,7 +148,7 @@ namespace Client.Tests
         private static string Event(int code, string source, string written, int recordNumber, string[] insertionStrings)
         {
             return string.Format(CultureInfo.InvariantCulture,
-                "<instance Logfile=\"System\" SourceName=\"Microsoft-Windows-{0}\" EventCode=\"{1}\" TimeWritten=\"{2}.000000+000\" RecordNumber=\"{3}\">{4}</instance>",
+                "<instance Logfile=\"System\" SourceName=\"Microsoft-Windows-{0}\" EventCode=\"{1}\" TimeWritten=\"{2}\" RecordNumber=\"{3}\">{4}</instance>",
                 source, code, written, recordNumber,
                 insertionStrings == null ? string.Empty : "<InsertionStrings>" + string.Concat(insertionStrings.Select(s => "<item>" + s + "</item>")) + "</InsertionStrings>");
         }
