@@ -728,8 +728,11 @@ namespace VelteDor
                         DateTime tempdtdate = DateTime.ParseExact(newStrDate, CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, 
                             CultureInfo.InvariantCulture);
 
-                        DateTime tempdttime = DateTime.ParseExact(strWriteTime, CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern, 
-                            CultureInfo.InvariantCulture);
+                        // The time may carry direction marks too, and the culture's own AM/PM
+                        // designators.
+                        string newStrTime = new String(strWriteTime.Where(c => char.GetUnicodeCategory(c) != UnicodeCategory.Format).ToArray());
+                        DateTime tempdttime = DateTime.ParseExact(newStrTime, CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern, 
+                            CultureInfo.CurrentCulture);
 
                         DateTime finalTime = new DateTime(tempdtdate.Year, tempdtdate.Month, tempdtdate.Day,
                                                             tempdttime.Hour, tempdttime.Minute, tempdttime.Second,

@@ -40,9 +40,15 @@ namespace Client.Tests
             {
                 File.Copy(file, Path.Combine(wmi, Path.GetFileName(file)));
             }
-            // The System log: a shutdown and the startup after it, three days ago (newest first).
+            // The System log (newest first): a shutdown and the startup after it, three days ago,
+            // and a day later an unexpected shutdown, whose time and date (in the culture's forms,
+            // the time after a direction mark) the restart's 6008 holds, and the restart (41).
             DateTime day = DateTime.UtcNow.Date.AddDays(-3);
+            DateTime crash = day.AddDays(1).AddHours(11).ToLocalTime();
+            DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
             File.WriteAllText(Path.Combine(wmi, "Win32_NTLogEvent.xml"), "<instances>"
+                + Event(41, day.AddDays(1).AddHours(12), 104)
+                + Event(6008, day.AddDays(1).AddHours(12), 103, "\u200E" + crash.ToString(format.LongTimePattern, format), crash.ToString(format.ShortDatePattern, format))
                 + Event(6005, day.AddHours(10).AddMinutes(5), 102) + Event(6006, day.AddHours(10), 101) + "</instances>");
             Environment.SetEnvironmentVariable("WMI_INSTANCES", wmi);
             Environment.SetEnvironmentVariable("BRAVAFENUTILS_DATA", Path.Combine(Data, "BravafenUtils.txt"));
@@ -111,11 +117,11 @@ namespace Client.Tests
             }
         }
 
-        private static string Event(int code, DateTime written, int recordNumber)
+        private static string Event(int code, DateTime written, int recordNumber, params string[] insertionStrings)
         {
             return string.Format(CultureInfo.InvariantCulture,
-                "<instance Logfile=\"System\" SourceName=\"EventLog\" EventCode=\"{0}\" TimeWritten=\"{1:yyyyMMddHHmmss}.000000-000\" RecordNumber=\"{2}\" />",
-                code, written, recordNumber);
+                "<instance Logfile=\"System\" SourceName=\"EventLog\" EventCode=\"{0}\" TimeWritten=\"{1:yyyyMMddHHmmss}.000000-000\" RecordNumber=\"{2}\"><InsertionStrings>{3}</InsertionStrings></instance>",
+                code, written, recordNumber, string.Concat(insertionStrings.Select(s => "<item>" + s + "</item>")));
         }
     }
 
@@ -263,9 +269,10 @@ namespace Client.Tests
             Assert.Equal("VelteDor", _fixture.Host.Aggregate(ParameterEnum.SleepState));
 
             string[] states = _fixture.Records.Where(r => r.Contains("\t1.1.0\teventsState\t")).ToArray();
-            Assert.Single(states);
+            Assert.Equal(2, states.Length);
             Assert.EndsWith("\t1", states[0]);
-            Assert.Equal("102", CommonFunc.GetKTRegistryValue("LatestColNum"));
+            Assert.EndsWith("\t3", states[1]);
+            Assert.Equal("104", CommonFunc.GetKTRegistryValue("LatestColNum"));
         }
     }
 }
