@@ -654,7 +654,6 @@ namespace IntelMonitorBL
                     }
                     else if (Convert.ToDateTime(checkDate, _culture).AddDays(7) <= _currentDateTime)
                     {
-                        collectorIsRunning = false;
                         // The collector is paused while the interval is summarized and its data
                         // files are deleted, and restarted afterwards only if it was running.
                         if (global::IntelMonitor.IntelMonitor.IsCollectorRunning())
